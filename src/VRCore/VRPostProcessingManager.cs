@@ -1,0 +1,104 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.PostProcessing;
+using _fenneTo.Utilities;
+
+namespace _fenneTo.VRCore
+{
+    class VRPostProcessingManager : MonoBehaviour
+    {
+        private readonly static int DEFAULT_GLOBAL_VOLUME_LAYER = 31; //Layer 31 is not used by 7days by default
+
+        private GameObject globalVolumeGO = null;
+        private PostProcessVolume globalVolume = null;
+
+        private int globalVolumeLayer = 0;
+
+        private PostProcessProfile vignetteProfile = null;
+        private Vignette vignette = null;
+
+        public void Awake()
+        {
+            // The volume is global, so it applies regardless of position, and it sits on its own
+            // layer.
+            globalVolumeGO = new GameObject("VRPostProcessingManager_globalVolumeGO");
+            globalVolumeGO.layer = DEFAULT_GLOBAL_VOLUME_LAYER;
+            globalVolume = globalVolumeGO.AddComponent<PostProcessVolume>();
+            globalVolume.isGlobal = true;
+
+            // This uses the same intensity and smoothness as the vignette added to the camera's
+            // profile below.
+            vignette = ScriptableObject.CreateInstance<Vignette>();
+            vignette.name = "Vignette";
+            vignette.intensity.Override(1f);
+            vignette.smoothness.Override(0.4f);
+            vignette.enabled.Override(true);
+        }
+
+        /// <summary>
+        /// The method returns early without a camera or a PostProcessLayer. It acts only on the
+        /// frame H goes down while RightControl is held, so it has to be called every frame.
+        /// </summary>
+        public static void AssignGlobalVolumeLayerFromCam(Camera cam)
+        {
+            if (cam == null)
+                return;
+
+            PostProcessLayer layer = cam.gameObject.GetComponent<PostProcessLayer>();
+
+            if (layer == null)
+                return;
+
+            if (Input.GetKeyDown(KeyCode.H) && Input.GetKey(KeyCode.RightControl))
+            {
+
+                MiscUtils.ListAllComponentsOfType<Camera>(true);
+
+                Camera cam_weap = null;
+
+                foreach (Camera cam2 in Resources.FindObjectsOfTypeAll<Camera>())
+                {
+                    // If several cameras are named WeaponCamera, the loop keeps the last one
+                    // found.
+                    if (cam2.gameObject.name == "WeaponCamera") cam_weap = cam2;
+                }
+
+                // The camera is stored only if none is stored yet, so later presses do not replace
+                // it.
+                if (VRPlayer._defaultWeaponCamera == null)
+                    VRPlayer._defaultWeaponCamera = cam_weap;
+
+
+                cam_weap.enabled = false;
+
+                PostProcessVolume cam_global_profile = cam.gameObject.GetComponent<PostProcessVolume>();
+
+                if (cam_global_profile != null)
+                {
+                    // The volume is disabled while motion blur and ambient occlusion are removed
+                    // and the vignette is added, then it is re-enabled.
+                    cam_global_profile.enabled = false;
+
+                    cam_global_profile.profile.RemoveSettings<MotionBlur>();
+                    cam_global_profile.profile.RemoveSettings<AmbientOcclusion>();
+
+                    #region VIGNETTE CHANGE
+                    Vignette vig = cam_global_profile.profile.AddSettings<Vignette>();
+                    // This gives a classic, black, fully round vignette centred on the view.
+                    vig.mode.Override(VignetteMode.Classic);
+                    vig.color.Override(Color.black);
+                    vig.center.Override(new Vector2(0.5f, 0.5f));
+                    vig.intensity.Override(1f);
+                    vig.smoothness.Override(0.4f);
+                    vig.roundness.Override(1f);
+                    vig.rounded.Override(true);
+                    vig.enabled.Override(true);
+                    #endregion
+                    cam_global_profile.enabled = true;
+                }
+
+
+            }
+        }
+    }
+}
