@@ -8,7 +8,7 @@ using UnityEngine;
 namespace _fenneTo
 {
     [BepInPlugin("org.bepinex.plugins.fenneTo", "fenneTo", "3.3.3.192")]
-    public class _fenneTo : BaseUnityPlugin
+    public class fenneTo : BaseUnityPlugin
     {
         private BepInEx.Configuration.ConfigEntry<string> configGreeting;
         private BepInEx.Configuration.ConfigEntry<bool> configDisplayGreeting;

@@ -9,6 +9,7 @@ using UnityEngine.SpatialTracking;
 using WindowsInput.Native;
 using static _fenneTo.Utilities.BoundInputSimulator;
 using static _fenneTo.Utilities._7DVRConfig;
+using VRPlayer = _fenneTo.VRCore.VRPlayer;
 
 namespace _fenneTo.Patches
 {

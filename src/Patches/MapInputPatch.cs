@@ -4,7 +4,6 @@ using _fenneTo.Utilities;
 using _fenneTo.VRCore;
 using _fenneTo.VRCore.UI;
 using UnityEngine;
-using _fenneTo.VRCore.Minimap;
 
 namespace _fenneTo.Patches
 {

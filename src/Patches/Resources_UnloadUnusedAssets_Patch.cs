@@ -8,8 +8,6 @@ using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using UnityEngine.Profiling;
 using Valve.VR.Extras;
-using _fenneTo.Monobehaviors;
-using _fenneTo.Monobehaviors.VRBehaviors;
 
 namespace _fenneTo.Patches
 {

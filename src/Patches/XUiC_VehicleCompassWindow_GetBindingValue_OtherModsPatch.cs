@@ -3,7 +3,6 @@ using HarmonyLib;
 using UnityEngine;
 using _fenneTo.Utilities;
 using _fenneTo.VRCore;
-using _fenneTo.HUD;
 
 namespace _fenneTo.Patches
 {

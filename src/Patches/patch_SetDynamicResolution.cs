@@ -1,4 +1,3 @@
-using _fenneTo.Monobehaviors.VRBehaviors;
 using _fenneTo.Utilities;
 using _fenneTo.VRCore;
 using _fenneTo.VRCore.UI;

@@ -10,7 +10,7 @@ namespace _fenneTo.Utilities
     /// Static helpers that find cameras by GameObject name, copy render settings from one camera to
     /// another, and write a camera's state to the debug log.
     /// </summary>
-    internal class CameraUtils
+    internal static class CameraUtils
     {
         /// <summary>
         /// These names are matched against camera GameObject names with exact, case-sensitive
@@ -202,7 +202,7 @@ namespace _fenneTo.Utilities
         /// Camera under Player under World gives "/World/Player/Camera", and a root object gives
         /// "/Name". obj must not be null.
         /// </summary>
-        public static string GetGameObjectPath(GameObject obj)
+        public static string GetGameObjectPath(this GameObject obj)
         {
             string path = "/" + obj.name;
             while (obj.transform.parent != null)

@@ -59,7 +59,7 @@ namespace _fenneTo.Utilities
         /// GetComponentsInChildren includes the root's own Transform, hence the check against
         /// fromGameObject. Returns the first match in depth-first order, or null.
         /// </summary>
-        public static GameObject getChildGameObject(GameObject fromGameObject, string withName, bool exactName, bool includeInactive = false)
+        public static GameObject getChildGameObject(this GameObject fromGameObject, string withName, bool exactName = true, bool includeInactive = false)
         {
             Transform[] ts;
             if (includeInactive)
@@ -274,7 +274,7 @@ namespace _fenneTo.Utilities
         /// prints once at the root, and the closing line prints once, back at the transform first
         /// passed in.
         /// </summary>
-        public static void PrintHierarchyTransformData(Transform currentT, bool showWorldData, string numFormat = "F2", Transform originalT = null)
+        public static void PrintHierarchyTransformData(Transform currentT, bool showWorldData = false, string numFormat = "F2", Transform originalT = null)
         {
             if (originalT == null)
             {
@@ -450,7 +450,7 @@ namespace _fenneTo.Utilities
             return rotatedV3;
         }
 
-        public static void RecursiveChangeLayer(GameObject go, int newLayer)
+        public static void RecursiveChangeLayer(this GameObject go, int newLayer)
         {
             // Change the layer of the current GameObject
             go.layer = newLayer;

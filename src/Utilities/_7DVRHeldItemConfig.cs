@@ -3,6 +3,7 @@ using BepInEx.Configuration;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace _fenneTo.Utilities
@@ -182,33 +183,33 @@ namespace _fenneTo.Utilities
         /// </summary>
         public static void CleanFiles()
         {
-            foreach (var pair in _customConfigFile)
+            foreach (var pair in _customConfigFile.ToList())
             {
-                if (pair.Value.Equals(_testBindVector))
+                if (pair.Value.BoxedValue.Equals(_testBindVector))
                 {
                     LogUtils.LogDebug($"Found testvalue in config file for Key {pair.Key}. Removing");
                     _customConfigFile.Remove(pair.Key);
                 }
             }
-            foreach (var pair in _defaultConfigFile)
+            foreach (var pair in _defaultConfigFile.ToList())
             {
-                if (pair.Value.Equals(_testBindVector))
+                if (pair.Value.BoxedValue.Equals(_testBindVector))
                 {
                     LogUtils.LogDebug($"Found testvalue in config file for Key {pair.Key}. Removing");
                     _defaultConfigFile.Remove(pair.Key);
                 }
             }
-            foreach (var pair in _customHoldTypeConfigFile)
+            foreach (var pair in _customHoldTypeConfigFile.ToList())
             {
-                if (pair.Value.Equals(_testBindVector))
+                if (pair.Value.BoxedValue.Equals(_testBindVector))
                 {
                     LogUtils.LogDebug($"Found testvalue in config file for Key {pair.Key}. Removing");
                     _customHoldTypeConfigFile.Remove(pair.Key);
                 }
             }
-            foreach (var pair in _defaultHoldTypeConfigFile)
+            foreach (var pair in _defaultHoldTypeConfigFile.ToList())
             {
-                if (pair.Value.Equals(_testBindVector))
+                if (pair.Value.BoxedValue.Equals(_testBindVector))
                 {
                     LogUtils.LogDebug($"Found testvalue in config file for Key {pair.Key}. Removing");
                     _defaultHoldTypeConfigFile.Remove(pair.Key);

@@ -328,9 +328,9 @@ namespace _fenneTo.VRCore
             }
             else if (Input.GetKeyUp(KeyCode.Comma))
             {
-                // Every release here passes leftHandHoldType: true, whichever hand was picked on
+                // Every release here passes heldObj: true, whichever hand was picked on
                 // press.
-                EndFineTuneObject(leftHandHoldType: true);
+                EndFineTuneObject(heldObj: true);
             }
 
             if (Input.GetKeyDown(KeyCode.Period)) //finetune held item
@@ -346,7 +346,7 @@ namespace _fenneTo.VRCore
             }
             else if (Input.GetKeyUp(KeyCode.Period))
             {
-                EndFineTuneObject(leftHandHoldType: true);
+                EndFineTuneObject(heldObj: true);
             }
 
             if (Input.GetKeyDown(KeyCode.Slash)) //finetune lasers
@@ -362,7 +362,7 @@ namespace _fenneTo.VRCore
             }
             else if (Input.GetKeyUp(KeyCode.Slash))
             {
-                EndFineTuneObject(leftHandHoldType: true);
+                EndFineTuneObject(heldObj: true);
             }
 
             // -1 means no keypad key went down or up this frame. If several change at once, the
@@ -417,7 +417,7 @@ namespace _fenneTo.VRCore
             if (endFineTuneSuperShard != -1)
             {
                 // Any keypad digit release ends tuning, even if a different key started it.
-                EndFineTuneObject(leftHandHoldType: true);
+                EndFineTuneObject(heldObj: true);
             }
 
             if (Input.GetKeyDown(KeyCode.KeypadPlus))

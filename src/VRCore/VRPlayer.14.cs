@@ -3,7 +3,6 @@ using RootMotion.FinalIK;
 using UnityEngine;
 using UnityStandardAssets.Characters.ThirdPerson;
 using _fenneTo.Utilities;
-using _fenneTo.Inputs;
 using _fenneTo.Patches;
 using Unity.XR.OpenVR;
 using static HandParts;

@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Windows.Forms;
 using _fenneTo.Utilities;
-using _fenneTo.Utilities.MeshRendering;
-using _fenneTo.VRCore.BuffApp;
-using _fenneTo.VRCore.Input;
 using _fenneTo.VRCore.Network;
 using _fenneTo.VRCore.UI;
 using Audio;

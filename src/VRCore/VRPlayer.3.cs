@@ -1,5 +1,4 @@
 using _fenneTo.Utilities;
-using _fenneTo.VRCore.Interactables;
 using _fenneTo.VRCore.Network;
 using _fenneTo.VRCore.UI;
 using System;

@@ -1,18 +1,12 @@
 using System.Linq;
 using System;
 using UnityEngine;
-using System.ComponentModel;
 using HarmonyLib;
 using RootMotion.FinalIK;
 using static _fenneTo.Utilities.MiscUtils;
-using static _fenneTo.Utilities.NGUIUtils;
-using static _fenneTo.Utilities.UnityUtils;
 using static _fenneTo.Utilities._7DVRConfig;
-using static _fenneTo.Utilities.VRStats;
 using static _fenneTo.VRCore.Network.VRNetManager;
 using _fenneTo.Utilities;
-using _fenneTo.VRCore.Display;
-using static _fenneTo.VRCore.HomeScreen.HomeScreenControl;
 
 namespace _fenneTo.VRCore
 {

@@ -1,7 +1,5 @@
 using _fenneTo.Utilities;
 using _fenneTo.VRCore.Network;
-using _fenneTo.widgets;
-using _fenneTo.widgets.compass;
 using BepInEx.Logging;
 using HarmonyLib;
 using InControl;
@@ -12,7 +10,6 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SpatialTracking;
-using static _fenneTo.VRCore.TrackedMovement;
 
 namespace _fenneTo.VRCore
 {

@@ -8,7 +8,6 @@ using RootMotion.Dynamics;
 using WindowsInput;
 using WindowsInput.Native;
 using System.Reflection;
-using static _fenneTo.VRCore.TriggerZoneManager;
 using static PlayerMoveController;
 using Valve.VR;
 using static _fenneTo.Utilities._7DVRConfig;
@@ -74,7 +73,7 @@ namespace _fenneTo.VRCore
 				// Bare hands leave the gun joint empty, so a placeholder object stands in as the
 				// held item. That gives the duplicate, rotation and melee steps something to work
 				// on.
-				heldItemGOTransform = getEmptyHandCharacterHeldItemGO(playerGunJoint.transform);
+				heldItemGOTransform = getEmptyHandCharacterHeldItemGO(playerGunJoint.transform, true);
 			}
 			else
 			{

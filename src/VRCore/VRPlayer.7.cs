@@ -12,7 +12,6 @@ using UnityEngine.XR;
 using UnityEngine.XR.Management;
 using VRKeys;
 using WaterEffects;
-using _fenneTo.Scripts;
 using _fenneTo.Utilities;
 using _fenneTo.VRCore.Network;
 

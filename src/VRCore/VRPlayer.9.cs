@@ -8,7 +8,6 @@ using _fenneTo.VRCore;
 using _fenneTo.VRCore.UI;
 using _fenneTo.VRCore.Network;
 using _fenneTo.Utilities;
-using _fenneTo.Overrides;
 using UnityEngine.XR;
 using UnityEngine.UI;
 using static RootMotion.FinalIK.IKSolverVR;

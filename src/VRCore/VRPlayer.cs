@@ -156,7 +156,7 @@ namespace _fenneTo.VRCore
         {
             get
             {
-                return _headZoomLevel == HeadZoomLevel.FIRST_PERSON && attachedToPlayer;
+                return _headZoomLevel == HeadZoomLevel.FirstPerson && attachedToPlayer;
             }
         }
 

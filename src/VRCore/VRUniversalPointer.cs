@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Valve.VR.Extras;
-using _fenneTo.UI;
 using _fenneTo.Utilities;
 
 namespace _fenneTo.VRCore
