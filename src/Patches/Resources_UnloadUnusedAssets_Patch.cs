@@ -4,9 +4,7 @@ using HarmonyLib;
 using _fenneTo.VRCore;
 using _fenneTo.Utilities;
 using UnityEngine;
-using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using UnityEngine.Profiling;
 using Valve.VR.Extras;
 
 namespace _fenneTo.Patches

@@ -3,7 +3,6 @@ using _fenneTo.Utilities;
 using _fenneTo.VRCore;
 using _fenneTo.VRCore.UI;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace _fenneTo.Patches
 {

@@ -2,7 +2,6 @@ using InControl;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using WindowsInput;
 using WindowsInput.Native;
 using _fenneTo.VRCore;

@@ -9,7 +9,6 @@
 using HarmonyLib;
 using UnityEngine;
 using System.Collections.Generic;
-using Platform.Steam;
 
 using System;
 using HarmonyLib.Tools;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using RootMotion.FinalIK;
 using UnityEngine;
-using UnityStandardAssets.Characters.ThirdPerson;
 using _fenneTo.Utilities;
 using _fenneTo.Patches;
 using Unity.XR.OpenVR;
-using static HandParts;
 using Valve.VR;
 
 namespace _fenneTo.VRCore

@@ -12,7 +12,6 @@ using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
-using InputUtils = _fenneTo.Utilities.InputUtils;
 
 namespace _fenneTo.VRCore
 {

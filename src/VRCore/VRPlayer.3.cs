@@ -7,11 +7,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection.Emit;
 using UnityEngine;
-using UnityEngine.Windows;
 using Valve.VR;
-using XMLData;
-using XMLData.Item;
-using XMLData.Parsers;
 using File = System.IO.File;
 
 namespace _fenneTo.VRCore

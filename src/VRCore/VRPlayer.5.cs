@@ -4,7 +4,6 @@ using BepInEx.Logging;
 using HarmonyLib;
 using InControl;
 using RootMotion.FinalIK;
-using RootMotion.FinalIK.Demos;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;

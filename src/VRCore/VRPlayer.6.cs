@@ -4,7 +4,6 @@ using _fenneTo.Utilities;
 using UnityEngine;
 using UnityEngine.Rendering;
 using RootMotion.FinalIK;
-using RootMotion.Dynamics;
 using WindowsInput;
 using WindowsInput.Native;
 using System.Reflection;

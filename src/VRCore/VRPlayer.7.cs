@@ -7,11 +7,9 @@ using System.Linq;
 using Unity.XR.OpenVR;
 using UnityEngine;
 using UnityEngine.SpatialTracking;
-using UnityEngine.UI;
 using UnityEngine.XR;
 using UnityEngine.XR.Management;
 using VRKeys;
-using WaterEffects;
 using _fenneTo.Utilities;
 using _fenneTo.VRCore.Network;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.XR;
 using RootMotion.FinalIK;
 using Valve.VR;
-using CircularBuffer;
 using _fenneTo.Utilities;
 
 namespace _fenneTo.VRCore

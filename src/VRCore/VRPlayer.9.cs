@@ -9,7 +9,6 @@ using _fenneTo.VRCore.UI;
 using _fenneTo.VRCore.Network;
 using _fenneTo.Utilities;
 using UnityEngine.XR;
-using UnityEngine.UI;
 using static RootMotion.FinalIK.IKSolverVR;
 
 namespace _fenneTo.VRCore

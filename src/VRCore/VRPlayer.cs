@@ -5,7 +5,6 @@ using System.Security.Policy;
 using _fenneTo.Utilities;
 using _fenneTo.VRCore;
 using _fenneTo.VRCore.UI;
-using Platform.EOS;
 using RootMotion.FinalIK;
 using UnityEngine;
 using UnityEngine.SpatialTracking;

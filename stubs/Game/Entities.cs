@@ -2,35 +2,251 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum EnumEntityStunType { None, Kneel, Prone, StumbleBreakThrough, Getup }
+public enum EnumBodyPartHit { None = 0, Torso = 1, Head = 2 }
+
+public class DataItem<T>
+{
+    public T Value;
+    public DataItem(T _value = default) { Value = _value; }
+}
+
 public class Entity : MonoBehaviour
 {
+    public int entityId;
+    public bool isEntityRemote;
+    public Vector3 position;
+    public Vector3 rotation;
+    public bool onGround = true;
+    public Transform PhysicsTransform;
+    public EModelBase emodel;
+    public Entity AttachedToEntity { get; set; }
+    public Entity[] attachedEntities = new Entity[4];
+    public int modelLayer;
+    public Vector3 lastPosition;
+
+    public virtual bool IsDead() { return false; }
+
+    public virtual void SetRotation(Vector3 _rot)
+    {
+        rotation = _rot;
+        if (transform != null) transform.eulerAngles = _rot;
+    }
+
+    public Vector3 GetVelocityPerSecond()
+    {
+        return Time.deltaTime > 0f ? (position - lastPosition) / Time.deltaTime : Vector3.zero;
+    }
+
+    public int FindAttachSlot(Entity _entity)
+    {
+        return System.Array.IndexOf(attachedEntities, _entity);
+    }
+
+    public int GetModelLayer() { return modelLayer; }
+    public void SetModelLayer(int _layerId) { modelLayer = _layerId; }
+
+    public virtual void Detach()
+    {
+        Entity other = AttachedToEntity;
+        if (other == null) return;
+        int slot = other.FindAttachSlot(this);
+        if (slot >= 0) other.attachedEntities[slot] = null;
+        AttachedToEntity = null;
+    }
+
+    public void SendDetach() { Detach(); }
+}
+
+public class EntityStats
+{
+    public Stat Health = new Stat(100f, 100f);
+    public Stat Stamina = new Stat(100f, 100f);
+}
+
+public class Stat
+{
+    public float Value;
+    public float Max;
+    public Stat(float _value, float _max) { Value = _value; Max = _max; }
 }
 
 public class EntityAlive : Entity
 {
+    public string entityName = "";
+    public Inventory inventory;
+    public Inventory saveInventory;
+    public EntityStats Stats = new EntityStats();
+    public bool Crouching;
+    public bool aimingGun;
+    public DamageResponse lastDamageResponse;
+
+    public int Health { get { return (int)Stats.Health.Value; } set { Stats.Health.Value = value; } }
+    public float Stamina { get { return Stats.Stamina.Value; } set { Stats.Stamina.Value = value; } }
+    public bool AimingGun { get { return aimingGun; } set { aimingGun = value; } }
+
+    public override bool IsDead() { return Health <= 0; }
+
+    public virtual int AttachToEntity(Entity _other, int slot = -1)
+    {
+        if (_other is EntityVehicle vehicle)
+        {
+            slot = vehicle.AttachEntityToSelf(this, slot);
+            if (slot < 0) return -1;
+            AttachedToEntitySlotInfo info = vehicle.GetAttachedToInfo(slot);
+            if (info != null && info.bReplaceLocalInventory && saveInventory == null)
+            {
+                saveInventory = inventory;
+                inventory = new Inventory(this);
+            }
+        }
+        AttachedToEntity = _other;
+        return slot;
+    }
+
+    public override void Detach()
+    {
+        if (saveInventory != null)
+        {
+            inventory = saveInventory;
+            saveInventory = null;
+        }
+        base.Detach();
+    }
+
+    public virtual void ProcessDamageResponseLocal(DamageResponse _dmResponse)
+    {
+        lastDamageResponse = _dmResponse;
+        Stats.Health.Value = System.Math.Max(0f, Stats.Health.Value - _dmResponse.Strength);
+        if (emodel != null && (_dmResponse.Stun != EnumEntityStunType.None || IsDead())) emodel.DoRagdoll(_dmResponse, _dmResponse.StunDuration);
+    }
 }
 
 public class EntityPlayer : EntityAlive
 {
+    public DataItem<bool> IsFlyMode = new DataItem<bool>(false);
 }
 
 public class EntityPlayerLocal : EntityPlayer
 {
+    public MovementInput movementInput = new MovementInput();
+    public Transform cameraTransform;
+    public ScreenEffects ScreenEffectManager;
+    public bool isLadderAttached;
+    public bool isSwimming;
+    public bool bFirstPersonView = true;
+    public bool crosshairDrawn;
+
+    public void MoveByInput()
+    {
+        if (AttachedToEntity is EntityVehicle vehicle)
+        {
+            vehicle.MoveByAttachedEntity(this);
+            return;
+        }
+        Vector3 move = transform.forward * movementInput.moveForward + transform.right * movementInput.moveStrafe;
+        MoveEntityHeaded(move, false);
+    }
+
+    public void MoveEntityHeaded(Vector3 _direction, bool _isDirAbsolute)
+    {
+        lastPosition = position;
+        position = position + _direction * Time.deltaTime;
+        transform.position = position - Origin.position;
+    }
+
+    public void MakeAttached(bool _bAttached)
+    {
+        isLadderAttached = _bAttached;
+    }
+
+    public Ray GetLookRay()
+    {
+        Transform cam = cameraTransform != null ? cameraTransform : transform;
+        return new Ray(cam.position, cam.forward);
+    }
+
+    public Vector3 GetLookVector()
+    {
+        return (cameraTransform != null ? cameraTransform : transform).forward;
+    }
+
+    public void guiDrawCrosshair(bool _bCrosshairOn)
+    {
+        crosshairDrawn = _bCrosshairOn;
+    }
+
+    public void SwitchFirstPersonView(bool _bLerpPosition)
+    {
+        SetFirstPersonView(!bFirstPersonView, _bLerpPosition);
+    }
+
+    public void SetFirstPersonView(bool _bFirstPersonView, bool _bLerpPosition)
+    {
+        bFirstPersonView = _bFirstPersonView;
+        if (emodel != null) emodel.IsFPV = _bFirstPersonView;
+    }
 }
 
-public class EntityVehicle : EntityAlive
+public class AttachedToEntitySlotInfo
 {
+    public bool bReplaceLocalInventory = true;
+    public Transform enterParentTransform;
 }
 
 public class Vehicle
 {
+    public string name;
+    public Dictionary<string, DynamicProperties> propertiesForClass = new Dictionary<string, DynamicProperties>();
+    public bool headlightOn;
+    public bool hasHeadlight = true;
+    public int hornUses;
+
+    public Vehicle(string _name) { name = _name; }
+    public string GetName() { return name; }
+
+    public DynamicProperties GetPropertiesForClass(string _className)
+    {
+        propertiesForClass.TryGetValue(_className, out DynamicProperties props);
+        return props;
+    }
 }
 
-public class EModelBase : MonoBehaviour
+public class EntityVehicle : EntityAlive
 {
+    public Vehicle vehicle = new Vehicle("vehicle");
+    public MovementInput movementInput = new MovementInput();
+    public bool isTurnTowardsLook = true;
+    public AttachedToEntitySlotInfo[] slotInfos = { new AttachedToEntitySlotInfo(), new AttachedToEntitySlotInfo() };
+
+    public Vehicle GetVehicle() { return vehicle; }
+
+    public AttachedToEntitySlotInfo GetAttachedToInfo(int _slotIdx)
+    {
+        return _slotIdx >= 0 && _slotIdx < slotInfos.Length ? slotInfos[_slotIdx] : null;
+    }
+
+    public int AttachEntityToSelf(Entity _entity, int _slot)
+    {
+        if (_slot < 0) _slot = System.Array.IndexOf(attachedEntities, null);
+        if (_slot < 0 || _slot >= attachedEntities.Length) return -1;
+        attachedEntities[_slot] = _entity;
+        return _slot;
+    }
+
+    public void MoveByAttachedEntity(EntityPlayerLocal _player)
+    {
+        movementInput.moveForward = _player.movementInput.moveForward;
+        movementInput.moveStrafe = _player.movementInput.moveStrafe;
+        movementInput.running = _player.movementInput.running;
+    }
+
+    public bool HasHeadlight() { return vehicle.hasHeadlight; }
+    public void ToggleHeadlight() { vehicle.headlightOn = !vehicle.headlightOn; }
+    public void UseHorn() { vehicle.hornUses++; }
 }
 
-public class EModelSDCS : EModelBase
+public class EntityVGyroCopter : EntityVehicle
 {
 }
 
@@ -38,12 +254,42 @@ public class AvatarController : MonoBehaviour
 {
 }
 
-public struct DamageResponse
+public class AvatarMultiBodyController : AvatarController
 {
+    public float timeHarestingAnimationPlaying;
 }
 
-public enum EnumBodyPartHit { None = 0 }
-
-public class AttachedToEntitySlotInfo
+public class EModelBase : MonoBehaviour
 {
+    public Entity entity;
+    public AvatarController avatarController;
+    public bool IsFPV = true;
+    public bool IsRagdollActive;
+    public float ragdollStrength;
+
+    public void DoRagdoll(DamageResponse dr, float stunTime = 999999f)
+    {
+        IsRagdollActive = true;
+        ragdollStrength = dr.Strength;
+    }
+
+    public void DoRagdoll(float stunTime, EnumBodyPartHit bodyPart, Vector3 forceVec, Vector3 forceWorldPos, bool isRemote)
+    {
+        IsRagdollActive = true;
+    }
+}
+
+public class EModelSDCS : EModelBase
+{
+    public int meshGenerations;
+    public void GenerateMeshes() { meshGenerations++; }
+}
+
+public struct DamageResponse
+{
+    public int Strength;
+    public EnumEntityStunType Stun;
+    public float StunDuration;
+    public bool Critical;
+    public EnumBodyPartHit HitBodyPart;
 }

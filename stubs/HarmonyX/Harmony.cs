@@ -1,4 +1,4 @@
-// Stand-in for HarmonyX (BepInEx's Harmony): the members the plug-in calls, handing the work on to Lib.Harmony 2.4.3.
+// Stand-in for HarmonyX (BepInEx's Harmony): the members the plug-in calls, handing the work on to Lib.Harmony 2.4.3; HarmonyLib.Tools holds one internal type only, so that the namespace the plug-in imports exists.
 extern alias LibHarmony;
 using System;
 using System.Collections.Generic;

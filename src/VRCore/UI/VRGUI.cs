@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Unity.XR.OpenVR;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using UnityEngine.Video;
 using UnityEngine.XR;
 using Valve.VR;

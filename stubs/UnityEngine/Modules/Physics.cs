@@ -6,7 +6,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public struct RaycastHit
     {
@@ -15,26 +14,19 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public struct ContactPoint
     {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
-        public Collider thisCollider { get; set; }
-        public Collider otherCollider { get; set; }
     }
 
     public class Collision
     {
         public Collider collider { get; set; }
-        public Vector3 relativeVelocity { get; set; }
         public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
         public GameObject gameObject => collider?.gameObject;
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
-        public int contactCount => contacts.Length;
         public ContactPoint GetContact(int index) => contacts[index];
     }
 
@@ -44,7 +36,6 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
         public float maxAngularVelocity { get; set; } = 7f;
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 worldCenterOfMass => transform.position;
@@ -56,8 +47,6 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         protected abstract bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 normal);
         protected abstract Bounds LocalBounds { get; }
@@ -78,19 +67,19 @@ namespace UnityEngine
         {
             hitInfo = default;
             Vector3 o = transform.InverseTransformPoint(ray.origin);
-            Vector3 d = transform.InverseTransformDirection(ray.direction);
+            Vector3 d = Quaternion.Inverse(transform.rotation) * ray.direction;
             Vector3 s = transform.lossyScale;
             d = new Vector3(d.x / NonZero(s.x), d.y / NonZero(s.y), d.z / NonZero(s.z));
             if (!LocalRaycast(o, d, out float t, out Vector3 n) || t < 0f) return false;
             Vector3 worldPoint = transform.TransformPoint(o + d * t);
             float dist = Vector3.Distance(ray.origin, worldPoint);
             if (dist > maxDistance) return false;
-            Vector3 wn = transform.TransformDirection(new Vector3(n.x / NonZero(s.x), n.y / NonZero(s.y), n.z / NonZero(s.z)));
+            Vector3 wn = transform.rotation * (new Vector3(n.x / NonZero(s.x), n.y / NonZero(s.y), n.z / NonZero(s.z)));
             hitInfo = new RaycastHit { point = worldPoint, normal = wn.normalized, distance = dist, collider = this };
             return true;
         }
 
-        static float NonZero(float v) => Mathf.Abs(v) < 1e-12f ? 1e-12f : v;
+        static float NonZero(float v) => Math.Abs(v) < 1e-12f ? 1e-12f : v;
 
         protected static bool Box(Vector3 center, Vector3 size, Vector3 o, Vector3 d, out float t, out Vector3 normal)
         {
@@ -99,9 +88,9 @@ namespace UnityEngine
             Vector3 nMin = Vector3.zero;
             for (int i = 0; i < 3; i++)
             {
-                float half = Mathf.Max(Mathf.Abs(size[i]) * 0.5f, 1e-5f);
+                float half = Math.Max(Math.Abs(size[i]) * 0.5f, 1e-5f);
                 float lo = center[i] - half, hi = center[i] + half;
-                if (Mathf.Abs(d[i]) < 1e-12f)
+                if (Math.Abs(d[i]) < 1e-12f)
                 {
                     if (o[i] < lo || o[i] > hi) { t = 0f; return false; }
                     continue;
@@ -112,7 +101,7 @@ namespace UnityEngine
                 Vector3 n1 = -axis;
                 if (t1 > t2) { float x = t1; t1 = t2; t2 = x; n1 = axis; }
                 if (t1 > tMin) { tMin = t1; nMin = n1; }
-                tMax = Mathf.Min(tMax, t2);
+                tMax = Math.Min(tMax, t2);
             }
             if (tMax < tMin || tMax < 0f) { t = 0f; return false; }
             t = tMin >= 0f ? tMin : 0f;
@@ -127,7 +116,7 @@ namespace UnityEngine
             float disc = b * b - a * c;
             t = 0f; normal = Vector3.zero;
             if (a < 1e-12f || disc < 0f || (c > 0f && b > 0f)) return false;
-            t = Mathf.Max(0f, (-b - Mathf.Sqrt(disc)) / a);
+            t = Math.Max(0f, (-b - (float)Math.Sqrt(disc)) / a);
             normal = (o + d * t - center).normalized;
             return true;
         }
@@ -156,12 +145,12 @@ namespace UnityEngine
         public float height { get; set; } = 2f;
         public int direction { get; set; } = 1;
 
-        protected override Bounds LocalBounds { get { Vector3 s = Vector3.one * radius * 2f; s[direction] = Mathf.Max(height, radius * 2f); return new Bounds(center, s); } }
+        protected override Bounds LocalBounds { get { Vector3 s = Vector3.one * radius * 2f; s[direction] = Math.Max(height, radius * 2f); return new Bounds(center, s); } }
 
         protected override bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 n)
         {
             Vector3 axis = Vector3.zero;
-            axis[direction] = Mathf.Max(0f, height * 0.5f - radius);
+            axis[direction] = Math.Max(0f, height * 0.5f - radius);
             Vector3 p = center - axis, q = center + axis;
             t = float.PositiveInfinity; n = Vector3.zero;
             bool hit = false;
@@ -177,7 +166,7 @@ namespace UnityEngine
                 float disc = b * b - a * c;
                 if (a > 1e-12f && disc >= 0f)
                 {
-                    float tc = Mathf.Max(0f, (-b - Mathf.Sqrt(disc)) / a);
+                    float tc = Math.Max(0f, (-b - (float)Math.Sqrt(disc)) / a);
                     float along = Vector3.Dot(ao + d * tc, ab) / abab;
                     if (along >= 0f && along <= 1f && tc < t && (c <= 0f || b <= 0f)) { t = tc; n = (oPerp + dPerp * tc).normalized; hit = true; }
                 }
@@ -187,10 +176,11 @@ namespace UnityEngine
     }
 
     // A mesh collider is tested against its mesh's bounds; a flat mesh (quad, plane) becomes a thin box.
+    // Without a mesh of its own it uses its object's MeshFilter mesh, as Unity does when one is added.
     public class MeshCollider : Collider
     {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
+        Mesh _mesh;
+        public Mesh sharedMesh { get => _mesh ?? GetComponent<MeshFilter>()?.sharedMesh; set => _mesh = value; }
         protected override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds();
         protected override bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 n) { Bounds b = LocalBounds; return Box(b.center, b.size, o, d, out t, out n); }
     }
@@ -198,7 +188,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public static bool queriesHitTriggers { get; set; } = true;
         static readonly bool[,] ignored = new bool[32, 32];
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
@@ -209,33 +198,32 @@ namespace UnityEngine
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignored[layer1, layer2];
 
-        static IEnumerable<Collider> Live(int layerMask, QueryTriggerInteraction q) =>
-            Object.FindObjectsOfType<Collider>().Where(c => c.enabled && ((1 << c.gameObject.layer) & layerMask) != 0
-                && (!c.isTrigger || q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers)));
+        // Active, enabled colliders on the layers of the mask (triggers included, as Unity's default).
+        static IEnumerable<Collider> Live(int layerMask) =>
+            Object.FindObjectsOfType<Collider>().Where(c => c.enabled && ((1 << c.gameObject.layer) & layerMask) != 0);
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             var hits = new List<RaycastHit>();
             var r = new Ray(ray.origin, ray.direction.normalized);
-            foreach (Collider c in Live(layerMask, queryTriggerInteraction))
+            foreach (Collider c in Live(layerMask))
                 if (c.Raycast(r, out RaycastHit h, maxDistance)) hits.Add(h);
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask, queryTriggerInteraction);
+            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
             hitInfo = hits.Length > 0 ? hits[0] : default;
             return hits.Length > 0;
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(ray, out _, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Live(layerMask, queryTriggerInteraction).Where(c => (c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0) =>
+            Live(layerMask).Where(c =>
+            {
+                Bounds b = c.bounds;
+                var p = new Vector3(Math.Max(b.min.x, Math.Min(position.x, b.max.x)), Math.Max(b.min.y, Math.Min(position.y, b.max.y)), Math.Max(b.min.z, Math.Min(position.z, b.max.z)));
+                return (p - position).sqrMagnitude <= radius * radius;
+            }).ToArray();
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
@@ -55,40 +54,28 @@ namespace UnityEngine
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
         public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public string[] shaderKeywords { get { var a = new string[keywords.Count]; keywords.CopyTo(a); return a; } set { keywords.Clear(); keywords.UnionWith(value); } }
 
-        public bool HasProperty(string name) => floats.ContainsKey(name) || colors.ContainsKey(name) || vectors.ContainsKey(name) || textures.ContainsKey(name);
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetInt(string name, int value) => floats[name] = value;
         public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out Color v) ? v : new Color(1f, 1f, 1f, 1f);
-        public void SetVector(string name, Vector4 value) => vectors[name] = value;
-        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out Vector4 v) ? v : default;
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture v) ? v : null;
-        public void SetTextureOffset(string name, Vector2 value) { Vector4 st = ST(name); vectors[name + "_ST"] = new Vector4(st.x, st.y, value.x, value.y); }
-        public Vector2 GetTextureOffset(string name) { Vector4 st = ST(name); return new Vector2(st.z, st.w); }
-        public void SetTextureScale(string name, Vector2 value) { Vector4 st = ST(name); vectors[name + "_ST"] = new Vector4(value.x, value.y, st.z, st.w); }
-        public Vector2 GetTextureScale(string name) { Vector4 st = ST(name); return new Vector2(st.x, st.y); }
+        void SetTextureOffset(string name, Vector2 value) { Vector4 st = ST(name); vectors[name + "_ST"] = new Vector4(st.x, st.y, value.x, value.y); }
+        Vector2 GetTextureOffset(string name) { Vector4 st = ST(name); return new Vector2(st.z, st.w); }
+        void SetTextureScale(string name, Vector2 value) { Vector4 st = ST(name); vectors[name + "_ST"] = new Vector4(value.x, value.y, st.z, st.w); }
+        Vector2 GetTextureScale(string name) { Vector4 st = ST(name); return new Vector2(st.x, st.y); }
         Vector4 ST(string name) => vectors.TryGetValue(name + "_ST", out Vector4 v) ? v : new Vector4(1f, 1f, 0f, 0f);
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
-
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
+        public int width { get; set; }
+        public int height { get; set; }
         public float mipMapBias { get; set; }
     }
 
@@ -97,15 +84,9 @@ namespace UnityEngine
         Color[] pixels;
 
         public Texture2D(int width, int height) { Resize(width, height); }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
 
         void Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
 
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        public void Apply() { }
 
         // PNG (8-bit, non-interlaced) is decoded; other data leaves the texture as it was, as Unity does on failure.
         public bool LoadImage(byte[] data)
@@ -164,7 +145,7 @@ namespace UnityEngine
                 for (int x = 0; x < width; x++)
                 {
                     Color c = pixels[row * width + x];
-                    foreach (float v in new[] { c.r, c.g, c.b, c.a }) raw.WriteByte((byte)Mathf.Clamp(Mathf.RoundToInt(v * 255f), 0, 255));
+                    foreach (float v in new[] { c.r, c.g, c.b, c.a }) raw.WriteByte((byte)Math.Max(0, Math.Min(255, (int)Math.Round(v * 255f))));
                 }
             }
             byte[] rawBytes = raw.ToArray();
@@ -208,10 +189,7 @@ namespace UnityEngine
     public struct RenderTextureDescriptor
     {
         public int width, height, depthBufferBits;
-        public RenderTextureFormat colorFormat;
-        public RenderTextureDescriptor(int width, int height) : this(width, height, RenderTextureFormat.Default, 0) { }
-        public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits)
-        { this.width = width; this.height = height; this.colorFormat = colorFormat; this.depthBufferBits = depthBufferBits; }
+        public RenderTextureDescriptor(int width, int height) { this.width = width; this.height = height; depthBufferBits = 0; }
     }
 
     public class RenderTexture : Texture
@@ -219,29 +197,23 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
 
         public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public bool created { get; private set; }
         public Color clearedTo { get; set; }
 
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public RenderTexture(RenderTextureDescriptor desc) : this(desc.width, desc.height, desc.depthBufferBits) { format = desc.colorFormat; }
-
-        public bool Create() => created = true;
-        public void Release() => created = false;
-        public bool IsCreated() => created;
+        public RenderTexture(RenderTextureDescriptor desc) : this(desc.width, desc.height, desc.depthBufferBits) { }
     }
 
     public class Mesh : Object
     {
         Vector3[] _vertices = new Vector3[0];
 
-        public Bounds bounds { get; set; }
+        public Bounds bounds { get; private set; }
         public int[] triangles { get; set; } = new int[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set { _vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
 
-        public void RecalculateBounds()
+        void RecalculateBounds()
         {
             if (_vertices.Length == 0) { bounds = default; return; }
             var b = new Bounds(_vertices[0], Vector3.zero);
@@ -252,56 +224,30 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        Mesh _mesh;
-        bool instanced;
-        public Mesh sharedMesh { get => _mesh; set { _mesh = value; instanced = false; } }
-        public Mesh mesh
-        {
-            get
-            {
-                if (!instanced && _mesh != null)
-                {
-                    _mesh = new Mesh { name = _mesh.name + " Instance", bounds = _mesh.bounds, vertices = _mesh.vertices, triangles = _mesh.triangles, normals = _mesh.normals, uv = _mesh.uv };
-                    instanced = true;
-                }
-                return _mesh;
-            }
-            set => sharedMesh = value;
-        }
+        public Mesh sharedMesh { get; set; }
     }
 
     public class Renderer : Component
     {
-        Material[] _materials = new Material[0];
+        Material _material;
         bool instanced;
 
         public bool enabled { get; set; } = true;
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
+        public Material sharedMaterial { get => _material; set { _material = value; instanced = false; } }
 
-        public Material sharedMaterial { get => _materials.Length > 0 ? _materials[0] : null; set { sharedMaterials = new[] { value }; } }
-        public Material[] sharedMaterials { get => (Material[])_materials.Clone(); set { _materials = (Material[])value.Clone(); instanced = false; } }
-
-        // As in Unity: reading material(s) gives this renderer its own copies of the shared materials.
+        // As in Unity: reading material gives this renderer its own copy of the shared material.
         public Material material
         {
-            get { Instance(); return _materials[0]; }
+            get
+            {
+                if (!instanced)
+                {
+                    _material = _material == null ? new Material(Shader.Find("Standard")) { name = "Default-Material" } : new Material(_material) { name = _material.name + " (Instance)" };
+                    instanced = true;
+                }
+                return _material;
+            }
             set => sharedMaterial = value;
-        }
-        public Material[] materials
-        {
-            get { Instance(); return (Material[])_materials.Clone(); }
-            set => sharedMaterials = value;
-        }
-
-        void Instance()
-        {
-            if (_materials.Length == 0) _materials = new[] { new Material(Shader.Find("Standard")) { name = "Default-Material" } };
-            if (instanced) return;
-            for (int i = 0; i < _materials.Length; i++)
-                if (_materials[i] != null) _materials[i] = new Material(_materials[i]) { name = _materials[i].name + " (Instance)" };
-            instanced = true;
         }
 
         protected virtual Mesh BoundsMesh => GetComponent<MeshFilter>()?.sharedMesh;
@@ -326,20 +272,13 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
         public bool updateWhenOffscreen { get; set; }
         protected override Mesh BoundsMesh => sharedMesh;
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
-
     public class Light : Behaviour
     {
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public LightType type { get; set; } = LightType.Point;
     }
 
     public static class Graphics
@@ -363,7 +302,6 @@ namespace UnityEngine
     public static class QualitySettings
     {
         public static float lodBias { get; set; } = 1f;
-        public static int maximumLODLevel { get; set; }
         public static int streamingMipmapsMaxLevelReduction { get; set; } = 2;
         public static bool streamingMipmapsAddAllCameras { get; set; } = true;
     }
@@ -374,12 +312,12 @@ namespace UnityEngine
         public static Color ambientSkyColor { get; set; }
         public static Color ambientEquatorColor { get; set; }
         public static Color ambientGroundColor { get; set; }
-        public static Material skybox { get; set; }
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum OpaqueSortMode { Default, FrontToBack, NoDistanceSort }
+    public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
 }
