@@ -4,6 +4,7 @@ using Valve.VR.Extras;
 using UnityEngine;
 using _fenneTo.Utilities;
 using _fenneTo.VRCore;
+using _fenneTo.VRCore.UI;
 
 namespace _fenneTo.Patches
 {

@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum EnumEntityStunType { None, Kneel, Prone, StumbleBreakThrough, Getup }
+public enum EnumEntityStunType { None, Kneel }
 public enum EnumBodyPartHit { None = 0, Torso = 1, Head = 2 }
 
 public class DataItem<T>
@@ -23,7 +23,7 @@ public class Entity : MonoBehaviour
     public Entity AttachedToEntity { get; set; }
     public Entity[] attachedEntities = new Entity[4];
     public int modelLayer;
-    public Vector3 lastPosition;
+    public Vector3 lastFramePosition;
 
     public virtual bool IsDead() { return false; }
 
@@ -35,8 +35,10 @@ public class Entity : MonoBehaviour
 
     public Vector3 GetVelocityPerSecond()
     {
-        return Time.deltaTime > 0f ? (position - lastPosition) / Time.deltaTime : Vector3.zero;
+        return Time.deltaTime > 0f ? (position - lastFramePosition) / Time.deltaTime : Vector3.zero;
     }
+
+    void LateUpdate() { lastFramePosition = position; }
 
     public int FindAttachSlot(Entity _entity)
     {
@@ -44,7 +46,12 @@ public class Entity : MonoBehaviour
     }
 
     public int GetModelLayer() { return modelLayer; }
-    public void SetModelLayer(int _layerId) { modelLayer = _layerId; }
+    public void SetModelLayer(int _layerId)
+    {
+        modelLayer = _layerId;
+        if (emodel == null) return;
+        foreach (Transform t in emodel.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = _layerId;
+    }
 
     public virtual void Detach()
     {
@@ -84,6 +91,8 @@ public class EntityAlive : Entity
     public int Health { get { return (int)Stats.Health.Value; } set { Stats.Health.Value = value; } }
     public float Stamina { get { return Stats.Stamina.Value; } set { Stats.Stamina.Value = value; } }
     public bool AimingGun { get { return aimingGun; } set { aimingGun = value; } }
+
+    void Awake() { if (inventory == null) inventory = new Inventory(this); }
 
     public override bool IsDead() { return Health <= 0; }
 
@@ -150,7 +159,6 @@ public class EntityPlayerLocal : EntityPlayer
 
     public void MoveEntityHeaded(Vector3 _direction, bool _isDirAbsolute)
     {
-        lastPosition = position;
         position = position + _direction * Time.deltaTime;
         transform.position = position - Origin.position;
     }
@@ -191,7 +199,6 @@ public class EntityPlayerLocal : EntityPlayer
 public class AttachedToEntitySlotInfo
 {
     public bool bReplaceLocalInventory = true;
-    public Transform enterParentTransform;
 }
 
 public class Vehicle
@@ -207,7 +214,7 @@ public class Vehicle
 
     public DynamicProperties GetPropertiesForClass(string _className)
     {
-        propertiesForClass.TryGetValue(_className, out DynamicProperties props);
+        if (!propertiesForClass.TryGetValue(_className, out DynamicProperties props)) propertiesForClass[_className] = props = new DynamicProperties();
         return props;
     }
 }
@@ -281,8 +288,19 @@ public class EModelBase : MonoBehaviour
 
 public class EModelSDCS : EModelBase
 {
-    public int meshGenerations;
-    public void GenerateMeshes() { meshGenerations++; }
+    public readonly List<GameObject> parts = new List<GameObject>();
+    readonly List<GameObject> stitched = new List<GameObject>();
+
+    public void GenerateMeshes()
+    {
+        Transform model = transform.Find("Graphics/Model");
+        if (model == null) return;
+        foreach (GameObject old in stitched) DestroyImmediate(old);
+        stitched.Clear();
+        Transform parent = model;
+        if (!IsFPV) foreach (Transform child in model) if (child.name.Contains("Ragdoll")) parent = child;
+        foreach (GameObject part in parts) stitched.Add(SDCSUtils.Stitch(part, parent.gameObject, this));
+    }
 }
 
 public struct DamageResponse
@@ -291,5 +309,4 @@ public struct DamageResponse
     public EnumEntityStunType Stun;
     public float StunDuration;
     public bool Critical;
-    public EnumBodyPartHit HitBodyPart;
 }

@@ -126,7 +126,6 @@ public class ItemValue
     public float UseTimes;
     public int MaxUseTimes;
 
-    public ItemValue() { }
     public ItemValue(int _type, bool _bCreateDefaultParts = false) { type = _type; }
 
     public ItemClass ItemClass => ItemClass.GetForId(type);
@@ -166,7 +165,7 @@ public class ItemInventoryData
 public class Inventory
 {
     public const int SLOTS = 10;
-    public int DUMMY_SLOT_IDX = SLOTS;
+    public readonly int DUMMY_SLOT_IDX = SLOTS;
     public EntityAlive entity;
     public ItemStack[] slots = new ItemStack[SLOTS + 1];
     public int holdingItemIdx;

@@ -47,7 +47,6 @@ public static class ModManager
     {
         loadModsFromFolder(ModsBasePathLegacy);
         loadModsFromFolder(ModsBasePath);
-        foreach (Mod mod in loadedMods.list.ToList()) mod.LoadAssemblies();
     }
 
     public static void loadModsFromFolder(string _folder)
@@ -56,7 +55,7 @@ public static class ModManager
         foreach (string dir in Directory.GetDirectories(_folder).OrderBy(d => d, StringComparer.OrdinalIgnoreCase))
         {
             Mod mod = Mod.LoadFromFolder(dir);
-            if (mod != null && !loadedMods.dict.ContainsKey(mod.Name)) loadedMods.Add(mod.Name, mod);
+            if (mod != null && !loadedMods.dict.ContainsKey(mod.Name) && mod.LoadAssemblies()) loadedMods.Add(mod.Name, mod);
         }
     }
 

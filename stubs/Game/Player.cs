@@ -24,6 +24,8 @@ public class vp_FPController : MonoBehaviour
 {
     public Vector3 SmoothPosition;
 
+    void Awake() { SmoothPosition = transform.position; }
+
     public void SetPosition(Vector3 _position)
     {
         SmoothPosition = _position;
@@ -42,10 +44,11 @@ public class vp_FPCamera : MonoBehaviour
 
     public void LateUpdate()
     {
+        Vector3 before = m_PositionSpring.State + m_PositionSpring2.State;
         UpdateBob();
         m_PositionSpring.FixedUpdate();
-        m_RotationSpring.FixedUpdate();
-        transform.localPosition = m_PositionSpring.State + m_PositionSpring2.State;
+        m_PositionSpring2.FixedUpdate();
+        transform.localPosition += m_PositionSpring.State + m_PositionSpring2.State - before;
     }
 
     public void UpdateBob()

@@ -182,6 +182,9 @@ public class GameManager : MonoBehaviour
     public readonly List<string> chatMessages = new List<string>();
     public readonly List<string> tooltips = new List<string>();
     public readonly List<ItemStack> droppedItems = new List<ItemStack>();
+    public Vector3 lastDropPosition;
+    public Vector3 lastDropMotion;
+    public bool lastDropRelativeToHead;
 
     void Awake() { Instance = this; }
 
@@ -220,10 +223,6 @@ public class GameManager : MonoBehaviour
         lastDropMotion = _initialMotion;
         lastDropRelativeToHead = _bDropPosIsRelativeToHead;
     }
-
-    public Vector3 lastDropPosition;
-    public Vector3 lastDropMotion;
-    public bool lastDropRelativeToHead;
 
     public static void ShowTooltip(EntityPlayerLocal _player, string _text, string _arg = "", string _alertSound = null, Action _handler = null, bool _showImmediately = false, bool _pinTooltip = false, float _timeout = 0f)
     {

@@ -202,14 +202,9 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) => Rotate(Quaternion.Euler(eulers), relativeTo);
+        public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) => Rotate(Quaternion.AngleAxis(angle, axis), relativeTo);
-        void Rotate(Quaternion q, Space relativeTo)
-        {
-            if (relativeTo == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
+        public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
@@ -285,15 +280,15 @@ namespace UnityEngine
             if (mb.enabled && mb && mb.gameObject.activeInHierarchy) EngineLoop.Send(mb, "OnEnable");
         }
 
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Type type)
+        public T AddComponent<T>() where T : Component
         {
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(type) != null)
+            var type = typeof(T);
+            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && components.Any(type.IsInstanceOfType))
             {
                 Debug.LogWarning($"Can't add component '{type.Name}' to {name} because such a component is already added.");
                 return null;
             }
-            var c = (Component)Activator.CreateInstance(type, true);
+            var c = (T)Activator.CreateInstance(type, true);
             c.gameObject = this;
             if (c is Transform t)
             {
@@ -305,7 +300,8 @@ namespace UnityEngine
                 foreach (var ch in t.children) ch.parentField = t;
                 components[components.IndexOf(old)] = t;
                 old.destroyed = true;
-                return transform = t;
+                transform = t;
+                return c;
             }
             components.Add(c);
             if (c is MonoBehaviour mb && activeInHierarchy) Activate(mb);
@@ -313,7 +309,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -327,13 +322,6 @@ namespace UnityEngine
             }
             Walk(this);
             return list.ToArray();
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            foreach (var mb in components.OfType<MonoBehaviour>().ToArray()) received |= EngineLoop.Send(mb, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
 
         // A path "a/b/c" matches an active object c whose parent is b whose parent is a; a leading '/' makes a a root.
@@ -418,6 +406,4 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, Inherited = true)]
     public sealed class DisallowMultipleComponent : Attribute { }
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-    public enum Space { World, Self }
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

@@ -17,7 +17,7 @@ public class BetterList<T> : IEnumerable<T>
 
 public static class NGUITools
 {
-    public static T AddMissingComponent<T>(GameObject go) where T : Component
+    public static T AddMissingComponent<T>(this GameObject go) where T : Component
     {
         T comp = go.GetComponent<T>();
         if (comp == null) comp = go.AddComponent<T>();

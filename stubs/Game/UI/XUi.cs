@@ -84,7 +84,7 @@ public class LocalPlayerUI : MonoBehaviour
     public static List<LocalPlayerUI> playerUIs = new List<LocalPlayerUI>();
     public bool isPrimaryUI;
     public EntityPlayerLocal entityPlayer;
-    public PlayerActionsLocal playerInput;
+    public PlayerActionsLocal playerInput => Platform.PlatformManager.NativePlatform.Input.PrimaryPlayer;
     XUi mXUi;
     GUIWindowManager mWindowManager;
 
