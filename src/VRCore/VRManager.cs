@@ -27,7 +27,7 @@ namespace _fenneTo.VRCore
                 LogUtils.LogError("No XR loader could initialize the headset.");
                 return false;
             }
-            LogUtils.LogInfo("VR initialized with " + _xrManager.activeLoader.name);
+            LogUtils.LogInfo("VR initialized with " + _xrManager.activeLoader.GetType().Name);
             return true;
         }
 
