@@ -1,4 +1,4 @@
-// Stand-in for the game's XUi window controllers the plug-in opens or patches: options menus, map, toolbelt, radial, message box, container controls.
+// Stand-in for the game's XUi window controllers the plug-in opens or patches: options menu, map, toolbelt, radial, message box, container controls.
 using System;
 using UnityEngine;
 
@@ -10,39 +10,6 @@ public class XUiC_OptionsMenu : XUiController
     {
         base.Init();
         ID = WindowGroup.ID;
-    }
-}
-
-public class XUiC_OptionsVideo : XUiController
-{
-    public XUiC_ComboBoxList<string> comboVSync = new XUiC_ComboBoxList<string>();
-    public XUiC_ComboBoxList<string> comboAntiAliasing = new XUiC_ComboBoxList<string>();
-    public XUiC_ComboBoxList<string> comboReflectionQuality = new XUiC_ComboBoxList<string>();
-    public XUiC_ComboBoxBool comboReflectedShadows = new XUiC_ComboBoxBool();
-    public XUiC_ComboBoxList<string> comboMotionBlur = new XUiC_ComboBoxList<string>();
-    public XUiC_ComboBoxList<string> comboSSReflections = new XUiC_ComboBoxList<string>();
-    public XUiC_ComboBoxList<string> comboObjectQuality = new XUiC_ComboBoxList<string>();
-    public XUiC_ComboBoxList<string> comboUpscalerMode = new XUiC_ComboBoxList<string>();
-
-    // Shows the saved graphics preferences and makes every graphics option editable.
-    public void updateGraphicOptions()
-    {
-        comboVSync.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxVsync);
-        comboAntiAliasing.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxAAMode);
-        comboReflectionQuality.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxReflectionQuality);
-        comboReflectedShadows.Value = GamePrefs.GetBool(EnumGamePrefs.OptionsGfxReflectedShadows);
-        comboMotionBlur.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxMotionBlur);
-        comboSSReflections.SelectedIndex = GamePrefs.GetBool(EnumGamePrefs.OptionsGfxSsReflections) ? 1 : 0;
-        comboObjectQuality.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxLOD);
-        comboUpscalerMode.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxUpscalingMode);
-        comboVSync.enabled = comboAntiAliasing.enabled = comboReflectionQuality.enabled = comboReflectedShadows.enabled = true;
-        comboMotionBlur.enabled = comboSSReflections.enabled = comboObjectQuality.enabled = comboUpscalerMode.enabled = true;
-    }
-
-    // The preset's values are in the preferences by now; the screen shows them.
-    public void QualityPresetChanged(XUiController _sender, int _oldValue, int _newValue)
-    {
-        updateGraphicOptions();
     }
 }
 
