@@ -19,9 +19,10 @@ namespace fenneTo.Example
             // The mod folder is installed in the game's Mods folder.
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Mods"), Path.Combine(gameRoot, "Mods"));
 
-            // The game's first scene: its UI root and the event system are up before the loader runs.
+            // The game's first scene: its UI root, event system and game manager are up before the loader runs.
             new GameObject("UIRoot");
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            GameManager gameManager = new GameObject("GameManager").AddComponent<GameManager>();
 
             // BepInEx's chainloader: one persistent manager object holding the plug-ins.
             GameObject manager = new GameObject("BepInEx_Manager");
@@ -33,8 +34,6 @@ namespace fenneTo.Example
 
             // The game starts a world with one local player.
             Console.WriteLine("-- game");
-            EngineLoop.LoadScene("World");
-            GameManager gameManager = new GameObject("GameManager").AddComponent<GameManager>();
             World world = new World();
             EntityPlayerLocal player = new GameObject("Player").AddComponent<EntityPlayerLocal>();
             player.entityId = 171;

@@ -21,8 +21,8 @@ namespace fenneTo.Tests
         public static string PluginConfigPath(string gameRoot) => Path.Combine(gameRoot, "BepInEx", "config", "org.bepinex.plugins.fenneTo.cfg");
 
         /// <summary>
-        /// Starts the plug-in with the given global settings written to its .cfg first, as a
-        /// player would have saved them.
+        /// Starts the plug-in in the game's first scene (UI root, event system, game manager), with
+        /// the given global settings written to its .cfg first, as a player would have saved them.
         /// </summary>
         public void Start(string gameRoot, bool modEnabled, bool vrPlayer)
         {
@@ -31,6 +31,7 @@ namespace fenneTo.Tests
             Paths.ConfigPath = Path.Combine(gameRoot, "BepInEx", "config");
             new GameObject("UIRoot");
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            new GameObject("GameManager").AddComponent<GameManager>();
             GameObject manager = new GameObject("BepInEx_Manager");
             UnityEngine.Object.DontDestroyOnLoad(manager);
             manager.AddComponent<_fenneTo.fenneTo>();

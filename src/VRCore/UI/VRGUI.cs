@@ -363,7 +363,7 @@ namespace _fenneTo.VRCore.UI
 
         public void Update()
         {
-            if (ensureGuiCanvas())
+            if (ensureGuiCanvas() && ensureUIPanel())
             {
                 updateUiPanel();
                 MaybePlayTFPLogoVideo();
