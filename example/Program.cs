@@ -29,8 +29,18 @@ namespace fenneTo.Example
             UnityEngine.Object.DontDestroyOnLoad(manager);
             manager.AddComponent<_fenneTo.fenneTo>();
 
+            // The game loads its mods from its install folder's Mods (after BepInEx loaded the plug-in).
+            Application.dataPath = Path.Combine(gameRoot, "7DaysToDie_Data");
+            ModManager.LoadMods();
+
             Console.WriteLine("-- main menu");
             RunFrames(30);
+
+            // The player opens the video options.
+            XUiC_OptionsVideo video = new XUiC_OptionsVideo();
+            video.OnOpen();
+            Console.WriteLine("Video options editable: v-sync " + video.comboVSync.enabled + ", anti-aliasing " + video.comboAntiAliasing.enabled + ", reflections " + video.comboReflectionQuality.enabled
+                + ", motion blur " + video.comboMotionBlur.enabled + ", object quality " + video.comboObjectQuality.enabled + ", upscaler " + video.comboUpscalerMode.enabled);
 
             // The game starts a world with one local player.
             Console.WriteLine("-- game");

@@ -4,6 +4,7 @@ namespace _fenneTo.Patches
 	using global::_fenneTo.VRCore;
     using global::_fenneTo.VRCore.UI;
     using HarmonyLib;
+	using System.Linq;
 	using System.Xml.Linq;
 
 	[HarmonyPatch(typeof(GameManager), "Disconnect")]
@@ -52,7 +53,7 @@ namespace _fenneTo.Patches
 						// XPath and the inserted buttons are renamed to match, with sizes for that
 						// menu.
 						_xpath = _xpath.Replace("mainmenubutton", "smx_menu_button");
-						foreach (XElement element in _patchSourceElement.Elements())
+						foreach (XElement element in _patchSourceElement.Elements().ToList())
 						{
 							if (element.ToString().Contains("mainmenubutton"))
 							{
@@ -71,7 +72,7 @@ namespace _fenneTo.Patches
 					if (_xpath.Contains("/windows/window[@name='optionsMenu']/grid/mainmenubutton[@name='btnProfiles']"))
 					{
 						_xpath = _xpath.Replace("mainmenubutton", "ccmainmenubutton");
-						foreach (XElement element in _patchSourceElement.Elements())
+						foreach (XElement element in _patchSourceElement.Elements().ToList())
 						{
 							if (element.ToString().Contains("mainmenubutton"))
 							{

@@ -1,4 +1,4 @@
-// Stand-in for the game's mod loading: ModManager reading Mods/*/ModInfo.xml, Mod loading its assemblies, DataLoader asset ids.
+// Stand-in for the game's mod loading: ModManager reading <game>/Mods/*/ModInfo.xml (and a user mods folder, none here), Mod loading its assemblies, DataLoader asset ids.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +40,7 @@ public class Mod
 public static class ModManager
 {
     public static string ModsBasePath;
-    public static string ModsBasePathLegacy;
+    public static string ModsBasePathLegacy => System.IO.Path.GetFullPath(UnityEngine.Application.dataPath + "/../Mods");
     public static readonly DictionaryList<string, Mod> loadedMods = new DictionaryList<string, Mod>();
 
     public static void LoadMods()

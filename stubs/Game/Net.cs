@@ -1,4 +1,5 @@
-// Stand-in for the game's networking: ConnectionManager with its clients; a package sent to the server is handed in-process to its ProcessPackage, one sent to a client is kept in that client's list.
+// Stand-in for the game's networking. Each game (host or client; in tests each in its own AppDomain, as on its own machine) has a ConnectionManager with an inbox: a package sent to the server or to a client is copied into that side's inbox and handed to its ProcessPackage on that side's next frame. A chat reaching the server is shown there and passed on to the clients it lists.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,13 +10,22 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour where T : SingletonMonoBe
     public virtual void Awake() { Instance = (T)this; }
 }
 
+public class NetInbox : MarshalByRefObject
+{
+    readonly Queue<NetPackage> packages = new Queue<NetPackage>();
+
+    public void Post(NetPackage _package) { lock (packages) packages.Enqueue(_package); }
+    public NetPackage Next() { lock (packages) return packages.Count > 0 ? packages.Dequeue() : null; }
+    public override object InitializeLifetimeService() { return null; }
+}
+
 public class ClientInfo
 {
     public int entityId = -1;
     public string playerName;
-    public readonly List<NetPackage> sentPackages = new List<NetPackage>();
+    public NetInbox inbox;
 
-    public void SendPackage(NetPackage _package) { sentPackages.Add(_package); }
+    public void SendPackage(NetPackage _package) { inbox.Post(_package); }
 }
 
 public class ClientInfoCollection
@@ -31,12 +41,18 @@ public class ConnectionManager : SingletonMonoBehaviour<ConnectionManager>
     public bool IsServer { get; set; } = true;
     public bool IsClient { get; set; }
     public ClientInfoCollection Clients = new ClientInfoCollection();
-    public readonly List<NetPackage> packagesSentToServer = new List<NetPackage>();
+    public readonly NetInbox inbox = new NetInbox();
+    public NetInbox serverInbox;
 
     public void SendToServer(NetPackage _package, bool _onlyClientsAttachedToAnEntity = false)
     {
-        packagesSentToServer.Add(_package);
-        _package.ProcessPackage(GameManager.Instance?.World, GameManager.Instance);
+        (IsServer ? inbox : serverInbox).Post(_package);
+    }
+
+    void Update()
+    {
+        for (NetPackage package = inbox.Next(); package != null; package = inbox.Next())
+            package.ProcessPackage(GameManager.Instance?.World, GameManager.Instance);
     }
 }
 
@@ -45,6 +61,7 @@ public static class NetPackageManager
     public static T GetPackage<T>() where T : NetPackage, new() { return new T(); }
 }
 
+[Serializable]
 public class NetPackage
 {
     public virtual void ProcessPackage(World _world, GameManager _callbacks)
@@ -52,6 +69,7 @@ public class NetPackage
     }
 }
 
+[Serializable]
 public class NetPackageSimpleChat : NetPackage
 {
     public string msg;
@@ -67,9 +85,13 @@ public class NetPackageSimpleChat : NetPackage
     public override void ProcessPackage(World _world, GameManager _callbacks)
     {
         _callbacks?.chatMessages.Add(msg);
+        if (recipientEntityIds == null || !ConnectionManager.Instance.IsServer) return;
+        foreach (int entityId in recipientEntityIds)
+            ConnectionManager.Instance.Clients.ForEntityId(entityId)?.SendPackage(NetPackageManager.GetPackage<NetPackageSimpleChat>().Setup(msg));
     }
 }
 
+[Serializable]
 public class NetPackageEntityPosAndRot : NetPackage
 {
     public int entityId;
@@ -92,10 +114,12 @@ public class NetPackageEntityPosAndRot : NetPackage
     }
 }
 
+[Serializable]
 public class NetPackageEntityRelPosAndRot : NetPackageEntityPosAndRot
 {
 }
 
+[Serializable]
 public class NetPackageEntityTeleport : NetPackageEntityPosAndRot
 {
 }

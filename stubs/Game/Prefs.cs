@@ -1,4 +1,4 @@
-// Stand-in for the game's preferences and stats: GamePrefs over a dictionary keyed by EnumGamePrefs, GameStats, launch arguments, LOD bias.
+// Stand-in for the game's preferences and stats: GamePrefs over a dictionary keyed by EnumGamePrefs, GameStats, launch arguments, LOD bias, quality presets.
 using System;
 using System.Collections.Generic;
 
@@ -7,6 +7,7 @@ public enum EnumGamePrefs
     OptionsGfxAAMode,
     OptionsGfxLOD,
     OptionsGfxMotionBlur,
+    OptionsGfxQualityPreset,
     OptionsGfxReflectedShadows,
     OptionsGfxReflectionQuality,
     OptionsGfxSsReflections,
@@ -66,4 +67,16 @@ public static class GameOptionsManager
 {
     public static float lodBias = 1f;
     public static float GetLODBias() { return lodBias; }
+
+    // Writes the chosen preset's values (0 lowest .. 4 ultra) into the preferences; 5 (custom) keeps them.
+    public static void SetGraphicsQuality()
+    {
+        int preset = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxQualityPreset);
+        if (preset > 4) return;
+        GamePrefs.Set(EnumGamePrefs.OptionsGfxVsync, 1);
+        GamePrefs.Set(EnumGamePrefs.OptionsGfxUpscalingMode, 1);
+        foreach (EnumGamePrefs pref in new[] { EnumGamePrefs.OptionsGfxAAMode, EnumGamePrefs.OptionsGfxReflectionQuality, EnumGamePrefs.OptionsGfxMotionBlur, EnumGamePrefs.OptionsGfxLOD }) GamePrefs.Set(pref, preset);
+        GamePrefs.Set(EnumGamePrefs.OptionsGfxReflectedShadows, preset >= 3);
+        GamePrefs.Set(EnumGamePrefs.OptionsGfxSsReflections, preset >= 3);
+    }
 }

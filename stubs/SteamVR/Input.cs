@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Valve.VR
 {
-    public enum SteamVR_Input_Sources { Any, LeftHand, RightHand }
+    public enum SteamVR_Input_Sources { Any, LeftHand, RightHand, Head }
 
     public class SteamVR_ActionSet
     {

@@ -79,7 +79,7 @@ namespace UnityEngine
             {
                 if (activeOnly && !go.activeInHierarchy) continue;
                 yield return go;
-                foreach (var c in go.components) if (!activeOnly || !(c is Behaviour b) || b.enabled) yield return c;
+                foreach (var c in go.components) yield return c;
             }
         }
     }
@@ -366,7 +366,16 @@ namespace UnityEngine
                 if (pair.Value is Component c)
                     for (var t = c.GetType(); t != typeof(Object); t = t.BaseType)
                         foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                            if (!f.FieldType.IsValueType && f.GetValue(c) is Object o && !(o is null) && map.TryGetValue(o, out var copy)) f.SetValue(c, copy);
+                        {
+                            if (f.GetValue(c) is Object o && map.TryGetValue(o, out var copy)) f.SetValue(c, copy);
+                            // An array of references (e.g. Player.hmdTransforms) is the clone's own, pointing into the clone.
+                            else if (f.GetValue(c) is Object[] arr)
+                            {
+                                var own = (Object[])arr.Clone();
+                                for (int i = 0; i < own.Length; i++) if (!(own[i] is null) && map.TryGetValue(own[i], out var e)) own[i] = e;
+                                f.SetValue(c, own);
+                            }
+                        }
             root.name = original.name + "(Clone)";
             root.transform.parentField = null;
             root.transform.localPosition = original.transform.position;

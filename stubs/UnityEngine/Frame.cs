@@ -114,7 +114,7 @@ namespace UnityEngine
             {
                 for (var t = type; m == null && t != null && t != typeof(Object); t = t.BaseType)
                     m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(x => x.Name == method && x.GetParameters().Length <= 1);
+                        .Where(x => x.Name == method && x.GetParameters().Length <= 1).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
                 methods[(type, method)] = m;
             }
             if (m == null) return false;

@@ -17,6 +17,7 @@ namespace UnityEngine
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
+    [Serializable]
     public struct Vector3
     {
         public float x, y, z;

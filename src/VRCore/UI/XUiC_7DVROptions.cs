@@ -446,7 +446,7 @@ namespace _fenneTo.VRCore.UI
                     // Entries whose control was not found during Init are left untouched.
                     if (floatEntry.xUiControllerObject != null) // skips unbound keys
                     {
-                        (floatEntry.xUiControllerObject as XUiC_ComboBoxFloat).Value = (double)floatEntry.getter.Invoke();
+                        (floatEntry.xUiControllerObject as XUiC_ComboBoxFloat).Value = (float)floatEntry.getter.Invoke();
                     }
                     continue;
                 }

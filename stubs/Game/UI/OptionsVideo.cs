@@ -1,4 +1,4 @@
-// Stand-in for the game's video options window controller: its combo boxes over GamePrefs.
+// Stand-in for the game's video options window controller: its combo boxes over GamePrefs, refreshed on open and by the quality preset.
 using System;
 using UnityEngine;
 
@@ -12,10 +12,24 @@ public class XUiC_OptionsVideo : XUiController
     public XUiC_ComboBoxList<string> comboSSReflections = new XUiC_ComboBoxList<string>();
     public XUiC_ComboBoxList<string> comboObjectQuality = new XUiC_ComboBoxList<string>();
     public XUiC_ComboBoxList<string> comboUpscalerMode = new XUiC_ComboBoxList<string>();
+    public XUiC_ComboBoxList<string> comboQualityPreset = new XUiC_ComboBoxList<string> { Elements = { "Lowest", "Low", "Medium", "High", "Ultra", "Custom" } };
+
+    public override void Init()
+    {
+        base.Init();
+        comboQualityPreset.OnValueChangedGeneric += _sender => QualityPresetChanged(_sender, GamePrefs.GetInt(EnumGamePrefs.OptionsGfxQualityPreset), comboQualityPreset.SelectedIndex);
+    }
+
+    public override void OnOpen()
+    {
+        base.OnOpen();
+        updateGraphicOptions();
+    }
 
     // Shows the saved graphics preferences and makes every graphics option editable.
     public void updateGraphicOptions()
     {
+        comboQualityPreset.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxQualityPreset);
         comboVSync.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxVsync);
         comboAntiAliasing.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxAAMode);
         comboReflectionQuality.SelectedIndex = GamePrefs.GetInt(EnumGamePrefs.OptionsGfxReflectionQuality);
@@ -28,9 +42,11 @@ public class XUiC_OptionsVideo : XUiController
         comboMotionBlur.enabled = comboSSReflections.enabled = comboObjectQuality.enabled = comboUpscalerMode.enabled = true;
     }
 
-    // The preset's values are in the preferences by now; the screen shows them.
+    // The player picked a preset: its values go into the preferences and the screen shows them.
     public void QualityPresetChanged(XUiController _sender, int _oldValue, int _newValue)
     {
+        GamePrefs.Set(EnumGamePrefs.OptionsGfxQualityPreset, _newValue);
+        GameOptionsManager.SetGraphicsQuality();
         updateGraphicOptions();
     }
 }

@@ -1,5 +1,10 @@
-// Stand-in for the game's XUi window system: controller trees with ids, window groups opened and closed by the player UI's window manager.
+// Stand-in for the game's XUi window system: windows built from the game's and the mods' XUi XML (controllers by class name), controller trees with ids, window groups opened and closed by the player UI's window manager.
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using UnityEngine;
 
 public delegate void XUiEvent_OnPressEventHandler(XUiController _sender, int _mouseButton);
@@ -25,11 +30,72 @@ public class XUi : MonoBehaviour
         set => mPlayerUI = value;
     }
 
-    // The game's own windows (not the mod's XML) that the plug-in opens.
+    // The game's XML for its windows the mods patch (here only the options menu); the rest it builds in code.
+    const string GameWindowsXml = "<windows><window name='optionsMenu' controller='OptionsMenu'><grid><mainmenubutton name='btnProfiles' controller='SimpleButton'/></grid></window></windows>";
+    const string GameXuiXml = "<xui><ruleset name='default'><window_group name='optionsMenu'><window name='optionsMenu'/></window_group></ruleset></xui>";
+    static readonly Dictionary<string, Type> controllerTypes = new Dictionary<string, Type>();
+
     void Awake()
     {
         RadialWindow = (XUiC_Radial)AddWindowGroup(new XUiWindowGroup("radial", new XUiC_Radial())).Controller;
         AddWindowGroup(new XUiWindowGroup(XUiC_MessageBoxWindowGroup.ID, new XUiC_MessageBoxWindowGroup()));
+    }
+
+    // On its first frame (the mods are loaded by then), each loaded mod's Config/XUi files patch the game's XML
+    // (in load order); then every window group is built and initialised.
+    void Start()
+    {
+        XDocument windowsXml = Patched("windows.xml", GameWindowsXml), xuiXml = Patched("xui.xml", GameXuiXml);
+        foreach (XElement group in xuiXml.Root.Descendants("window_group"))
+        {
+            XUiController root = NewController(group);
+            foreach (XElement w in group.Elements("window"))
+                root.AddChild(Build(windowsXml.Root.Elements("window").First(e => (string)e.Attribute("name") == (string)w.Attribute("name"))));
+            AddWindowGroup(new XUiWindowGroup((string)group.Attribute("name"), root));
+        }
+    }
+
+    static XDocument Patched(string _name, string _gameXml)
+    {
+        XmlFile file = new XmlFile(XDocument.Parse(_gameXml), _name);
+        foreach (Mod mod in ModManager.loadedMods.list)
+        {
+            string patchPath = Path.Combine(mod.Path, "Config", "XUi", _name);
+            if (File.Exists(patchPath)) XmlPatcher.PatchXml(file, new XmlFile(XDocument.Load(patchPath), patchPath), mod);
+        }
+        return file.XmlDoc;
+    }
+
+    // An element becomes a controller (its class, or a plain one) whose view carries the element's name as id.
+    static XUiController Build(XElement _e)
+    {
+        XUiController c = NewController(_e);
+        string id = (string)_e.Attribute("name");
+        c.ViewComponent = _e.Name == "window" ? new XUiV_Window(id) : new XUiView(id);
+        if (c is XUiC_ComboBoxList<string> list && _e.Attribute("values") != null) list.Elements.AddRange(((string)_e.Attribute("values")).Split(','));
+        foreach (XElement child in _e.Elements()) c.AddChild(Build(child));
+        return c;
+    }
+
+    // The controller class named in the XML, with or without its "XUiC_" prefix, from any loaded assembly; a generic list box holds strings.
+    static XUiController NewController(XElement _e)
+    {
+        string name = (string)_e.Attribute("controller");
+        if (name == null) return new XUiController();
+        if (!controllerTypes.TryGetValue(name, out Type type))
+        {
+            type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(LoadableTypes)
+                .FirstOrDefault(t => typeof(XUiController).IsAssignableFrom(t) && !t.IsAbstract && (t.Name.Split('`')[0] == name || t.Name.Split('`')[0] == "XUiC_" + name))
+                ?? throw new InvalidOperationException("XUi controller class not found: " + name);
+            controllerTypes[name] = type = type.IsGenericTypeDefinition ? type.MakeGenericType(typeof(string)) : type;
+        }
+        return (XUiController)Activator.CreateInstance(type);
+    }
+
+    static IEnumerable<Type> LoadableTypes(Assembly _a)
+    {
+        try { return _a.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
     }
 
     void Update()
