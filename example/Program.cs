@@ -51,9 +51,29 @@ namespace fenneTo.Example
             player.cameraTransform = new GameObject("Camera").transform;
             player.cameraTransform.SetParent(player.transform, false);
             player.cameraTransform.gameObject.AddComponent<Camera>();
+            // As the game builds its local player: model, controllers, screen effects on the eye camera.
+            player.emodel = player.gameObject.AddComponent<EModelSDCS>();
+            player.gameObject.AddComponent<vp_FPController>();
+            player.gameObject.AddComponent<PlayerMoveController>();
+            player.ScreenEffectManager = player.cameraTransform.gameObject.AddComponent<ScreenEffects>();
             world.AddPlayer(player);
             gameManager.StartGame(world);
             RunFrames(60);
+
+            // The player opens Options in the game's menu UI, presses the VR button, changes a setting and applies it.
+            Console.WriteLine("-- options");
+            GameObject gui = new GameObject("GUI(Menu)");
+            gui.transform.SetParent(GameObject.Find("UIRoot").transform, false);
+            LocalPlayerUI menu = gui.AddComponent<LocalPlayerUI>();
+            new GameObject("XUi").AddComponent<XUi>().transform.SetParent(gui.transform, false);
+            RunFrames(1);
+            menu.windowManager.Open(XUiC_OptionsMenu.ID, true, false, true);
+            ((XUiC_SimpleButton)menu.xui.GetWindow("optionsMenu").Controller.GetChildById("btnVROptions")).Press(0);
+            XUiController vrOptions = menu.xui.GetWindow("7DVROptions").Controller;
+            Console.WriteLine("VR options open: " + menu.windowManager.IsWindowOpen("7DVROptions") + ", turn mode " + vrOptions.GetChildById("TurnMode").GetChildByType<XUiC_ComboBoxList<string>>().Value);
+            vrOptions.GetChildById("TurnMode").GetChildByType<XUiC_ComboBoxList<string>>().ChangeValue("Smooth");
+            ((XUiC_SimpleButton)vrOptions.GetChildById("btnApply")).Press(0);
+            Console.WriteLine("Saved: " + Array.Find(File.ReadAllLines(Path.Combine(Paths.ConfigPath, "org.bepinex.plugins.fenneTo.cfg")), l => l.StartsWith("TurnMode")));
 
             Console.WriteLine("-- exit");
             return 0;

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 using Valve.VR;
@@ -15,16 +16,27 @@ namespace fenneTo.Tests
     {
         public const string RigPrefab = "ValheimVRPlayer";
 
+        /// <summary>The mod as installed in the game folder: the repository's Mods/7DVR (placeholder bundle).</summary>
+        public static void InstallMod(string gameRoot)
+        {
+            string mods = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(mods, "Mods", "7DVR"))) mods = Path.GetDirectoryName(mods.TrimEnd('/'));
+            mods = Path.Combine(mods, "Mods");
+            foreach (string file in Directory.GetFiles(mods, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(gameRoot, "Mods", file.Substring(mods.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+
         /// <summary>
-        /// The mod's bundle, installed in the game folder, holds a SteamVR Player: SteamVRObjects
-        /// with the headset camera and both hands, each moved by the device's pose for it.
+        /// The mod installed, its bundle holding a SteamVR Player: SteamVRObjects with the headset
+        /// camera and both hands, each moved by the device's pose for it; and the vignette's renderer.
         /// </summary>
         public static void SupplyRig(string gameRoot)
         {
-            string bundle = Path.Combine(gameRoot, "Mods", "7DVR", "Resources", "7dvr.assets");
-            Directory.CreateDirectory(Path.GetDirectoryName(bundle));
-            File.WriteAllBytes(bundle, new byte[0]);
-
+            InstallMod(gameRoot);
             GameObject rig = new GameObject(RigPrefab);
             rig.SetActive(false);
             Transform head = Node(rig.transform, "SteamVRObjects/VRCamera");
@@ -41,9 +53,11 @@ namespace fenneTo.Tests
         }
 
         /// <summary>
-        /// The game starts a world with its local player: the entity with its model, controllers
-        /// and eye camera (first-person arms under it), the full body under Graphics/Model, and
-        /// the player's UI; then the game manager starts the game.
+        /// The game loads its mods (from its install folder) and starts a world with its local
+        /// player: the entity with its model, controllers and eye camera (first-person arms under
+        /// it), the full body under Graphics/Model, the game's UI (its root's camera and soft
+        /// cursor, the player's window manager, XUi and map), and its connection manager (a local
+        /// game hosts).
         /// </summary>
         public static EntityPlayerLocal StartGame()
         {
@@ -82,13 +96,22 @@ namespace fenneTo.Tests
                 Node(go.transform, body + "Origin/Hips/" + side + "UpLeg/" + side + "Leg/" + side + "Foot/" + side + "ToeBase");
             }
 
-            Transform gui = Node(GameObject.Find("/UIRoot").transform, "GUI(Player1)");
+            Application.dataPath = Path.Combine(BepInEx.Paths.GameRootPath, "7DaysToDie_Data");
+            ModManager.LoadMods();
+            Transform uiRoot = GameObject.Find("/UIRoot").transform;
+            if (uiRoot.GetComponent<Camera>() == null)
+                uiRoot.gameObject.AddComponent<Camera>();
+            Node(uiRoot, "SoftCursor");
+            Transform gui = Node(uiRoot, "GUI(Player1)");
             LocalPlayerUI ui = gui.gameObject.AddComponent<LocalPlayerUI>();
             ui.isPrimaryUI = true;
             ui.entityPlayer = player;
             gui.gameObject.AddComponent<GUIWindowManager>();
+            Node(gui, "NGUI Camera/XUi").gameObject.AddComponent<XUi>();
             Node(gui, "NGUI Camera/XUi/StackPanels/Center/mapArea");
 
+            if (ConnectionManager.Instance == null)
+                new GameObject("ConnectionManager").AddComponent<ConnectionManager>();
             World world = new World();
             world.AddPlayer(player);
             GameManager.Instance.StartGame(world);
@@ -99,10 +122,19 @@ namespace fenneTo.Tests
         public static void Pose(SteamVR_Input_Sources source, Vector3 position, float yaw = 0f) =>
             SteamVR_Actions.default_Pose.SetPose(source, position, Quaternion.Euler(0f, yaw, 0f), Vector3.zero);
 
+        /// <summary>A controller button pressed for one frame, then released for one.</summary>
+        public static void Press(SteamVR_Action_Boolean action)
+        {
+            action.SetState(SteamVR_Input_Sources.RightHand, true);
+            EngineLoop.RunFrame();
+            action.SetState(SteamVR_Input_Sources.RightHand, false);
+            EngineLoop.RunFrame();
+        }
+
         /// <summary>The transform at path under parent, created with its missing parents.</summary>
         public static Transform Node(Transform parent, string path)
         {
-            foreach (string name in path.Split(new[] { '/' }, System.StringSplitOptions.RemoveEmptyEntries))
+            foreach (string name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
                 parent = parent.Find(name) ?? Child(parent, name);
             return parent;
         }

@@ -614,7 +614,7 @@ namespace _fenneTo.VRCore
             _VRKeysGO.transform.localPosition = _7DVRConfig.VRKeysLocalPositionOffset();
             // Eye heights from 1.3 up to but not including 1.6 lower the keyboard by the
             // shortfall; eye height 1.4 gives -0.2. Outside that range no change is made.
-            if (_playerEyeCamera != null)
+            if (_playerEyeTransform != null)
                 if (_playerEyeTransform.localPosition.y < 1.6f && _playerEyeTransform.localPosition.y >= 1.3f)
                     _VRKeysGO.transform.localPosition += new Vector3(0, _playerEyeTransform.localPosition.y - 1.6f, 0);
             _VRKeysGO.transform.localEulerAngles = Vector3.zero;

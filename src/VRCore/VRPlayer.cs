@@ -600,19 +600,18 @@ namespace _fenneTo.VRCore
             if (currentWindowWidth != 0 &&
                 currentWindowHeight != 0 )
             {
-                // A cursor past the right edge is wrapped back into range: with width 1920, X =
-                // 2500 becomes 2500 % 1920 = 580. Y is wrapped the same way.
-                if (pointerPosition.X >currentWindowWidth)
+                // A cursor at or past the right edge is wrapped back into range: with width 1920,
+                // X = 2500 becomes 2500 % 1920 = 580. Y is wrapped the same way, keeping the
+                // wrapped X.
+                if (pointerPosition.X >= currentWindowWidth)
                 {
-                    int modulo = pointerPosition.X % currentWindowWidth;
-                    MouseOperations.SetCursorPosition(modulo, pointerPosition.Y);
+                    pointerPosition.X %= currentWindowWidth;
+                    MouseOperations.SetCursorPosition(pointerPosition.X, pointerPosition.Y);
                 }
-                // This reads pointerPosition captured before the X wrap, so if both axes are out
-                // of range the second call writes back the unwrapped X.
-                if (pointerPosition.Y > currentWindowHeight)
+                if (pointerPosition.Y >= currentWindowHeight)
                 {
-                    int modulo = pointerPosition.Y % currentWindowHeight;
-                    MouseOperations.SetCursorPosition(pointerPosition.X, modulo);
+                    pointerPosition.Y %= currentWindowHeight;
+                    MouseOperations.SetCursorPosition(pointerPosition.X, pointerPosition.Y);
                 }
             }
 

@@ -22,7 +22,6 @@ public class NetInbox : MarshalByRefObject
 public class ClientInfo
 {
     public int entityId = -1;
-    public string playerName;
     public NetInbox inbox;
 
     public void SendPackage(NetPackage _package) { inbox.Post(_package); }

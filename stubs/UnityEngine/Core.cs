@@ -86,7 +86,8 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject;
+        // A property as in Unity, so code copying a component's fields by reflection does not move it to another object.
+        public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject?.transform;
         public override string name { get => gameObject?.name; set { if (gameObject != null) gameObject.name = value; } }
         public T GetComponent<T>() => gameObject.GetComponent<T>();

@@ -155,6 +155,7 @@ namespace UnityEngine
 
         public void CopyFrom(Camera other)
         {
+            if (other == null) throw new ArgumentNullException(nameof(other));
             foreach (FieldInfo f in typeof(Camera).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 f.SetValue(this, f.GetValue(other));
             layerCullDistances = (float[])other.layerCullDistances.Clone();
