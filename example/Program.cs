@@ -19,8 +19,10 @@ namespace fenneTo.Example
             // The mod folder is installed in the game's Mods folder.
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Mods"), Path.Combine(gameRoot, "Mods"));
 
-            // The game's first scene: its UI root, event system and game manager are up before the loader runs.
-            new GameObject("UIRoot");
+            // The game's first scene: its UI root (camera, soft cursor), event system and game manager are up before the loader runs.
+            GameObject uiRoot = new GameObject("UIRoot");
+            uiRoot.AddComponent<Camera>();
+            new GameObject("SoftCursor").transform.SetParent(uiRoot.transform, false);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             GameManager gameManager = new GameObject("GameManager").AddComponent<GameManager>();
 
@@ -59,6 +61,15 @@ namespace fenneTo.Example
             world.AddPlayer(player);
             gameManager.StartGame(world);
             RunFrames(60);
+
+            // In play (cursor hidden) the player presses and releases the controller's jump button.
+            Cursor.visible = false;
+            WindowsInput.InputSimulator.Sent.Clear();
+            Valve.VR.SteamVR_Actions.main_jumpAction.SetState(Valve.VR.SteamVR_Input_Sources.RightHand, true);
+            RunFrames(1);
+            Valve.VR.SteamVR_Actions.main_jumpAction.SetState(Valve.VR.SteamVR_Input_Sources.RightHand, false);
+            RunFrames(1);
+            Console.WriteLine("Simulated input for jump: [" + string.Join(", ", WindowsInput.InputSimulator.Sent) + "]");
 
             // The player opens Options in the game's menu UI, presses the VR button, changes a setting and applies it.
             Console.WriteLine("-- options");

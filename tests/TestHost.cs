@@ -21,7 +21,7 @@ namespace fenneTo.Tests
         public static string PluginConfigPath(string gameRoot) => Path.Combine(gameRoot, "BepInEx", "config", "org.bepinex.plugins.fenneTo.cfg");
 
         /// <summary>
-        /// Starts the plug-in in the game's first scene (UI root, event system, game manager), with
+        /// Starts the plug-in in the game's first scene (UI root with its camera and soft cursor, event system, game manager), with
         /// the given global settings written to its .cfg first, as a player would have saved them.
         /// </summary>
         public void Start(string gameRoot, bool modEnabled, bool vrPlayer)
@@ -29,7 +29,9 @@ namespace fenneTo.Tests
             File.WriteAllText(PluginConfigPath(gameRoot), "[_Global]\nModEnabled = " + modEnabled.ToString().ToLower() + "\nVRPlayer = " + vrPlayer.ToString().ToLower() + "\n");
             Paths.GameRootPath = gameRoot;
             Paths.ConfigPath = Path.Combine(gameRoot, "BepInEx", "config");
-            new GameObject("UIRoot");
+            GameObject uiRoot = new GameObject("UIRoot");
+            uiRoot.AddComponent<Camera>();
+            new GameObject("SoftCursor").transform.SetParent(uiRoot.transform, false);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             new GameObject("GameManager").AddComponent<GameManager>();
             GameObject manager = new GameObject("BepInEx_Manager");

@@ -13,6 +13,12 @@ namespace _fenneTo.Utilities
         private float _periodStart;
         private float _currentFPS;
 
+        // The first period starts when the counter is added, not at the start of the game.
+        void Awake()
+        {
+            _periodStart = Time.unscaledTime;
+        }
+
         void Update()
         {
             _framesInPeriod++;

@@ -59,7 +59,7 @@ namespace _fenneTo.Utilities
         /// GetComponentsInChildren includes the root's own Transform, hence the check against
         /// fromGameObject. Returns the first match in depth-first order, or null.
         /// </summary>
-        public static GameObject getChildGameObject(this GameObject fromGameObject, string withName, bool exactName = true, bool includeInactive = false)
+        public static GameObject getChildGameObject(this GameObject fromGameObject, string withName, bool exactName = false, bool includeInactive = false)
         {
             Transform[] ts;
             if (includeInactive)

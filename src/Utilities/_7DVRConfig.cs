@@ -374,13 +374,6 @@ namespace _fenneTo.Utilities
         private static ConfigEntry<bool> disableDynamicObjectQuality;
 
         /// <summary>
-        /// Starts equal to the keyboard offset defaults (0, 1, 1), but is not loaded from the
-        /// config file. It follows the saved keyboard offsets only after SetKeyboardOffset has been
-        /// called.
-        /// </summary>
-        private static Vector3 vecVRKeysLocalPositionOffset = new Vector3(0.0f, 1.0f, 1.0f);
-
-        /// <summary>
         /// Starts true so that the first CameraDirty() check after launch reports a pending
         /// refresh.
         /// </summary>
@@ -962,22 +955,18 @@ namespace _fenneTo.Utilities
         }
 
         /// <summary>
-        /// Updates both the saved offsets and the cached vector read by VRKeysLocalPositionOffset.
-        /// The vector keeps the values as passed, while the config entries are clamped to -2..2, so
-        /// the two can differ for values outside that range.
+        /// The saved offsets are clamped to -2..2; VRKeysLocalPositionOffset reads them back.
         /// </summary>
         public static void SetKeyboardOffset(float newXVal, float newYVal, float newZVal)
         {
             keyboardXOffset.Value = newXVal;
             keyboardYOffset.Value = newYVal;
             keyboardZOffset.Value = newZVal;
-
-            vecVRKeysLocalPositionOffset = new Vector3(newXVal, newYVal, newZVal);
         }
 
         public static Vector3 VRKeysLocalPositionOffset()
         {
-            return vecVRKeysLocalPositionOffset;
+            return new Vector3(KeyboardXOffset(), KeyboardYOffset(), KeyboardZOffset());
         }
 
         public static void SetSeatedModeEnabled(bool newVal)

@@ -1085,14 +1085,17 @@ namespace _fenneTo.VRCore
             VRPlayer.characterHeldItemGO.RecursiveChangeLayer(normalHeldItemLayer);
             VRPlayer.duplicateHeldItemGO.RecursiveChangeLayer(normalHeldItemLayer);
             // The collider GameObjects sit under the item objects, so the recursive change also
-            // moved them. They are set back to the VR held item layer here.
-            VRPlayer.vrHeldItem._VRHeldItemColliderGO.layer = VRHELDITEM_LAYER;
+            // moved them. They are set back to the VR held item layer here (they exist only with
+            // physical melee on).
+            if (VRPlayer.vrHeldItem != null)
+                VRPlayer.vrHeldItem._VRHeldItemColliderGO.layer = VRHELDITEM_LAYER;
 
             if (VRPlayer.characterPropItemGO != null && VRPlayer.duplicatePropItemGO != null)
             {
                 VRPlayer.characterPropItemGO.RecursiveChangeLayer(normalPropItemLayer);
                 VRPlayer.duplicatePropItemGO.RecursiveChangeLayer(normalPropItemLayer);
-                VRPlayer.vrHeldItemProp._VRHeldItemColliderGO.layer = VRHELDITEM_LAYER;
+                if (VRPlayer.vrHeldItemProp != null)
+                    VRPlayer.vrHeldItemProp._VRHeldItemColliderGO.layer = VRHELDITEM_LAYER;
             }
         }
 
@@ -1657,9 +1660,7 @@ namespace _fenneTo.VRCore
             {
                 if (VRPlayer._heldItem.Actions.Length > 0 && VRPlayer._heldItem.Actions[0] is ItemActionRepair)
                 {
-                    // Calls Execute on slot 1 in both branches, whichever repair action is being
-                    // stopped.
-                    VRPlayer._playerCharacter.inventory.Execute(1, true);
+                    VRPlayer._playerCharacter.inventory.Execute(0, true);
                     VRHeldItem.executedPhysicalPrimary = false;
                 }
             }

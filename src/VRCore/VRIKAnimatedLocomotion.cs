@@ -6,7 +6,8 @@ namespace _fenneTo.VRCore
     /// <summary>
     /// Walks an animated VRIK body after its head: the further the head target is from the body
     /// root (plus rootOffset) on the ground plane, the faster the animator plays and the longer
-    /// the step the root takes towards it each second.
+    /// the step the root takes towards it each second. It steps in Update, so the IK solves the
+    /// moved body in LateUpdate.
     /// </summary>
     public class VRIKAnimatedLocomotion : MonoBehaviour
     {
@@ -23,7 +24,7 @@ namespace _fenneTo.VRCore
             _vrik = GetComponent<VRIK>();
         }
 
-        void LateUpdate()
+        void Update()
         {
             if (_vrik == null || _vrik.solver.spine.headTarget == null)
             {

@@ -596,30 +596,30 @@ namespace _fenneTo.VRCore
                 // Indexing a dictionary throws when the ID has no entry.
                 var otherVRPlayer = otherVRPlayers[entityID];
                 var entity = GetOtherPlayer(entityID);
-                // A missing record or entity ends the whole pass, so players later in the list are
-                // not processed this frame.
+                // A missing record, entity or object skips only this player; the others are still
+                // located this frame.
                 if (otherVRPlayer == null || entity == null)
-                    return;
+                    continue;
 
                 otherVRPlayer.allObjectsLocated = false;
                 if (otherVRPlayer.playerGameObject == null)
                     otherVRPlayer.playerGameObject = entity.gameObject;
                 if (otherVRPlayer.playerGameObject == null)
-                    return;
+                    continue;
                 if (otherVRPlayer.playerPhysicsGO == null)
                     otherVRPlayer.playerPhysicsGO = otherVRPlayer.playerGameObject.transform.parent
                         .Find("Physics")?.gameObject;
                 if (otherVRPlayer.playerPhysicsGO == null)
-                    return;
+                    continue;
                 if (otherVRPlayer.playerGraphicsGO == null)
                     otherVRPlayer.playerGraphicsGO =
                         otherVRPlayer.playerGameObject.transform.Find("Graphics")?.gameObject;
                 if (otherVRPlayer.playerGraphicsGO == null)
-                    return;
+                    continue;
                 if (otherVRPlayer.playerModelGO == null)
                     otherVRPlayer.playerModelGO = otherVRPlayer.playerGraphicsGO.transform.Find("Model")?.gameObject;
                 if (otherVRPlayer.playerModelGO == null)
-                    return;
+                    continue;
 
                 if (otherVRPlayer.playerRagdollGO == null)
                 {
@@ -630,17 +630,17 @@ namespace _fenneTo.VRCore
                     }
                 }
                 if (otherVRPlayer.playerRagdollGO == null)
-                    return;
+                    continue;
                 if (otherVRPlayer.playerOriginGO == null)
                     otherVRPlayer.playerOriginGO =
                         otherVRPlayer.playerRagdollGO.transform.Find("Origin")?.gameObject;
                 if (otherVRPlayer.playerOriginGO == null)
-                    return;
+                    continue;
 
                 if (otherVRPlayer.fullBodyAnimator == null)
                     otherVRPlayer.fullBodyAnimator = otherVRPlayer.playerRagdollGO.GetComponent<Animator>();
                 if (otherVRPlayer.fullBodyAnimator == null)
-                    return;
+                    continue;
 
 
                 otherVRPlayer.allObjectsLocated = true;

@@ -127,6 +127,7 @@ namespace _fenneTo.VRCore
                                 if ((childTransform.name.Contains("Head")) || (childTransform.name.Contains("head")))
                                 {
                                     vroidHeadGO = childTransform.gameObject;
+                                    vroidHeadGO_OriginalScale = vroidHeadGO.transform.localScale;
                                     break;
                                 }
                             }
@@ -479,12 +480,12 @@ namespace _fenneTo.VRCore
 
                         if (otherPlayerVRData.heldItemGO == null)
                         {
-                            return;
+                            continue;
                         }
 
                         if ((otherPlayerVRData.heldItemLocationOnVRIKTarget == null) || (otherPlayerVRData.propItemLocationOnVRIKTarget == null))
                         {
-                            return;
+                            continue;
                         }
 
                         // Items are not moved until transform data for this player has arrived, so

@@ -191,9 +191,9 @@ namespace _fenneTo.VRCore
 					else
 						characterPropItemGOXScaleNormallyPositive = true;
 
-					// Stays false until SetItem confirms the new item. That way a failure anywhere
-					// below gets retried next frame.
-					SetItemSuccessful = false;
+					// With physical melee on, stays false until SetItem confirms the new item. That
+					// way a failure anywhere below gets retried next frame.
+					SetItemSuccessful = !PhysicalMeleeEnabled();
 					_heldItem = _playerCharacter.inventory.holdingItem;
 
 					GameObject.DestroyImmediate(duplicateHeldItemGO);

@@ -184,10 +184,7 @@ namespace _fenneTo.VRCore
                 {
                     if (characterHeldItemGO != null)
                     {
-                        // Position adds the local offset without rotating it by the joint, so the
-                        // result only matches a true child pose when the joint is unrotated or the
-                        // offset is zero.
-                        duplicateHeldItemRotater.transform.position = fullBodyGunJointGO.transform.position + characterHeldItemGO.transform.localPosition;
+                        duplicateHeldItemRotater.transform.position = fullBodyGunJointGO.transform.position + fullBodyGunJointGO.transform.rotation * characterHeldItemGO.transform.localPosition;
                         duplicateHeldItemRotater.transform.rotation = fullBodyGunJointGO.transform.rotation * characterHeldItemGO.transform.localRotation;
                         SetNewItemRotaterDataWhenStable();
                     }
@@ -235,7 +232,7 @@ namespace _fenneTo.VRCore
                 {
                     if (autoItemCalibrationInProgress)
                     {
-                        duplicatePropItemRotater.transform.position = fullBodyPropJointGO.transform.position + characterPropItemGO.transform.localPosition;
+                        duplicatePropItemRotater.transform.position = fullBodyPropJointGO.transform.position + fullBodyPropJointGO.transform.rotation * characterPropItemGO.transform.localPosition;
                         duplicatePropItemRotater.transform.rotation = fullBodyPropJointGO.transform.rotation * characterPropItemGO.transform.localRotation;
                     }
                     else

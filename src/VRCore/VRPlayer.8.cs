@@ -696,9 +696,14 @@ namespace _fenneTo.VRCore
             }
         }
 
+        /// <summary>
+        /// Keeps the post-processing manager on the rig and hands the game's eye camera to its
+        /// debug key (RightControl+H), which it checks every frame.
+        /// </summary>
         private static void HandleVRPostProcessing()
         {
-            
+            NGUITools.AddMissingComponent<VRPostProcessingManager>(instance);
+            VRPostProcessingManager.AssignGlobalVolumeLayerFromCam(_playerEyeCamera);
         }
     }
 }

@@ -396,17 +396,14 @@ namespace _fenneTo.VRCore
                 }
 
                 var configPreferredHand = _fenneTo.Utilities._7DVRConfig.LeftHandedMode() ? LEFT_HAND : RIGHT_HAND;
+                // Left-handed mode stays right-handed unless the debug flag allows it.
+                if(!debugLeftHandedAllowed) configPreferredHand = RIGHT_HAND;
                 // Switching hands discards every held and prop object built for the old hand. When
                 // in game, it then re-equips so they are rebuilt for the new hand, and tells other
                 // players.
                 if (configPreferredHand != preferredHand)
                 {
                     preferredHand = configPreferredHand;
-
-                    // preferredHand has already been stored from config, so this check does not
-                    // repeat each call. Left-handed mode stays right-handed unless the debug flag
-                    // allows it.
-                    if(!debugLeftHandedAllowed) preferredHand = RIGHT_HAND;
 
                     VRPlayer.characterHeldItemGO = null;
                     VRPlayer.characterPropItemGO = null;

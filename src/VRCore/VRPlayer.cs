@@ -502,6 +502,7 @@ namespace _fenneTo.VRCore
                 CameraExtensions.LayerCullingHide(_vrCam, "NGUI");
                 #endregion
                 TryAddStatusEffects();
+                HandleVRPostProcessing();
                 HandleOtherMods();
                 UpdateDynamicPerformanceSettings();
                 MaybeUpdateLODBias();

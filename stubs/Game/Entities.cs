@@ -1,4 +1,4 @@
-// Stand-in for the game's entities (players, vehicles, their models): plain objects with the state the plug-in reads and drives.
+// Stand-in for the game's entities (players, vehicles, their models): plain objects with the state the plug-in reads and drives; riders sit under their vehicle, a ragdoll lasts its stun.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,6 +22,7 @@ public class Entity : MonoBehaviour
     public EModelBase emodel;
     public Entity AttachedToEntity { get; set; }
     public Entity[] attachedEntities = new Entity[4];
+    public Transform parentBeforeAttach;
     public int modelLayer;
     public Vector3 lastFramePosition;
 
@@ -59,6 +60,11 @@ public class Entity : MonoBehaviour
         if (other == null) return;
         int slot = other.FindAttachSlot(this);
         if (slot >= 0) other.attachedEntities[slot] = null;
+        if (other is EntityVehicle)
+        {
+            transform.SetParent(parentBeforeAttach, true);
+            position = transform.position + Origin.position;
+        }
         AttachedToEntity = null;
     }
 
@@ -108,6 +114,11 @@ public class EntityAlive : Entity
                 saveInventory = inventory;
                 inventory = new Inventory(this);
             }
+            // The rider sits in the vehicle: its transform goes under the vehicle's until it detaches.
+            parentBeforeAttach = transform.parent;
+            transform.SetParent(vehicle.transform, false);
+            transform.localPosition = Vector3.zero;
+            transform.localRotation = Quaternion.identity;
         }
         AttachedToEntity = _other;
         return slot;
@@ -273,16 +284,25 @@ public class EModelBase : MonoBehaviour
     public bool IsFPV = true;
     public bool IsRagdollActive;
     public float ragdollStrength;
+    public float ragdollEndTime;
 
     public void DoRagdoll(DamageResponse dr, float stunTime = 999999f)
     {
         IsRagdollActive = true;
         ragdollStrength = dr.Strength;
+        ragdollEndTime = Time.time + stunTime;
     }
 
     public void DoRagdoll(float stunTime, EnumBodyPartHit bodyPart, Vector3 forceVec, Vector3 forceWorldPos, bool isRemote)
     {
         IsRagdollActive = true;
+        ragdollEndTime = Time.time + stunTime;
+    }
+
+    // The body gets up when the stun is over; a dead one stays down until it lives again (respawn).
+    void Update()
+    {
+        if (IsRagdollActive && Time.time >= ragdollEndTime && (entity == null || !entity.IsDead())) IsRagdollActive = false;
     }
 }
 

@@ -185,6 +185,14 @@ public class Inventory
             bareHandItem = new ItemClass("meleeHandPlayer");
             bareHandItem.Actions[0] = new ItemActionDynamicMelee();
             bareHandItem.Actions[1] = new ItemActionDynamicMelee();
+            // Its stats as the game's item data gives them: one effect group per action.
+            foreach (string action in new[] { "primary", "secondary" })
+            {
+                var group = new MinEffectGroup();
+                foreach (var (stat, value) in new[] { (PassiveEffects.EntityDamage, 5f), (PassiveEffects.AttacksPerMinute, 80f), (PassiveEffects.StaminaLoss, 5f) })
+                    group.PassiveEffects.Add(new PassiveEffect(stat, PassiveEffect.ValueModifierTypes.base_set, value) { Tags = FastTags<TagGroup.Global>.Parse(action) });
+                bareHandItem.Effects.EffectGroups.Add(group);
+            }
         }
         UpdateHoldingData();
     }
@@ -337,9 +345,19 @@ public class ItemActionDynamicMelee : ItemAction
 
 public class ItemActionRepair : ItemAction
 {
+    public class InventoryDataRepair : ItemActionData
+    {
+        public InventoryDataRepair(ItemInventoryData _invData, int _indexInEntityOfAction) : base(_invData, _indexInEntityOfAction) { }
+    }
+
     public bool bUpgradeCountChanged;
     public int upgradeCount;
     public int repairCount;
+
+    public override ItemActionData CreateModifierData(ItemInventoryData _invData, int _indexInEntityOfAction)
+    {
+        return new InventoryDataRepair(_invData, _indexInEntityOfAction);
+    }
 
     public override void ExecuteAction(ItemActionData _actionData, bool _bReleased)
     {

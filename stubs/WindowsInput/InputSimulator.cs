@@ -1,4 +1,4 @@
-// Stand-in for WindowsInput (InputSimulator): a device that keeps, in order, every key and mouse input sent.
+// Stand-in for WindowsInput (InputSimulator): a device; every simulator's key and mouse input goes to the one system input queue, kept in order.
 using System.Collections.Generic;
 using WindowsInput.Native;
 
@@ -7,7 +7,7 @@ namespace WindowsInput
     public class InputSimulator
     {
         // What was sent, e.g. "KeyDown LSHIFT", "LeftButtonClick", "VerticalScroll -1".
-        public readonly List<string> Sent = new List<string>();
+        public static readonly List<string> Sent = new List<string>();
         public KeyboardSimulator Keyboard { get; }
         public MouseSimulator Mouse { get; }
 

@@ -1,13 +1,17 @@
-/* Stand-in for user32.dll on Linux: one process-wide active window handle (the game's window at start) and a cursor position. */
+/* Stand-in for user32.dll on Linux: one process-wide active window handle (the game's window at start), a cursor position and the left mouse button. */
 #include <stdint.h>
 
 #define GAME_WINDOW ((intptr_t)0x10010)
 #define MOUSEEVENTF_MOVE 0x0001
+#define MOUSEEVENTF_LEFTDOWN 0x0002
+#define MOUSEEVENTF_LEFTUP 0x0004
+#define VK_LBUTTON 0x01
 
 typedef struct { int x, y; } POINT;
 
 static intptr_t active_window = GAME_WINDOW;
 static POINT cursor;
+static int left_down, left_pressed;
 
 intptr_t GetActiveWindow(void) { return active_window; }
 
@@ -46,9 +50,20 @@ int SetCursorPos(int x, int y)
     return 1;
 }
 
-/* Only relative moves change state here; button flags have nothing to act on. */
+/* Relative moves move the cursor; the left button goes down (counted as pressed) and up. */
 void mouse_event(int dwFlags, int dx, int dy, int dwData, int dwExtraInfo)
 {
     (void)dwData; (void)dwExtraInfo;
     if (dwFlags & MOUSEEVENTF_MOVE) { cursor.x += dx; cursor.y += dy; }
+    if (dwFlags & MOUSEEVENTF_LEFTDOWN) left_down = left_pressed = 1;
+    if (dwFlags & MOUSEEVENTF_LEFTUP) left_down = 0;
+}
+
+/* The left button: 0x8000 while held, 1 if pressed since the previous call. */
+short GetAsyncKeyState(int vKey)
+{
+    if (vKey != VK_LBUTTON) return 0;
+    short state = (short)((left_down ? 0x8000 : 0) | left_pressed);
+    left_pressed = 0;
+    return state;
 }

@@ -109,14 +109,16 @@ namespace _fenneTo.VRCore.UI
         }
 
         /// <summary>
-        /// Every call adds another handler to both laser pointers, so calling this twice on one
-        /// panel makes one click fire twice.
+        /// The handler is taken off before it is added, so each laser pointer holds it once however
+        /// often this is called (SetURL runs every frame until the menu scenery is set up).
         /// </summary>
         public void MakeClickable(InfoPanelClickAction inClickActionType)
         {
             clickActionType = inClickActionType;
 
+            VRPlayer.leftPointer.steamLaserPointer.PointerClick -= OnPointerClick;
             VRPlayer.leftPointer.steamLaserPointer.PointerClick += OnPointerClick;
+            VRPlayer.rightPointer.steamLaserPointer.PointerClick -= OnPointerClick;
             VRPlayer.rightPointer.steamLaserPointer.PointerClick += OnPointerClick;
         }
 

@@ -156,15 +156,16 @@ namespace _fenneTo.VRCore.UI
             if (inClickable)
             {
                 clickable = true;
-                colliderGO = GameObject.CreatePrimitive(PrimitiveType.Plane);
+                colliderGO = GameObject.CreatePrimitive(PrimitiveType.Quad);
                 colliderGO.name = this.name + "_Collider";
                 colliderGO.transform.parent = this.transform;
                 colliderGO.transform.localPosition = Vector3.zero;
                 colliderGO.transform.localEulerAngles = Vector3.zero;
                 if (!DEBUG_SUPERSHARD_VISIBLE_COLLIDER)
                 {
-                    // The plane only serves as a ray target on the NGUI layer; its renderer is
-                    // hidden unless the debug flag is set.
+                    // The unit quad, scaled to the window in UpdateColliderGOSize, only serves as
+                    // a ray target on the NGUI layer; its renderer is hidden unless the debug
+                    // flag is set.
                     colliderGO.GetComponent<Renderer>().enabled = false;
                 }
                 colliderGO.layer = VRGUI.NGUI_LAYER;

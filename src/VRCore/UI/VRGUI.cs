@@ -1144,8 +1144,7 @@ namespace _fenneTo.VRCore.UI
 
         public static void disableUiCameras()
         {
-            _uiRootCamera.enabled = false;
-            _guiCamera.enabled = false;
+            _uiPanelCamera.enabled = false;
             LogUtils.LogInfo("UI Cameras disabled");
         }
 

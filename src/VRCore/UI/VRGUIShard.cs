@@ -80,7 +80,7 @@ namespace _fenneTo.VRCore.UI
         {
             if( _shardPanel != null )
             {
-                _shardPanel.layer = VRGUI.UI_PANEL_LAYER;
+                _shardPanel.layer = _clickable ? VRGUI.UI_PANEL_LAYER : LayerMask.NameToLayer("Ignore Raycast");
             }
         }
     }

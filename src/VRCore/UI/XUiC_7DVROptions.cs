@@ -148,6 +148,13 @@ namespace _fenneTo.VRCore.UI
             btnResetLeftHand = base.GetChildById("btnResetLeftHand") as XUiC_SimpleButton;
             btnResetShards = base.GetChildById("btnResetShards") as XUiC_SimpleButton;
 
+            btnAdjuststatsShardGO = base.GetChildById("btnAdjuststatsShardGO") as XUiC_SimpleButton;
+            btnAdjustmpShardGO = base.GetChildById("btnAdjustmpShardGO") as XUiC_SimpleButton;
+            btnAdjusttoolbeltShardGO = base.GetChildById("btnAdjusttoolbeltShardGO") as XUiC_SimpleButton;
+            btnAdjustquestShardGO = base.GetChildById("btnAdjustquestShardGO") as XUiC_SimpleButton;
+            btnAdjustlootShardGO = base.GetChildById("btnAdjustlootShardGO") as XUiC_SimpleButton;
+            btnAdjustmainShardGO = base.GetChildById("btnAdjustmainShardGO") as XUiC_SimpleButton;
+
             // Every combo uses the same handler, so any edit enables Apply and re-evaluates which
             // dependent options are editable.
             comboTurnMode.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
@@ -204,6 +211,12 @@ namespace _fenneTo.VRCore.UI
             btnResetRightHand.OnPressed += ResetRightHand;
             btnResetLeftHand.OnPressed += ResetLeftHand;
             btnResetShards.OnPressed += ResetShards;
+            btnAdjuststatsShardGO.OnPressed += StartAdjustment;
+            btnAdjustmpShardGO.OnPressed += StartAdjustment;
+            btnAdjusttoolbeltShardGO.OnPressed += StartAdjustment;
+            btnAdjustquestShardGO.OnPressed += StartAdjustment;
+            btnAdjustlootShardGO.OnPressed += StartAdjustment;
+            btnAdjustmainShardGO.OnPressed += StartAdjustment;
             (GetChildById("btnBack") as XUiC_SimpleButton).OnPressed += BtnBack_OnPressed;
 
             // Only float entries are bound here; entries of any other type in bindEntries get no

@@ -66,13 +66,14 @@ public class XUi : MonoBehaviour
         return file.XmlDoc;
     }
 
-    // An element becomes a controller (its class, or a plain one) whose view carries the element's name as id.
+    // An element becomes a controller (its class, or a plain one) whose view carries the element's name as id; a button shows its caption.
     static XUiController Build(XElement _e)
     {
         XUiController c = NewController(_e);
         string id = (string)_e.Attribute("name");
         c.ViewComponent = _e.Name == "window" ? new XUiV_Window(id) : new XUiView(id);
         if (c is XUiC_ComboBoxList<string> list && _e.Attribute("values") != null) list.Elements.AddRange(((string)_e.Attribute("values")).Split(','));
+        if (c is XUiC_SimpleButton button) button.Label = (string)_e.Attribute("caption") ?? "";
         foreach (XElement child in _e.Elements()) c.AddChild(Build(child));
         return c;
     }

@@ -45,6 +45,13 @@ public class XUiC_MapArea : XUiController
         mapBGPos = mapPos;
     }
 
+    // The player drags the map with the mouse (pixels): the map follows, a texture's width being the shown width.
+    public void onMapDragged(Vector2 _mousePositionDelta)
+    {
+        mapMiddlePos = new Vector2(mapMiddlePos.x - _mousePositionDelta.x / xuiTexture.Size.x * mapScale, mapMiddlePos.y - _mousePositionDelta.y / xuiTexture.Size.y * mapScale);
+        positionMap();
+    }
+
     public void OnPreRender(LocalPlayerCamera _localPlayerCamera)
     {
         Shader.SetGlobalVector("_MainMapPosAndScale", new Vector4(mapPos.x, mapPos.y, mapScale, mapScale));
