@@ -16,11 +16,15 @@ namespace fenneTo.Example
             Paths.ConfigPath = Path.Combine(gameRoot, "BepInEx", "config");
             Directory.CreateDirectory(Paths.ConfigPath);
             Console.WriteLine("Game folder: " + gameRoot);
+            // The engine's data folder beside the game's Mods folder.
+            Application.dataPath = Path.Combine(gameRoot, "7DaysToDie_Data");
             // The mod folder is installed in the game's Mods folder.
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Mods"), Path.Combine(gameRoot, "Mods"));
 
-            // The game's first scene: its UI root (camera, soft cursor), event system and game manager are up before the loader runs.
+            // The game's first scene: its NGUI root (panel, camera, soft cursor), event system and game manager are up before the loader runs.
             GameObject uiRoot = new GameObject("UIRoot");
+            uiRoot.transform.localScale = Vector3.one * (2f / Screen.height);
+            uiRoot.AddComponent<UIPanel>();
             uiRoot.AddComponent<Camera>();
             new GameObject("SoftCursor").transform.SetParent(uiRoot.transform, false);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -32,7 +36,6 @@ namespace fenneTo.Example
             manager.AddComponent<_fenneTo.fenneTo>();
 
             // The game loads its mods from its install folder's Mods (after BepInEx loaded the plug-in).
-            Application.dataPath = Path.Combine(gameRoot, "7DaysToDie_Data");
             ModManager.LoadMods();
 
             Console.WriteLine("-- main menu");

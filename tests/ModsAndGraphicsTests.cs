@@ -37,6 +37,9 @@ namespace fenneTo.Tests
             /// </summary>
             public string VideoOptionsMusicAndSplash()
             {
+                // The game has loaded its mods before it builds its UI.
+                RigFixture.InstallMod(BepInEx.Paths.GameRootPath);
+                ModManager.LoadMods();
                 LocalPlayerUI ui = new GameObject("PlayerUI").AddComponent<LocalPlayerUI>();
                 XUi xui = new GameObject("XUi").AddComponent<XUi>();
                 xui.transform.SetParent(ui.transform, false);

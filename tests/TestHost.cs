@@ -21,7 +21,7 @@ namespace fenneTo.Tests
         public static string PluginConfigPath(string gameRoot) => Path.Combine(gameRoot, "BepInEx", "config", "org.bepinex.plugins.fenneTo.cfg");
 
         /// <summary>
-        /// Starts the plug-in in the game's first scene (UI root with its camera and soft cursor, event system, game manager), with
+        /// Starts the plug-in in the game's first scene (the engine's data folder; NGUI's root with its panel, camera and soft cursor; event system; game manager), with
         /// the given global settings written to its .cfg first, as a player would have saved them.
         /// </summary>
         public void Start(string gameRoot, bool modEnabled, bool vrPlayer)
@@ -29,7 +29,10 @@ namespace fenneTo.Tests
             File.WriteAllText(PluginConfigPath(gameRoot), "[_Global]\nModEnabled = " + modEnabled.ToString().ToLower() + "\nVRPlayer = " + vrPlayer.ToString().ToLower() + "\n");
             Paths.GameRootPath = gameRoot;
             Paths.ConfigPath = Path.Combine(gameRoot, "BepInEx", "config");
+            Application.dataPath = Path.Combine(gameRoot, "7DaysToDie_Data");
             GameObject uiRoot = new GameObject("UIRoot");
+            uiRoot.transform.localScale = Vector3.one * (2f / Screen.height);
+            uiRoot.AddComponent<UIPanel>();
             uiRoot.AddComponent<Camera>();
             new GameObject("SoftCursor").transform.SetParent(uiRoot.transform, false);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();

@@ -233,7 +233,7 @@ namespace _fenneTo.VRCore
 
                 // A new character brings the game's effects manager (on its eye camera); the VR
                 // camera's copy shows them unless the fancy camera renders the eye camera.
-                ScreenEffects eyeEffects = _playerCharacter.ScreenEffectManager;
+                ScreenEffects eyeEffects = _playerCharacter != null ? _playerCharacter.ScreenEffectManager : null;
                 if (eyeEffects != null && eyeEffects != playerEyeCameraScreenEffectManager && eyeEffects != _vrCamScreenEffectManager)
                 {
                     playerEyeCameraScreenEffectManager = eyeEffects;
