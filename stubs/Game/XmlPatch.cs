@@ -1,9 +1,6 @@
 // Stand-in for the game's XML patcher: applies a mod's XPath patches to the game's XML files.
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using System.Xml.XPath;
 
