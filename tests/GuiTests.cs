@@ -86,15 +86,16 @@ namespace fenneTo.Tests
             }
 
             string Mouse() => F(SoftwareCursor.simulatedMousePosition.x, SoftwareCursor.simulatedMousePosition.y);
+            static string GameMouse() => F(Input.mousePosition.x, Input.mousePosition.y);
 
-            /// <summary>The laser on the menu panel, clicked: mouse, cursor in NGUI's space, click sent.</summary>
+            /// <summary>The laser on the menu panel, clicked: mouse, the game's mouse, cursor in NGUI's space, click sent.</summary>
             public string LaserOnMenuPanel()
             {
                 Aim(VRGUI._uiPanelForMainMenu.transform.TransformPoint(new Vector3(0.25f, -0.1f, 0f)));
                 GetAsyncKeyState(1);
                 RigFixture.Press(SteamVR_Actions.default_InteractUI);
                 Transform cursor = GameObject.Find("7DVR Soft Cursor").transform;
-                return Mouse() + " " + F(cursor.position.x, cursor.position.y) + " " + (GetAsyncKeyState(1) & 1);
+                return Mouse() + " " + GameMouse() + " " + F(cursor.position.x, cursor.position.y) + " " + (GetAsyncKeyState(1) & 1);
             }
 
             /// <summary>Each classic shard: parent, part of the screen (left, right).</summary>
@@ -174,7 +175,7 @@ namespace fenneTo.Tests
                 return overlays + "; flat " + string.Join(" ", Graphics.drawnTextures.Select(d => d.texture.name)) + "; " + after3 + " " + VRGUI.OverlayScreenEffectsDict.Count;
             }
 
-            /// <summary>The open map (712-pixel texture) dragged with the laser: mouse, map shader's position and scale.</summary>
+            /// <summary>The open map (712-pixel texture) dragged with the laser, the trigger held: game's mouse, map shader's position and scale.</summary>
             public string DragMap()
             {
                 _7DVRConfig.SetEnableFancyCamera(false);
@@ -183,13 +184,15 @@ namespace fenneTo.Tests
                 PlayerXUi.AddWindowGroup(new XUiWindowGroup("map", map));
                 PlayerXUi.playerUI.windowManager.Open("map", true, false, true);
                 Cursor.visible = true;
-                RunFrames(2);
+                RunFrames(30);
                 Aim(VRGUI._uiPanel.transform.TransformPoint(Vector3.zero));
-                Vector2 from = SoftwareCursor.simulatedMousePosition;
+                SteamVR_Actions.main_primaryAction.SetState(SteamVR_Input_Sources.RightHand, true);
+                RunFrames(1);
                 Aim(VRGUI._uiPanel.transform.TransformPoint(new Vector3(0.1f, 0.05f, 0f)));
-                map.onMapDragged(SoftwareCursor.simulatedMousePosition - from);
+                SteamVR_Actions.main_primaryAction.SetState(SteamVR_Input_Sources.RightHand, false);
+                RunFrames(2);
                 Vector4 shader = Shader.GetGlobalVector("_MainMapPosAndScale");
-                return Mouse() + " " + F(shader.x, shader.y, shader.z, shader.w);
+                return GameMouse() + " " + F(shader.x, shader.y, shader.z, shader.w);
             }
         }
 
@@ -199,7 +202,7 @@ namespace fenneTo.Tests
             using (var host = new Isolated<GuiScenario>())
             {
                 host.Value.MainMenu(TestHost.NewGameFolder());
-                Assert.Equal("1440.00 432.00 0.89 -0.20 1", host.Value.LaserOnMenuPanel());
+                Assert.Equal("1440.00 432.00 1440.00 432.00 0.89 -0.20 1", host.Value.LaserOnMenuPanel());
             }
         }
 

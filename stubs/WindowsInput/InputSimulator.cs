@@ -35,12 +35,19 @@ namespace WindowsInput
 
         MouseSimulator Send(string input) { sent.Add(input); return this; }
 
-        public MouseSimulator LeftButtonDown() => Send("LeftButtonDown");
-        public MouseSimulator LeftButtonUp() => Send("LeftButtonUp");
-        public MouseSimulator LeftButtonClick() => Send("LeftButtonClick");
-        public MouseSimulator RightButtonDown() => Send("RightButtonDown");
-        public MouseSimulator RightButtonUp() => Send("RightButtonUp");
-        public MouseSimulator RightButtonClick() => Send("RightButtonClick");
+        // Windows hands the buttons on to the game's window: they reach the engine's input.
+        MouseSimulator Button(string input, int button, params bool[] states)
+        {
+            foreach (bool pressed in states) UnityEngine.Input.SetMouseButton(button, pressed);
+            return Send(input);
+        }
+
+        public MouseSimulator LeftButtonDown() => Button("LeftButtonDown", 0, true);
+        public MouseSimulator LeftButtonUp() => Button("LeftButtonUp", 0, false);
+        public MouseSimulator LeftButtonClick() => Button("LeftButtonClick", 0, true, false);
+        public MouseSimulator RightButtonDown() => Button("RightButtonDown", 1, true);
+        public MouseSimulator RightButtonUp() => Button("RightButtonUp", 1, false);
+        public MouseSimulator RightButtonClick() => Button("RightButtonClick", 1, true, false);
         public MouseSimulator XButtonDown(int buttonId) => Send("XButtonDown " + buttonId);
         public MouseSimulator XButtonUp(int buttonId) => Send("XButtonUp " + buttonId);
         public MouseSimulator XButtonClick(int buttonId) => Send("XButtonClick " + buttonId);

@@ -20,6 +20,7 @@ public class XUiC_MapArea : XUiController
     public Vector2 mapBGPos;
     public float mapScale = 1f;
     public XUiV_Texture xuiTexture;
+    Vector3 lastMousePosition;
 
     public override void Init()
     {
@@ -30,12 +31,22 @@ public class XUiC_MapArea : XUiController
     public override void OnOpen()
     {
         base.OnOpen();
+        lastMousePosition = Input.mousePosition;
         positionMap();
     }
 
     public override void OnClose()
     {
         base.OnClose();
+    }
+
+    // While the map is open and the left mouse button held, the mouse's movement drags the map.
+    public override void Update(float _dt)
+    {
+        base.Update(_dt);
+        Vector3 mouse = Input.mousePosition;
+        if (Input.GetMouseButton(0)) onMapDragged(new Vector2(mouse.x - lastMousePosition.x, mouse.y - lastMousePosition.y));
+        lastMousePosition = mouse;
     }
 
     // Lower-left corner of the shown part of the map (map units 0..1) around its middle at the current scale.
