@@ -98,8 +98,15 @@ namespace fenneTo.Tests
                 return Mouse() + " " + GameMouse() + " " + F(cursor.position.x, cursor.position.y) + " " + (GetAsyncKeyState(1) & 1);
             }
 
-            /// <summary>Each classic shard: parent, part of the screen (left, right).</summary>
-            public string ClassicShards() => string.Join("; ", VRGUI.allShardGOs.Select(go => go.name + " " + go.transform.parent.name + " " + F(go.GetComponent<VRGUIShard>().left, go.GetComponent<VRGUIShard>().right)));
+            static string Window(GameObject panel)
+            {
+                Material m = panel.GetComponent<Renderer>().sharedMaterial;
+                return F(m.mainTextureOffset.x, m.mainTextureOffset.x + m.mainTextureScale.x);
+            }
+
+            /// <summary>Each classic shard: parent, part of the UI its copy of the panel shows (left, right); the full panel's part.</summary>
+            public string ClassicShards() => string.Join("; ", VRGUI.allShardGOs.Select(go => go.name + " " + go.transform.parent.name + " " + Window(go.transform.GetChild(0).gameObject)))
+                + "; panel " + Window(VRGUI._uiPanel);
 
             public string Shown(bool menuOpen)
             {
@@ -213,7 +220,7 @@ namespace fenneTo.Tests
             {
                 host.Value.Game(TestHost.NewGameFolder(), superShards: false, uiMode: "Mixed (Darkness Falls)");
                 Assert.Equal("statsShard LeftHand 0.00 0.10; mpShard LeftHand 0.00 0.18; toolbeltShard LeftHand 0.17 0.82; questShard RightHand 0.78 1.00; "
-                    + "lootShard RightHand 0.89 1.00; mainShard ValheimVRPlayer(Clone) 0.18 0.78", host.Value.ClassicShards());
+                    + "lootShard RightHand 0.89 1.00; mainShard ValheimVRPlayer(Clone) 0.18 0.78; panel 0.00 1.00", host.Value.ClassicShards());
                 Assert.Equal("statsShard mpShard toolbeltShard questShard lootShard mainShard", host.Value.Shown(menuOpen: false));
                 Assert.Equal("statsShard toolbeltShard lootShard VRUIPanel", host.Value.Shown(menuOpen: true));
                 // Layer 5 is the laser's UI panel layer, 2 Ignore Raycast: only clickable shards come back to it.

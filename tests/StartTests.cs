@@ -17,6 +17,16 @@ namespace fenneTo.Tests
             public void LoadScene(string name) => EngineLoop.LoadScene(name);
             public int DefaultUpscalerMode() => GameOptionsPlatforms.DefaultUpscalerMode;
 
+            /// <summary>A VR start with no headset connected: the log.</summary>
+            public string StartWithoutHeadset(string root)
+            {
+                var log = new StringWriter();
+                System.Console.SetOut(log);
+                Unity.XR.OpenVR.OpenVRLoader.headsetConnected = false;
+                Start(root, modEnabled: true, vrPlayer: true);
+                return log.ToString();
+            }
+
             public bool SwitchingToThirdPersonLeavesFirstPerson()
             {
                 EntityPlayerLocal player = new GameObject("Player").AddComponent<EntityPlayerLocal>();
@@ -65,6 +75,19 @@ namespace fenneTo.Tests
             using (var host = new Isolated<StartScenario>())
             {
                 host.Value.Start(TestHost.NewGameFolder(), modEnabled: true, vrPlayer: false);
+                Assert.False(host.Value.VRPlayer());
+                Assert.Equal(0, host.Value.DefaultUpscalerMode());
+                Assert.True(host.Value.Exists("VRPlayer"));
+                Assert.False(host.Value.Exists("VRGui"));
+            }
+        }
+
+        [Fact]
+        public void VRWithoutAHeadsetStartsInAllyMode()
+        {
+            using (var host = new Isolated<StartScenario>())
+            {
+                Assert.Contains("[Error  :   fenneTo] Could not initialize VR though it was supposed to!", host.Value.StartWithoutHeadset(TestHost.NewGameFolder()));
                 Assert.False(host.Value.VRPlayer());
                 Assert.Equal(0, host.Value.DefaultUpscalerMode());
                 Assert.True(host.Value.Exists("VRPlayer"));

@@ -73,13 +73,14 @@ namespace fenneTo.Tests
 
             int Panels(Func<InfoPanel, bool> rule) => InfoPanel.allInfoPanels.Count(rule);
 
-            // Panels at their scenery spots with their images; in game the scenery goes; back at the menu (the player
+            // Panels at their scenery spots, each with its own image; in game the scenery goes; back at the menu (the player
             // quit) the right laser aims at the controls panel and clicks once; the player confirms the dialog.
             public string MenuScenery()
             {
                 Transform scenery = VRPlayer.vrMainMenuSceneryGO.transform;
                 string s = Panels(p => p.panelGO.activeSelf && p.panelGO.GetComponent<Renderer>().material.mainTexture != null
-                    && p.transform.position == scenery.FindInChildren("7DVR_MainMenuScenery_" + char.ToUpper(p.panelGO.name[0]) + p.panelGO.name.Substring(1)).position) + " ";
+                    && p.transform.position == scenery.FindInChildren("7DVR_MainMenuScenery_" + char.ToUpper(p.panelGO.name[0]) + p.panelGO.name.Substring(1)).position) + " "
+                    + InfoPanel.allInfoPanels.Select(p => p.panelGO.GetComponent<Renderer>().material.mainTexture).Distinct().Count() + " ";
                 Game();
                 s += (VRPlayer.vrMainMenuSceneryGO == null) + " " + Panels(p => p.panelGO.activeSelf) + " ";
                 GameManager.Instance.Disconnect();
@@ -219,7 +220,7 @@ namespace fenneTo.Tests
 
         [Fact]
         public void MenuSceneryPanelsAndOneUrlDialogPerClick() =>
-            Assert.Equal("6 True 0 6 1 True https://docs.example/controls", Run(w => w.MenuScenery(), game: false));
+            Assert.Equal("6 6 True 0 6 1 True https://docs.example/controls", Run(w => w.MenuScenery(), game: false));
 
         [Fact]
         public void KeyboardShownForTextInputAtTheSavedOffsets() =>

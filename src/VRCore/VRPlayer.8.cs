@@ -128,12 +128,13 @@ namespace _fenneTo.VRCore
                     if (thumbEnd != null && rightThumbEnd != null) dictionaryToFill.Add(thumbEnd, rightThumbEnd);
                 }
 
-                // A short count is only logged. Callers rebuild the map on any later call while
-                // the count still differs from correctNumberHandParts, so a rig that never matches
-                // is searched again every frame.
+                // A short count is only logged, and only once. Callers rebuild the map on any later
+                // call while the count still differs from correctNumberHandParts, so a rig that
+                // never matches is searched again every frame.
                 if (dictionaryToFill.Count != VRPlayer.correctNumberHandParts && !alreadyIssuedFingerCountWarning)
                 {
                     LogUtils.LogWarning("Warning: Could not find all matching hand parts!  Found " + dictionaryToFill.Count + " of " + VRPlayer.correctNumberHandParts);
+                    alreadyIssuedFingerCountWarning = true;
                 }
             }
         }

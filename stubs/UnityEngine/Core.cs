@@ -398,6 +398,8 @@ namespace UnityEngine
             {
                 var cc = (Component)c.CloneRaw();
                 if (cc is MonoBehaviour mb) mb.awoken = mb.started = false;
+                // As in Unity, a clone shares the original's material until its own .material makes its own copy.
+                if (cc is Renderer r) r.sharedMaterial = r.sharedMaterial;
                 go.components.Add(cc);
                 map[c] = cc;
             }

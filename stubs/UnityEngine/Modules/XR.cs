@@ -53,9 +53,13 @@ namespace UnityEngine.SpatialTracking
 
 namespace Unity.XR.OpenVR
 {
-    // The headset here is the SteamVR stand-in, which is always present, so initialising succeeds.
+    // The headset here is the SteamVR stand-in; whether one is connected is device state the caller sets.
     public class OpenVRLoader : XRLoader
     {
+        public static bool headsetConnected = true;
+
+        public override bool Initialize() => headsetConnected;
+
         public override bool Start()
         {
             UnityEngine.XR.XRSettings.enabled = true;
