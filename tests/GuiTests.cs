@@ -159,6 +159,8 @@ namespace fenneTo.Tests
                 RunFrames(3);
             }
 
+            public void UseCulture(string name) => CultureInfo.CurrentCulture = new CultureInfo(name);
+
             public void SpoilSavedLayout(string find, string replace)
             {
                 string file = Directory.GetFiles(Path.Combine(Paths.ConfigPath, "SuperShards"), "*__CUSTOM.csv").Single();
@@ -253,6 +255,11 @@ namespace fenneTo.Tests
                 host.Value.Press("btnResetShards");
                 host.Value.RunFrames(2);
                 Assert.Equal(defaults, host.Value.SuperShards());
+                // Numbers written with a decimal comma are kept whole in the file.
+                host.Value.UseCulture("de-DE");
+                host.Value.MoveToolbeltShardAndSave();
+                host.Value.SwitchUIModeAndBack();
+                Assert.Equal(moved, host.Value.SuperShards());
             }
         }
 

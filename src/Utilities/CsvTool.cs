@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using UnityEngine;
 
 namespace _fenneTo.Utilities
@@ -93,8 +94,9 @@ namespace _fenneTo.Utilities
         {
             // Values are not reset after writing, so a column that is not set again repeats its
             // previous value in the next row.
+            // A value holding a comma, quote or line break is quoted, its quotes doubled.
             foreach (string v in rowValues.Values)
-                fullCsvFileText = $"{fullCsvFileText}{v},";
+                fullCsvFileText = $"{fullCsvFileText}{(v.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? v : "\"" + v.Replace("\"", "\"\"") + "\"")},";
             fullCsvFileText = fullCsvFileText + newline;
         }
 
@@ -103,14 +105,32 @@ namespace _fenneTo.Utilities
         public bool ReadRow()
         {
             // Needs LoadFromDisk first, because stringReader is null until then.
-            string line = stringReader.ReadLine();
-            if (line == null)
+            if (stringReader.Peek() < 0)
                 return false;
 
-            string[] splitUpStrings = line.Split(',');
+            // Fields end at a comma and the row at a line break, except inside quotes.
+            var splitUpStrings = new List<string>();
+            var field = new StringBuilder();
+            bool quoted = false;
+            int c;
+            while ((c = stringReader.Read()) >= 0 && (quoted || (c != '\r' && c != '\n')))
+            {
+                if (c == '"' && (!quoted || stringReader.Peek() != '"'))
+                    quoted = !quoted;
+                else if (c == ',' && !quoted)
+                {
+                    splitUpStrings.Add(field.ToString());
+                    field.Clear();
+                }
+                else
+                    field.Append((char)(c == '"' ? stringReader.Read() : c));
+            }
+            if (c == '\r' && stringReader.Peek() == '\n')
+                stringReader.Read();
+            splitUpStrings.Add(field.ToString());
             // A row with a different field count ends reading here, even when later rows would
             // match.
-            if (splitUpStrings.Length != numColumns)
+            if (splitUpStrings.Count != numColumns)
                 return false;
 
             for (int i = 0; i < numColumns; i++)

@@ -244,13 +244,13 @@ namespace _fenneTo.Utilities
         /// Swaps only the local Z Euler angle between paired transforms, then walks their children
         /// pairwise by index up to the smaller child count. Descent stops at endTransformSideA,
         /// which is matched on side A only. With swapEnd false, that transform is not swapped
-        /// either.
+        /// either; with swapStart false, the starting pair is not swapped, their children are.
         /// </summary>
         public static void recursiveSwapTransformRotations(Transform startTransformSideA, Transform startTransformSideB, Transform endTransformSideA = null, bool swapStart = true, bool swapEnd = true)
         {
             if (startTransformSideA != null && startTransformSideB)
             {
-                if (startTransformSideA != endTransformSideA || swapEnd) //so if we are at the end we won't swap if we don't want to
+                if (swapStart && (startTransformSideA != endTransformSideA || swapEnd)) //so if we are at the end we won't swap if we don't want to
                 {
                     tempZ = startTransformSideA.localEulerAngles.z;
                     startTransformSideA.localEulerAngles = new Vector3(startTransformSideA.localEulerAngles.x, startTransformSideA.localEulerAngles.y, startTransformSideB.localEulerAngles.z);
