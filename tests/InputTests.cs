@@ -53,12 +53,18 @@ namespace fenneTo.Tests
                 return string.Join(",", WindowsInput.InputSimulator.Sent);
             }
 
-            /// <summary>Jump held for 5 frames, the trigger, and snap-turn right held for 5 frames.</summary>
+            /// <summary>Jump held for 5 frames, the trigger, the trigger while the grip aims, and snap-turn right held for 5 frames.</summary>
             public string Buttons()
             {
                 HoldGun();
                 string jump = Sent(SteamVR_Actions.main_jumpAction, 5);
                 string trigger = Sent(SteamVR_Actions.main_primaryAction);
+                VRPlayer.mapAreaGO.SetActive(false); // the map closed
+                SteamVR_Actions.main_secondaryAction.SetState(SteamVR_Input_Sources.RightHand, true);
+                RunFrames(1);
+                trigger += " " + Sent(SteamVR_Actions.main_primaryAction);
+                SteamVR_Actions.main_secondaryAction.SetState(SteamVR_Input_Sources.RightHand, false);
+                RunFrames(1);
                 _7DVRConfig.SetSnapTurnAngle(30f);
                 float before = player.transform.eulerAngles.y;
                 Sent(SteamVR_Actions.main_snapTurnRightAction, 5);
@@ -142,7 +148,7 @@ namespace fenneTo.Tests
         public void ControllerButtonsSendTheBoundKeyAndMouseButtonOncePerPress()
         {
             using (var host = Playing())
-                Assert.Equal("KeyDown SPACE,KeyUp SPACE LeftButtonDown,LeftButtonUp 30.0", host.Value.Buttons());
+                Assert.Equal("KeyDown SPACE,KeyUp SPACE LeftButtonDown,LeftButtonUp LeftButtonDown,LeftButtonUp 30.0", host.Value.Buttons());
         }
 
         [Fact]

@@ -171,9 +171,10 @@ namespace fenneTo.Tests
             }
 
             // SCore's lockpicking opens its lock (a root object with its own camera); the player walks 4.5 m away;
-            // the finished lock is left inactive.
+            // the finished lock is left inactive while snap-turn left (the pick's A key) is held in smooth turn mode.
             public string Lockpicking()
             {
+                _7DVRConfig.SetTurnMode("Smooth");
                 GameObject lockGO = new GameObject("Lockset_Door");
                 RigFixture.Node(lockGO.transform, "LockCamera").gameObject.AddComponent<Camera>();
                 RunFrames(2);
@@ -185,9 +186,13 @@ namespace fenneTo.Tests
                 RigFixture.Pose(SteamVR_Input_Sources.Head, new Vector3(0f, 1.7f, 4.5f));
                 RunFrames(3);
                 s += Escapes() > 0;
+                SteamVR_Actions.main_snapTurnLeftAction.SetState(SteamVR_Input_Sources.RightHand, true);
+                RunFrames(1);
                 lockGO.SetActive(false);
                 RunFrames(2);
-                return s + " " + (lockGO == null);
+                SteamVR_Actions.main_snapTurnLeftAction.SetState(SteamVR_Input_Sources.RightHand, false);
+                RunFrames(1);
+                return s + " " + (lockGO == null) + " " + string.Join(",", WindowsInput.InputSimulator.Sent.Where(k => k.EndsWith("VK_A")));
             }
 
             // The VRoid mod brings its avatar (head scale 1.2); the head is hidden (default), then shown by the setting.
@@ -239,7 +244,7 @@ namespace fenneTo.Tests
         {
             string root = null;
             // The game folder before the start: Darkness Falls' toolbelt image, Afterlife's mod whitelist, SCore.
-            Assert.Equal("0 0 0.5 0 True False 0 True True", Run(w => w.Lockpicking(), r =>
+            Assert.Equal("0 0 0.5 0 True False 0 True True KeyDown VK_A,KeyUp VK_A", Run(w => w.Lockpicking(), r =>
             {
                 WorldScenario.Put(root = r, "0-DarknessFallsCore/UI/Toolbelt/Toolbelt1.png", "DF");
                 WorldScenario.Put(r, ".ModAgent/Mods.txt", "SomeMod");

@@ -352,10 +352,7 @@ namespace _fenneTo.Patches
                             simulateInput(ACTIONNAME.SECONDARY, ACTIONTYPE.BUTTONDOWN);
                         }
 
-                        // Set even when key-down was suppressed by a holster or swap delay, so the
-                        // trigger release still sends a matching key-up.
-                        meleeSecondaryActivated = true;
-
+                        // The grip's own release sends the key-up, not the trigger's.
                         if (Cursor.visible == true) secondaryActivatedWhileMenuOpen = true;
                     }
 
@@ -774,9 +771,9 @@ namespace _fenneTo.Patches
 
             if (snapTurnLeftAction.GetStateUp(SteamVR_Input_Sources.Any))
             {
-                // Key-up is checked under the same condition as key-down. If the minigame ends
-                // while A is held, the flag still releases the key.
-                if (TurnMode() == "Snap" || sCoreLockpickingMinigameActive)
+                // Key-up is checked under the same condition as key-down, or while A is held, so
+                // the key is released even if the minigame ended meanwhile.
+                if (TurnMode() == "Snap" || sCoreLockpickingMinigameActive || sCoreLockpickingMinigameLockpickLeftPressed)
                 {
                     if (sCoreLockpickingMinigameLockpickLeftPressed)
                     {
@@ -806,7 +803,7 @@ namespace _fenneTo.Patches
 
             if (snapTurnRightAction.GetStateUp(SteamVR_Input_Sources.Any))
             {
-                if (TurnMode() == "Snap" || sCoreLockpickingMinigameActive)
+                if (TurnMode() == "Snap" || sCoreLockpickingMinigameActive || sCoreLockpickingMinigameLockpickRightPressed)
                 {
                     if (sCoreLockpickingMinigameLockpickRightPressed)
                     {

@@ -16,11 +16,9 @@ namespace _fenneTo.Patches
 	{
         static bool Prefix(string ___msg, List<int> ___recipientEntityIds)
         {
-			if (___msg.Contains(VRNetManager.VR_DATA_HEADER))
+			if (___msg.StartsWith(VRNetManager.VR_DATA_HEADER, StringComparison.Ordinal))
 			{
-				// Everything after the fixed-size header is the encoded payload. This takes the
-				// header to sit at the start of the message, while the test above matches it
-				// anywhere.
+				// Everything after the fixed-size header at the start is the encoded payload.
 				string message_suffix = ___msg.Substring(VRNetManager.VR_DATA_HEADER_SIZE);
 				VRNetManager.DecodeMessage(message_suffix);
 
