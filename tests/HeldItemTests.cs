@@ -64,6 +64,16 @@ namespace fenneTo.Tests
                 RunFrames(40);
             }
 
+            /// <summary>The first-person prop joint holds two props when the player takes another item: what it holds after.</summary>
+            public string PropsAfterSwitchingTo(string name)
+            {
+                Transform propJoint = RigFixture.Node(player.transform, "Camera/baseRigFP/baseRigFP/LeftHand/LeftWeapon");
+                RigFixture.Node(propJoint, "prop1");
+                RigFixture.Node(propJoint, "prop2");
+                Equip(name);
+                return string.Join(" ", propJoint.Cast<Transform>().Select(t => t.name));
+            }
+
             /// <summary>Where the held copy sits: under which controller, its rotater's offset.</summary>
             public string Placement() => (Under(VRPlayer.duplicateHeldItemGO.transform, VRPlayer._rightHand.transform) ? "right " : "left ")
                 + F(VRPlayer.duplicateHeldItemRotater.transform.localPosition) + " " + F(VRPlayer.duplicateHeldItemRotater.transform.localEulerAngles.x);
@@ -193,6 +203,7 @@ namespace fenneTo.Tests
                 host.Value.Equip("club");
                 Assert.Equal("right 0.01 0.02 0.10 10.00", host.Value.Placement());
                 Assert.Equal("clubPrefab_ItemPosition = 0.11, 0.01999998, 0.099999994 | right 0.11 0.02 0.10 10.00 | False right 0.01 0.02 0.10 10.00", host.Value.FineTuneThenReset());
+                Assert.Equal("", host.Value.PropsAfterSwitchingTo("axe"));
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using System.Linq;
 using _fenneTo.Utilities;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -138,8 +139,9 @@ namespace _fenneTo.VRCore
 					// Get rid of old stuff:
 					GameObject.DestroyImmediate(characterTempPropItemGO);
 					// Clears the previous prop duplicates, including the wire spool made by
-					// HandleSpecialItemsPreDuplication, before a new prop is chosen.
-					foreach (Transform pickPropJointChild in playerPropJoint.transform)
+					// HandleSpecialItemsPreDuplication, before a new prop is chosen. The children
+					// are listed first, as destroying one moves the next into its place.
+					foreach (Transform pickPropJointChild in playerPropJoint.transform.Cast<Transform>().ToList())
 					{
 						GameObject.DestroyImmediate(pickPropJointChild.gameObject);
 					}
