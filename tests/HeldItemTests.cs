@@ -43,8 +43,8 @@ namespace fenneTo.Tests
                 RunFrames(70);
             }
 
-            /// <summary>The player takes a melee item (or repair tool) with its stats per action; its model on the first-person gun joint.</summary>
-            public void Equip(string name, bool repair = false, float localZ = 0f)
+            /// <summary>The player takes a melee item (or repair tool) with its stats per action; its model (a cube, or two skinned parts) on the first-person gun joint.</summary>
+            public void Equip(string name, bool repair = false, float localZ = 0f, bool skinned = false)
             {
                 item = new ItemClass(name);
                 for (int i = 0; i < 2; i++)
@@ -57,8 +57,11 @@ namespace fenneTo.Tests
                     item.Effects.EffectGroups.Add(group);
                 }
                 player.inventory.SetItem(0, new ItemStack(new ItemValue(item.Id), 1));
-                var model = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                var model = skinned ? new GameObject() : GameObject.CreatePrimitive(PrimitiveType.Cube);
                 model.name = name + "Prefab";
+                if (skinned)
+                    foreach (string part in new[] { "blade", "handle" })
+                        RigFixture.Node(model.transform, part).gameObject.AddComponent<SkinnedMeshRenderer>();
                 model.transform.SetParent(RigFixture.Node(player.transform, "Camera/baseRigFP/baseRigFP/RightHand/RightWeapon"), false);
                 model.transform.localPosition = new Vector3(0f, 0f, localZ);
                 RunFrames(40);
@@ -204,6 +207,8 @@ namespace fenneTo.Tests
                 Assert.Equal("right 0.01 0.02 0.10 10.00", host.Value.Placement());
                 Assert.Equal("clubPrefab_ItemPosition = 0.11, 0.01999998, 0.099999994 | right 0.11 0.02 0.10 10.00 | False right 0.01 0.02 0.10 10.00", host.Value.FineTuneThenReset());
                 Assert.Equal("", host.Value.PropsAfterSwitchingTo("axe"));
+                host.Value.Equip("scythe", skinned: true);
+                Assert.StartsWith("right", host.Value.Placement());
             }
         }
 

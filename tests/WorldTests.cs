@@ -209,6 +209,31 @@ namespace fenneTo.Tests
                 RunFrames(2);
                 return s + F(head.localScale.x);
             }
+
+            // The VRoid avatar's hands in its own naming (J_Bip_L_Hand, index 10 degrees; J_Bip_R_Hand, 30); left-handed mode:
+            // the index fingers as rendered.
+            public string VRoidLeftHandedFingers()
+            {
+                player.gameObject.AddComponent<VRoid_AvatarManager>();
+                Transform model = RigFixture.Node(VRPlayer.fullBodyAnimator.transform, "VRoidModel");
+                model.gameObject.AddComponent<Animator>();
+                Transform Index(string side, float x)
+                {
+                    Transform index = RigFixture.Node(model, $"Hips/Spine/Chest/J_Bip_{side}_Hand/J_Bip_{side}_Index1/J_Bip_{side}_Index2/J_Bip_{side}_Index3").parent;
+                    index.localEulerAngles = new Vector3(x, 0f, 0f);
+                    return index;
+                }
+                Transform left = Index("L", 10f), right = Index("R", 30f);
+                RunFrames(40);
+                _7DVRConfig.SetLeftHandedMode(true);
+                RunFrames(2);
+                string rendered = null;
+                Action capture = () => rendered = F(left.localEulerAngles.x, right.localEulerAngles.x);
+                EngineLoop.onRender += capture;
+                RunFrames(1);
+                EngineLoop.onRender -= capture;
+                return rendered;
+            }
         }
 
         static T Run<T>(Func<WorldScenario, T> scenario, Action<string> before = null, bool game = true)
@@ -256,6 +281,10 @@ namespace fenneTo.Tests
                 File.ReadAllBytes(Path.Combine(root, "Mods/0-DarknessFallsCore/UI/Toolbelt/Toolbelt1.png")));
             Assert.Equal("SomeMod" + Environment.NewLine + "7DVR", File.ReadAllText(Path.Combine(root, "Mods/.ModAgent/Mods.txt")));
         }
+
+        [Fact]
+        public void VRoidFingersSwapHandsInLeftHandedMode() =>
+            Assert.Equal("30 10", Run(w => w.VRoidLeftHandedFingers(), r => WorldScenario.Put(r, "VRoidMod/ModInfo.xml", "<xml><Name value=\"VRoidMod\"/></xml>")));
 
         [Fact]
         public void VRoidHeadShownAgainAtItsOwnScale() =>

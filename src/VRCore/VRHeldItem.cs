@@ -578,19 +578,18 @@ namespace _fenneTo.VRCore
                                             _heldItemBoxCollider = _heldItemGO.AddMissingComponent<BoxCollider>();
                                             _heldItemBoxCollider.center = itemBounds.center;
                                             _heldItemBoxCollider.size = itemBounds.size;
-
-                                            // The transform is restored only when MeshFilters were
-                                            // found. With none, the item is left without a parent
-                                            // at the origin.
-                                            _heldItemGO.transform.parent = heldItemGOParent;
-                                            _heldItemGO.transform.localPosition = heldItemGOLocalPosition;
-                                            _heldItemGO.transform.localEulerAngles = heldItemGOLocalEulerAngles;
-                                            _heldItemGO.transform.localScale = heldItemGOLocalScale;
                                         }
                                         else
                                         {
                                             LogUtils.LogError("Could not encapsulate multiple-renderer item.  No MeshFilters found.");
                                         }
+
+                                        // The transform is restored whether or not MeshFilters
+                                        // were found.
+                                        _heldItemGO.transform.parent = heldItemGOParent;
+                                        _heldItemGO.transform.localPosition = heldItemGOLocalPosition;
+                                        _heldItemGO.transform.localEulerAngles = heldItemGOLocalEulerAngles;
+                                        _heldItemGO.transform.localScale = heldItemGOLocalScale;
                                     }
                                     else
                                     {

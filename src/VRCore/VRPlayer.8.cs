@@ -41,18 +41,21 @@ namespace _fenneTo.VRCore
                 // Three naming schemes are tried in turn: "LeftHand"/"RightHand", then
                 // "L_Hand"/"R_Hand", then "hand_l"/"hand_r". Only the left lookup decides whether
                 // to fall through, so a rig with a left hand but no right hand stops at the check
-                // below.
+                // below. The finger bones are then searched by that scheme's left-side marker.
+                string leftFingerName = "LeftHand";
                 leftHand = MiscUtils.getChildGameObject(characterGameObject, "LeftHand");
                 rightHand = MiscUtils.getChildGameObject(characterGameObject, "RightHand");
 
                 if (leftHand == null)
                 {
+                    leftFingerName = "_L_";
                     leftHand = MiscUtils.getChildGameObject(characterGameObject, "L_Hand");
                     rightHand = MiscUtils.getChildGameObject(characterGameObject, "R_Hand");
                 }
 
                 if (leftHand == null)
                 {
+                    leftFingerName = "_l_";
                     leftHand = MiscUtils.getChildGameObject(characterGameObject, "hand_l");
                     rightHand = MiscUtils.getChildGameObject(characterGameObject, "hand_r");
                 }
@@ -76,11 +79,11 @@ namespace _fenneTo.VRCore
                         continue;
                     }
                     // Each finger is taken as a chain of three further descendants found by the
-                    // "LeftHand" name. thumbStart and thumbMid are dereferenced without a null
+                    // left-side marker. thumbStart and thumbMid are dereferenced without a null
                     // check, so a finger shorter than that chain throws here.
-                    Transform thumbStart = MiscUtils.getChildGameObject(pseudoFinger.gameObject, "LeftHand")?.transform;
-                    Transform thumbMid = MiscUtils.getChildGameObject(thumbStart.gameObject, "LeftHand")?.transform;
-                    Transform thumbEnd = MiscUtils.getChildGameObject(thumbMid.gameObject, "LeftHand")?.transform;
+                    Transform thumbStart = MiscUtils.getChildGameObject(pseudoFinger.gameObject, leftFingerName)?.transform;
+                    Transform thumbMid = MiscUtils.getChildGameObject(thumbStart.gameObject, leftFingerName)?.transform;
+                    Transform thumbEnd = MiscUtils.getChildGameObject(thumbMid.gameObject, leftFingerName)?.transform;
                     Transform rightPseudoFinger = null;
                     Transform rightThumbStart = null;
                     Transform rightThumbMid = null;
