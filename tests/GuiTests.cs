@@ -159,6 +159,14 @@ namespace fenneTo.Tests
                 RunFrames(3);
             }
 
+            /// <summary>Left-handed mode on: each super shard's parent.</summary>
+            public string LeftHandedParents()
+            {
+                _7DVRConfig.SetLeftHandedMode(true);
+                RunFrames(3);
+                return string.Join(" ", SuperShard.superShards.Select(s => s.transform.parent.name));
+            }
+
             public void UseCulture(string name) => CultureInfo.CurrentCulture = new CultureInfo(name);
 
             public void SpoilSavedLayout(string find, string replace)
@@ -260,6 +268,9 @@ namespace fenneTo.Tests
                 host.Value.MoveToolbeltShardAndSave();
                 host.Value.SwitchUIModeAndBack();
                 Assert.Equal(moved, host.Value.SuperShards());
+                // The main window mirrored too: the left-hand shards still change hands (the quest tracker is not shown).
+                host.Value.SpoilSavedLayout("Main Window,Front,True,Never,False", "Main Window,Front,True,Never,True");
+                Assert.Equal("ValheimVRPlayer(Clone) RightHand RightHand RightHand", host.Value.LeftHandedParents());
             }
         }
 

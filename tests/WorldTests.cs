@@ -137,12 +137,13 @@ namespace fenneTo.Tests
                 return s + Fps(10, 6) + " | " + Fps(40, 6);
             }
 
-            // Stamina runs low, then recovers; then RightControl+H with the game's post-processing on its eye camera.
+            // Stamina runs low, then recovers; then RightControl+H, twice, with the game's post-processing on its eye camera.
             public string StatusEffects()
             {
                 GameObject eye = player.cameraTransform.gameObject;
                 eye.AddComponent<PostProcessLayer>();
-                PostProcessProfile profile = eye.AddComponent<PostProcessVolume>().profile;
+                PostProcessVolume volume = eye.AddComponent<PostProcessVolume>();
+                PostProcessProfile profile = volume.profile;
                 profile.AddSettings<MotionBlur>();
                 profile.AddSettings<AmbientOcclusion>();
                 Camera weapon = RigFixture.Node(eye.transform, "WeaponCamera").gameObject.AddComponent<Camera>();
@@ -153,14 +154,14 @@ namespace fenneTo.Tests
                 player.Stamina = 60f;
                 RunFrames(2);
                 s += player.ScreenEffectManager.activeEffects.Count(e => e.Name == "Greyscale") + " ";
-                foreach (bool down in new[] { true, false })
+                foreach (bool down in new[] { true, false, true, false })
                 {
                     Input.SetKey(KeyCode.RightControl, down);
                     Input.SetKey(KeyCode.H, down);
                     RunFrames(1);
                 }
                 return s + string.Join(",", profile.settings.Select(e => e.name + (e as Vignette)?.intensity.value)) + " " + weapon.enabled + " "
-                    + (VRPlayer._defaultWeaponCamera == weapon) + " " + (GameObject.Find("VRPostProcessingManager_globalVolumeGO") != null);
+                    + (VRPlayer._defaultWeaponCamera == weapon) + " " + (GameObject.Find("VRPostProcessingManager_globalVolumeGO") != null) + " " + volume.enabled;
             }
 
             // A file of another mod in the game's Mods folder.
@@ -262,7 +263,7 @@ namespace fenneTo.Tests
 
         [Fact]
         public void TiredGreyscaleAndPostProcessingDebugKey() =>
-            Assert.Equal("1 2 0 Vignette1 False True True", Run(w => w.StatusEffects()));
+            Assert.Equal("1 2 0 Vignette1 False True True True", Run(w => w.StatusEffects()));
 
         [Fact]
         public void OtherModsToolbeltWhitelistAndLockpicking()

@@ -774,17 +774,16 @@ namespace _fenneTo.VRCore
                         // set up in this same frame.
                         DestroyImmediate(vrMainMenuSceneryGO);
                         InfoPanel.DeactivateAllInfoPanels();
-                        // mainMenuSceneryActive is cleared only when every in-world UI step
-                        // succeeds; otherwise the next frame finds the scenery null and never
-                        // retries them.
-                        if (VRGUI.SetUIPanelForLoadedWorld())
+                    }
+                    // mainMenuSceneryActive is cleared only when every in-world UI step succeeds;
+                    // otherwise the steps are tried again next frame.
+                    if (VRGUI.SetUIPanelForLoadedWorld())
+                    {
+                        if (VRGUI.SetCuddleCompanionCubeForLoadedWorld())
                         {
-                            if (VRGUI.SetCuddleCompanionCubeForLoadedWorld())
+                            if (VRGUI.SetUIPanelAlwaysOnTop())
                             {
-                                if (VRGUI.SetUIPanelAlwaysOnTop())
-                                {
-                                    mainMenuSceneryActive = false;
-                                }
+                                mainMenuSceneryActive = false;
                             }
                         }
                     }

@@ -69,7 +69,8 @@ namespace _fenneTo.VRCore
                     VRPlayer._defaultWeaponCamera = cam_weap;
 
 
-                cam_weap.enabled = false;
+                if (cam_weap != null)
+                    cam_weap.enabled = false;
 
                 PostProcessVolume cam_global_profile = cam.gameObject.GetComponent<PostProcessVolume>();
 
@@ -79,11 +80,14 @@ namespace _fenneTo.VRCore
                     // and the vignette is added, then it is re-enabled.
                     cam_global_profile.enabled = false;
 
-                    cam_global_profile.profile.RemoveSettings<MotionBlur>();
-                    cam_global_profile.profile.RemoveSettings<AmbientOcclusion>();
+                    // A later press finds them already removed and the vignette already there.
+                    if (cam_global_profile.profile.HasSettings<MotionBlur>())
+                        cam_global_profile.profile.RemoveSettings<MotionBlur>();
+                    if (cam_global_profile.profile.HasSettings<AmbientOcclusion>())
+                        cam_global_profile.profile.RemoveSettings<AmbientOcclusion>();
 
                     #region VIGNETTE CHANGE
-                    Vignette vig = cam_global_profile.profile.AddSettings<Vignette>();
+                    Vignette vig = cam_global_profile.profile.HasSettings<Vignette>() ? cam_global_profile.profile.GetSetting<Vignette>() : cam_global_profile.profile.AddSettings<Vignette>();
                     // This gives a classic, black, fully round vignette centred on the view.
                     vig.mode.Override(VignetteMode.Classic);
                     vig.color.Override(Color.black);

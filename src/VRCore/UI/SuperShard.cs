@@ -219,7 +219,8 @@ namespace _fenneTo.VRCore.UI
         public bool isWindowEnabled()
         {
             // To improve performance, use what NGUI uses internally for UIPanel.visible, which is: cachedGameObject.activeInHierarchy
-            return mainPanel.cachedGameObject.activeInHierarchy;
+            // The main shard has no panel of its own: it shows the whole UI.
+            return this == mainSuperShard || mainPanel.cachedGameObject.activeInHierarchy;
         }
 
         public void StoreInitialTransform()
@@ -602,8 +603,8 @@ namespace _fenneTo.VRCore.UI
 
                 // Mirroring waits until the window is active, because Mirror needs valid screen
                 // bounds to compute its sideways correction and returns early without clearing the
-                // flag otherwise. isWindowEnabled dereferences mainPanel, so it is only reached
-                // after the isEnabled check.
+                // flag otherwise. isWindowEnabled dereferences mainPanel of a window shard, so it
+                // is only reached after the isEnabled check.
                 if (_7DVRConfig.LeftHandedMode() && superShard.isEnabled && superShard.leftHandedMirrorScheduled && superShard.isWindowEnabled())
                 {
                     superShard.Mirror();

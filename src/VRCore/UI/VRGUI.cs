@@ -1144,12 +1144,18 @@ namespace _fenneTo.VRCore.UI
 
         public static void disableUiCameras()
         {
+            _uiRootCamera.enabled = false;
+            _guiCamera.enabled = false;
             _uiPanelCamera.enabled = false;
             LogUtils.LogInfo("UI Cameras disabled");
         }
 
+        /// <summary>
+        /// The root camera stays off: updateUiPanel keeps it off while the GUI camera draws.
+        /// </summary>
         public static void enableUiCameras()
         {
+            _guiCamera.enabled = true;
             _uiPanelCamera.enabled = true;
             _uiPanelCamera.cullingMask = NGUI_LAYER_MASK;
             LogUtils.LogInfo("UI Cameras enabled");

@@ -52,6 +52,10 @@ namespace UnityEngine.Rendering.PostProcessing
             return effect;
         }
 
+        public bool HasSettings<T>() where T : PostProcessEffectSettings => settings.Exists(s => s is T);
+
+        public T GetSetting<T>() where T : PostProcessEffectSettings => (T)settings.Find(s => s is T);
+
         public void RemoveSettings<T>() where T : PostProcessEffectSettings
         {
             if (settings.RemoveAll(s => s is T) == 0) throw new InvalidOperationException("Effect doesn't exist in the profile");
