@@ -513,6 +513,7 @@ namespace _fenneTo.VRCore.UI
             foreach (var str in toRemove)
             {
                 DestroyImmediate(OverlayScreenEffectsDict[str].go);
+                DestroyImmediate(OverlayScreenEffectsDict[str].material);
                 OverlayScreenEffectsDict.Remove(str);
             }
         }
@@ -1247,6 +1248,10 @@ namespace _fenneTo.VRCore.UI
             }
             if (!_allShardsReady)
             {
+                // Mirroring twice undoes it, so kept shards of a left-handed layout are put back
+                // first; the whole set is mirrored together below.
+                if (VRPlayer.preferredHand == VRPlayer.LEFT_HAND)
+                    MirrorAllShards();
                 allShardGOs.Clear();
 
                 Vector3 statsShardPosition = new();
@@ -1493,7 +1498,7 @@ namespace _fenneTo.VRCore.UI
                 allShardGOs.Add(mainShardGO);
 
                 // Shards are built for a right-handed layout and mirrored once for left-handed
-                // players. Existing shards that were kept would be mirrored again on a rebuild.
+                // players.
                 if (VRPlayer.preferredHand == VRPlayer.LEFT_HAND)
                 {
                     MirrorAllShards();
