@@ -181,12 +181,7 @@ namespace fenneTo.Tests
             {
                 _7DVRConfig.SetLeftHandedMode(true);
                 RunFrames(2);
-                string rendered = null;
-                Action capture = () => rendered = HandsAndItem();
-                EngineLoop.onRender += capture;
-                RunFrames(1);
-                EngineLoop.onRender -= capture;
-                return rendered + " | " + HandsAndItem() + " | " + (Under(VRPlayer.duplicateHeldItemGO.transform, VRPlayer._leftHand.transform) ? "left" : "right");
+                return Rendered(HandsAndItem) + " | " + HandsAndItem() + " | " + (Under(VRPlayer.duplicateHeldItemGO.transform, VRPlayer._leftHand.transform) ? "left" : "right");
             }
         }
 

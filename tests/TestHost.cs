@@ -50,6 +50,17 @@ namespace fenneTo.Tests
                 EngineLoop.RunFrame();
             }
         }
+
+        /// <summary>What the scene shows while the next frame renders.</summary>
+        public string Rendered(Func<string> shown)
+        {
+            string rendered = null;
+            Action capture = () => rendered = shown();
+            EngineLoop.onRender += capture;
+            RunFrames(1);
+            EngineLoop.onRender -= capture;
+            return rendered;
+        }
     }
 
     /// <summary>

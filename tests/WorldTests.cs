@@ -196,12 +196,19 @@ namespace fenneTo.Tests
                 return s + " " + (lockGO == null) + " " + string.Join(",", WindowsInput.InputSimulator.Sent.Where(k => k.EndsWith("VK_A")));
             }
 
-            // The VRoid mod brings its avatar (head scale 1.2); the head is hidden (default), then shown by the setting.
-            public string VRoidHead()
+            // The VRoid mod's avatar model on the player's body.
+            Transform VRoidModel()
             {
                 player.gameObject.AddComponent<VRoid_AvatarManager>();
                 Transform model = RigFixture.Node(VRPlayer.fullBodyAnimator.transform, "VRoidModel");
                 model.gameObject.AddComponent<Animator>();
+                return model;
+            }
+
+            // The VRoid mod brings its avatar (head scale 1.2); the head is hidden (default), then shown by the setting.
+            public string VRoidHead()
+            {
+                Transform model = VRoidModel();
                 Transform head = RigFixture.Node(model, "Hips/Spine/Chest/Neck/Head");
                 head.localScale = Vector3.one * 1.2f;
                 RunFrames(40);
@@ -215,9 +222,7 @@ namespace fenneTo.Tests
             // the index fingers as rendered.
             public string VRoidLeftHandedFingers()
             {
-                player.gameObject.AddComponent<VRoid_AvatarManager>();
-                Transform model = RigFixture.Node(VRPlayer.fullBodyAnimator.transform, "VRoidModel");
-                model.gameObject.AddComponent<Animator>();
+                Transform model = VRoidModel();
                 Transform Index(string side, float x)
                 {
                     Transform index = RigFixture.Node(model, $"Hips/Spine/Chest/J_Bip_{side}_Hand/J_Bip_{side}_Index1/J_Bip_{side}_Index2/J_Bip_{side}_Index3").parent;
@@ -228,12 +233,7 @@ namespace fenneTo.Tests
                 RunFrames(40);
                 _7DVRConfig.SetLeftHandedMode(true);
                 RunFrames(2);
-                string rendered = null;
-                Action capture = () => rendered = F(left.localEulerAngles.x, right.localEulerAngles.x);
-                EngineLoop.onRender += capture;
-                RunFrames(1);
-                EngineLoop.onRender -= capture;
-                return rendered;
+                return Rendered(() => F(left.localEulerAngles.x, right.localEulerAngles.x));
             }
         }
 
@@ -283,12 +283,14 @@ namespace fenneTo.Tests
             Assert.Equal("SomeMod" + Environment.NewLine + "7DVR", File.ReadAllText(Path.Combine(root, "Mods/.ModAgent/Mods.txt")));
         }
 
+        static void VRoidMod(string root) => WorldScenario.Put(root, "VRoidMod/ModInfo.xml", "<xml><Name value=\"VRoidMod\"/></xml>");
+
         [Fact]
         public void VRoidFingersSwapHandsInLeftHandedMode() =>
-            Assert.Equal("30 10", Run(w => w.VRoidLeftHandedFingers(), r => WorldScenario.Put(r, "VRoidMod/ModInfo.xml", "<xml><Name value=\"VRoidMod\"/></xml>")));
+            Assert.Equal("30 10", Run(w => w.VRoidLeftHandedFingers(), VRoidMod));
 
         [Fact]
         public void VRoidHeadShownAgainAtItsOwnScale() =>
-            Assert.Equal("True 0 1.2", Run(w => w.VRoidHead(), r => WorldScenario.Put(r, "VRoidMod/ModInfo.xml", "<xml><Name value=\"VRoidMod\"/></xml>")));
+            Assert.Equal("True 0 1.2", Run(w => w.VRoidHead(), VRoidMod));
     }
 }
