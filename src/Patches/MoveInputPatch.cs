@@ -10,7 +10,7 @@ namespace _fenneTo.Patches
 {
     [HarmonyPatch(typeof(EntityPlayerLocal))]
     [HarmonyPatch("MoveByInput")]
-    class InputPatch2
+    class MoveInputPatch
     {
         /// <summary>
         /// Prefix runs before the game reads movementInput, so values written here replace the

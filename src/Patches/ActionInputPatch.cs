@@ -15,7 +15,7 @@ namespace _fenneTo.Patches
 {
     [HarmonyPatch(typeof(PlayerMoveController))]
     [HarmonyPatch("Update")]
-    class InputPatch1
+    class ActionInputPatch
     {
 
         static Vector2 lastMoveVector = Vector2.zero;
