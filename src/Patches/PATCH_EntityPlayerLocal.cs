@@ -507,7 +507,7 @@ namespace _fenneTo.Patches
 
 	[HarmonyPatch(typeof(EModelBase)), HarmonyPatch("DoRagdoll")]
     [HarmonyPatch(new Type[] { typeof(float), typeof(EnumBodyPartHit), typeof(Vector3), typeof(Vector3), typeof(bool) })]
-	class EModelBase_DoRagdoll_Patch2
+	class EModelBase_DoRagdoll_BodyPartHit_Patch
 	{
         static void Prefix(Entity ___entity)
         {
