@@ -26,8 +26,8 @@ namespace _fenneTo.Patches
                 {
                     // With that mod loaded, scale is adjusted by texture size relative to 712,
                     // e.g. a 356-wide texture halves the x scale.
-                    float modifierX = (((XUiView)___xuiTexture).Size.x) / 712f;
-                    float modifierY = (((XUiView)___xuiTexture).Size.y) / 712f;
+                    float modifierX = ___xuiTexture.Size.x / 712f;
+                    float modifierY = ___xuiTexture.Size.y / 712f;
 
                     Shader.SetGlobalVector("_MainMapPosAndScale", new Vector4(___mapPos.x, ___mapPos.y, ___mapScale * modifierX, ___mapScale * modifierY));
                     Shader.SetGlobalVector("_MainMapBGPosAndScale", new Vector4(___mapBGPos.x, ___mapBGPos.y, ___mapScale * modifierX, ___mapScale * modifierY));
@@ -55,7 +55,7 @@ namespace _fenneTo.Patches
 
             LocalPlayerCamera localPlayerCamera = VRPlayer._playerEyeCamera.gameObject.GetComponent<LocalPlayerCamera>();
 
-            if ((bool)localPlayerCamera)
+            if (localPlayerCamera)
             {
                 // Every subscription made on open is matched by the removal on close, so the map's
                 // PreRender hook does not stay attached after closing.
@@ -77,7 +77,7 @@ namespace _fenneTo.Patches
 
             LocalPlayerCamera localPlayerCamera = VRPlayer._playerEyeCamera.gameObject.GetComponent<LocalPlayerCamera>();
 
-            if ((bool)localPlayerCamera)
+            if (localPlayerCamera)
             {
                 localPlayerCamera.PreRender -= new Action<LocalPlayerCamera>(__instance.OnPreRender);
             }
