@@ -9,7 +9,7 @@ namespace _fenneTo.Patches
         static bool Prefix(string harmonyID)
         {
             // Returning false blocks UnpatchID for this ID only. Any other ID unpatches as normal.
-            if (harmonyID == "com.fenneto.patches")
+            if (harmonyID == HarmonyPatcher.HARMONY_ID)
             {
                 return false; //don't let any other mod unpatch fenneto
             }
