@@ -225,7 +225,6 @@ namespace _fenneTo.Patches
                         }
                         else
                         {
-                            float time = Time.time;
                             uiForPlayer.xui.RadialWindow.Open();
                             uiForPlayer.xui.RadialWindow.SetActivatableItemData(VRCore.VRPlayer._playerCharacter);
                         }

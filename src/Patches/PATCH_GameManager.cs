@@ -98,7 +98,6 @@ namespace _fenneTo.Patches
 
 		static void Postfix(XmlFile _xmlFile, Mod _patchingMod)
 		{
-			bool xmlPatchLogDirectoryExists = false;
 		}
 	}
 }

@@ -51,8 +51,7 @@ namespace _fenneTo.Patches
                         // The scale is 3x3x1, which widens the effect sideways while keeping its
                         // depth.
                         screenEffect.particlePrefab.transform.localScale = new Vector3(3, 3, 1);
-                        ParticleSystem[] pss = screenEffect.particlePrefab.GetComponentsInChildren<ParticleSystem>();
-                        foreach (ParticleSystem ps in pss)
+                        foreach (ParticleSystem ps in screenEffect.particlePrefab.GetComponentsInChildren<ParticleSystem>())
                         {
                             if (ps.gameObject.name.Contains("_Base") || ps.gameObject.name.Contains("_Top") || ps.gameObject.name.Contains("_screenLeft") || ps.gameObject.name.Contains("_screenRight"))
                             {
