@@ -31,11 +31,11 @@ namespace _fenneTo.Patches
             }
 
             // Get the patch methods
-            var postfix = typeof(OutlineEffect_UpdateMaterialsPublicProperties_OtherModsPatch).GetMethod("Prefix");
+            var prefix = typeof(OutlineEffect_UpdateMaterialsPublicProperties_OtherModsPatch).GetMethod("Prefix");
 
             // Apply the patch
             harmony.Patch(targetMethod,
-            prefix: new HarmonyMethod(postfix),
+            prefix: new HarmonyMethod(prefix),
                 postfix: null,
                 transpiler: null,
                 finalizer: null,
