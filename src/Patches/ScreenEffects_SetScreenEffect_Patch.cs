@@ -26,12 +26,12 @@ namespace _fenneTo.Patches
                 // the Contains checks.
                 handledParticlePrefabs.RemoveAll(item => item == null);
 
-                float z1 = _7DVRConfig.BiomeParticlesShapeScaleZ();
-                float z2 = _7DVRConfig.BiomeParticlesShapePositionZ();
-                float x = _7DVRConfig.BiomeParticlesHorizontalPosition();
-                float y = _7DVRConfig.BiomeParticlesVerticalPosition();
-                float lt = _7DVRConfig.BiomeParticlesLifetime();
-                float em = _7DVRConfig.BiomeParticlesEmissionRate();
+                float shapeScaleZ = _7DVRConfig.BiomeParticlesShapeScaleZ();
+                float shapePositionZ = _7DVRConfig.BiomeParticlesShapePositionZ();
+                float horizontalPosition = _7DVRConfig.BiomeParticlesHorizontalPosition();
+                float verticalPosition = _7DVRConfig.BiomeParticlesVerticalPosition();
+                float lifetime = _7DVRConfig.BiomeParticlesLifetime();
+                float emissionRate = _7DVRConfig.BiomeParticlesEmissionRate();
 
                 // These debug values are read but not used below.
                 float db1 = _7DVRConfig.DebugFloat1();
@@ -59,20 +59,20 @@ namespace _fenneTo.Patches
                                 shape.shapeType = ParticleSystemShapeType.Box;
                                 // Only the Z of the shape scale and position comes from config. X
                                 // and Y keep the prefab's values.
-                                shape.scale = new Vector3(shape.scale.x, shape.scale.y, z1);
-                                shape.position = new Vector3(shape.position.x, shape.position.y, z2);
+                                shape.scale = new Vector3(shape.scale.x, shape.scale.y, shapeScaleZ);
+                                shape.position = new Vector3(shape.position.x, shape.position.y, shapePositionZ);
 
                                 ParticleSystem.MainModule main = ps.main;
-                                main.startLifetime = lt;
+                                main.startLifetime = lifetime;
 
                                 ParticleSystem.EmissionModule emission = ps.emission;
                                 // The emission rate varies by up to 1 either way. For example, a
                                 // config of 10 gives a rate between 9 and 11 for each system.
-                                float randomEm = em + Random.Range(-1f, 1f);
+                                float randomEm = emissionRate + Random.Range(-1f, 1f);
                                 emission.rateOverTime = randomEm;
                                 // This replaces the position set just above. X and Y are scaled by
                                 // the config factors, for example 0.5 * 2 = 1.
-                                shape.position = new Vector3(shape.position.x * x, shape.position.y * y, z2);
+                                shape.position = new Vector3(shape.position.x * horizontalPosition, shape.position.y * verticalPosition, shapePositionZ);
 
                             }
                             else if (ps.gameObject.name.Contains("_continuos"))
