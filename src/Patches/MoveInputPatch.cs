@@ -25,17 +25,17 @@ namespace _fenneTo.Patches
 
             // The southpaw action set is used only for left-handed players in "Mirror All" mode;
             // every other combination reads the main move action.
-            SteamVR_Action_Vector2 m_MoveAction = SteamVR_Actions.main_moveAction;
+            SteamVR_Action_Vector2 moveAction = SteamVR_Actions.main_moveAction;
 
             if (VRPlayer.preferredHand == VRPlayer.LEFT_HAND)
             {
                 if (_7DVRConfig.LeftHandedControlMode() == "Mirror All")
                 {
-                    m_MoveAction = SteamVR_Actions.southpawMain_moveAction;
+                    moveAction = SteamVR_Actions.southpawMain_moveAction;
                 }
             }
 
-            Vector2 moveInput = m_MoveAction.GetAxis(SteamVR_Input_Sources.Any);
+            Vector2 moveInput = moveAction.GetAxis(SteamVR_Input_Sources.Any);
 
 
             // One-shot stop: the flag is cleared as soon as it is consumed, so it zeroes input for
@@ -56,14 +56,14 @@ namespace _fenneTo.Patches
             if (VRPlayer._playerCharacter != null)
             {
 
-                string moveMod = _7DVRConfig.MoveByMode();
+                string moveMode = _7DVRConfig.MoveByMode();
 
                 // In "Headset" mode the stick is used as read; otherwise it is rotated so that
                 // stick-forward follows the chosen controller instead of the body.
-                if (moveMod != "Headset")
+                if (moveMode != "Headset")
                 {
                     Vector3 playerLookForwardNoPitch = VRPlayer._playerCharacter.gameObject.transform.forward;
-                    Vector3 controllerForwardNoPitch = moveMod == "LeftHand" ? VRPlayer._leftHand.transform.forward : VRPlayer._rightHand.transform.forward;
+                    Vector3 controllerForwardNoPitch = moveMode == "LeftHand" ? VRPlayer._leftHand.transform.forward : VRPlayer._rightHand.transform.forward;
 
                     float angleRotationValue = 0f;
                     // On a ladder, forward/back on the stick must map to up/down, so the angle is
@@ -158,17 +158,17 @@ namespace _fenneTo.Patches
                 return;
             }
 
-            SteamVR_Action_Vector2 m_MoveAction = SteamVR_Actions.main_moveAction;
+            SteamVR_Action_Vector2 moveAction = SteamVR_Actions.main_moveAction;
 
             if (VRPlayer.preferredHand == VRPlayer.LEFT_HAND)
             {
                 if (_7DVRConfig.LeftHandedControlMode() == "Mirror All")
                 {
-                    m_MoveAction = SteamVR_Actions.southpawMain_moveAction;
+                    moveAction = SteamVR_Actions.southpawMain_moveAction;
                 }
             }
 
-            Vector2 moveInput = m_MoveAction.GetAxis(SteamVR_Input_Sources.Any);
+            Vector2 moveInput = moveAction.GetAxis(SteamVR_Input_Sources.Any);
 
             if (VRPlayer.stopVehicleMovement)
             {
@@ -392,12 +392,12 @@ namespace _fenneTo.Patches
             {
                 // On a ladder the look vector snaps to straight up or down, matching the climb
                 // direction used for ladder movement.
-                string moveMod = _7DVRConfig.MoveByMode();
+                string moveMode = _7DVRConfig.MoveByMode();
                 Vector3 controllerForward = Vector3.zero;
 
-                if (moveMod == "Headset") controllerForward = VRPlayer._vrCam.transform.forward;
-                if (moveMod == "LeftHand") controllerForward = VRPlayer._leftHand.transform.forward;
-                if (moveMod == "RightHand") controllerForward = VRPlayer._rightHand.transform.forward;
+                if (moveMode == "Headset") controllerForward = VRPlayer._vrCam.transform.forward;
+                if (moveMode == "LeftHand") controllerForward = VRPlayer._leftHand.transform.forward;
+                if (moveMode == "RightHand") controllerForward = VRPlayer._rightHand.transform.forward;
 
                 // A mode that matches none of the three names leaves the vector zero, which counts
                 // as looking up.
