@@ -27,10 +27,10 @@ namespace _fenneTo.Patches
                 // and add below then use "7DVR" as the key.
                 foreach (KeyValuePair<string, Mod> keyValuePair in ___loadedMods.dict)
                 {
-                    Mod mod1 = keyValuePair.Value;
-                    if (mod1.Name == "7DVR")
+                    Mod mod = keyValuePair.Value;
+                    if (mod.Name == "7DVR")
                     {
-                        _7dvr = mod1;
+                        _7dvr = mod;
                     }
                 }
 

@@ -417,14 +417,14 @@ namespace _fenneTo.Patches
 			{
 				if (VRCore.VRPlayer._playerCharacter != null && VRCore.VRPlayer.rightPointer != null && VRCore.VRPlayer.leftPointer != null)
 				{
-					Valve.VR.Extras.SteamVR_LaserPointer _playerPointer = VRCore.VRPlayer.preferredHand == VRCore.VRPlayer.RIGHT_HAND ?
+					Valve.VR.Extras.SteamVR_LaserPointer playerPointer = VRCore.VRPlayer.preferredHand == VRCore.VRPlayer.RIGHT_HAND ?
 						VRCore.VRPlayer.rightPointer.steamLaserPointer : VRCore.VRPlayer.leftPointer.steamLaserPointer;
 
 					// The item leaves from the preferred hand's pointer and flies along its
 					// forward direction. For example, a ThrowStrength of 5 gives a speed of 5
 					// along that direction.
-					_dropPos = MiscUtils.moveToGlobalCoordinates(_playerPointer.holder.transform.position);
-					_initialMotion = _playerPointer.holder.transform.forward * _actionData.m_ThrowStrength;
+					_dropPos = MiscUtils.moveToGlobalCoordinates(playerPointer.holder.transform.position);
+					_initialMotion = playerPointer.holder.transform.forward * _actionData.m_ThrowStrength;
 					_bDropPosIsRelativeToHead = false;
 				}
 				itemBeingThrown = false;

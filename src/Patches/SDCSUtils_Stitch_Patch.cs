@@ -41,13 +41,13 @@ namespace _fenneTo.Patches
                         //This is the local player's full body render
                         //we will add all the renderers from this gameobject into a list for 
                         //changing the layer and other stuff for shadows
-                        foreach (Renderer smr in parentObj.GetComponentsInChildren<Renderer>())
+                        foreach (Renderer renderer in parentObj.GetComponentsInChildren<Renderer>())
                         {
                             // Stores each renderer's GameObject, skipping ones already listed, so
                             // repeated stitches do not add duplicates.
-                            if (!VRPlayer.localPlayerFullBodyGOsForLayerFix.Contains(smr.gameObject))
+                            if (!VRPlayer.localPlayerFullBodyGOsForLayerFix.Contains(renderer.gameObject))
                             {
-                                VRPlayer.localPlayerFullBodyGOsForLayerFix.Add(smr.gameObject);
+                                VRPlayer.localPlayerFullBodyGOsForLayerFix.Add(renderer.gameObject);
                             }
                         }
                     }
