@@ -1363,7 +1363,7 @@ namespace _fenneTo.VRCore
 
             if (item.Actions[isPrimary ? 0 : 1] is ItemActionDynamicMelee)
             {
-                return EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(item.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
+                return EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(item.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
             }
             else if (item.Actions[isPrimary ? 0 : 1] is ItemActionRepair)
             {
@@ -1388,7 +1388,7 @@ namespace _fenneTo.VRCore
 
             if ((item.Actions[isPrimary ? 0 : 1] is ItemActionDynamicMelee) || (item.Actions[isPrimary ? 0 : 1] is ItemActionRepair))
             {
-                return EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(item.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
+                return EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(item.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
             }
             return 20.0f; // no StaminaLossValue is found if isPrimary isn't true for some reason.  think this is primarily for ItemActionDynamicMelee when passed an empty item
         }
@@ -1573,16 +1573,16 @@ namespace _fenneTo.VRCore
 
         private void DebugShowItemStats()
         {
-            float testAttacksPerMinute = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, new FastTags<TagGroup.Global>());
+            float testAttacksPerMinute = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, new FastTags<TagGroup.Global>());
             LogUtils.LogDebug("testAttacksPerMinute: " + testAttacksPerMinute);
 
             FastTags<TagGroup.Global> _tags = FastTags<TagGroup.Global>.Parse("primary");
             _tags |= _heldItem.ItemTags;
-            float testStaminaLossPrimary = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
-            float testStaminaLossPrimaryScaled = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 2.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
-            float testAttacksPerMinutePrimary = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
-            float testEntityDamagePrimary = EffectManager.GetValue(PassiveEffects.EntityDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
-            float testBlockDamagePrimary = EffectManager.GetValue(PassiveEffects.BlockDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
+            float testStaminaLossPrimary = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+            float testStaminaLossPrimaryScaled = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 2.0f, VRPlayer._playerCharacter, null, _tags);
+            float testAttacksPerMinutePrimary = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+            float testEntityDamagePrimary = EffectManager.GetValue(PassiveEffects.EntityDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+            float testBlockDamagePrimary = EffectManager.GetValue(PassiveEffects.BlockDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
             LogUtils.LogDebug("testStaminaLossPrimary: " + testStaminaLossPrimary);
             LogUtils.LogDebug("testStaminaLossPrimaryScaled: " + testStaminaLossPrimaryScaled);
             LogUtils.LogDebug("testAttacksPerMinutePrimary: " + testAttacksPerMinutePrimary);
@@ -1591,10 +1591,10 @@ namespace _fenneTo.VRCore
 
             _tags = FastTags<TagGroup.Global>.Parse("secondary");
             _tags |= _heldItem.ItemTags;
-            float testStaminaLossSecondary = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
-            float testAttacksPerMinuteSecondary = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
-            float testEntityDamageSecondary = EffectManager.GetValue(PassiveEffects.EntityDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
-            float testBlockDamageSecondary = EffectManager.GetValue(PassiveEffects.BlockDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, (Recipe)null, _tags);
+            float testStaminaLossSecondary = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+            float testAttacksPerMinuteSecondary = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+            float testEntityDamageSecondary = EffectManager.GetValue(PassiveEffects.EntityDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+            float testBlockDamageSecondary = EffectManager.GetValue(PassiveEffects.BlockDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
             LogUtils.LogDebug("testStaminaLossSecondary: " + testStaminaLossSecondary);
             LogUtils.LogDebug("testAttacksPerMinuteSeconary: " + testAttacksPerMinuteSecondary);
             LogUtils.LogDebug("testEntityDamageSecondary: " + testEntityDamageSecondary);
