@@ -417,17 +417,17 @@ namespace _fenneTo.VRCore
                 DestroyImmediate(_VRHeldItemColliderGO);
             }
 
-            GameObject _heldItemLOD0GO = null;
+            GameObject heldItemLOD0GO = null;
             // The last child whose name contains "LOD0" is kept.
             for (int i = 0; i < _heldItemGO.transform.childCount; i++)
             {
                 if (_heldItemGO.transform.GetChild(i).gameObject.name.Contains("LOD0"))
                 {
-                    _heldItemLOD0GO = _heldItemGO.transform.GetChild(i).gameObject;
+                    heldItemLOD0GO = _heldItemGO.transform.GetChild(i).gameObject;
                 }
             }
 
-            if (_heldItemLOD0GO == null)
+            if (heldItemLOD0GO == null)
             {
                 LogUtils.LogDebug("Could not find the LOD0 Game Object for the 7 Days heldItem.  This is okay for some items.");
             }
@@ -439,11 +439,10 @@ namespace _fenneTo.VRCore
             }
             else
             {
-                _VRHeldItemColliderGO = Instantiate(_heldItemLOD0GO);
-                MeshFilter md = _heldItemLOD0GO.GetComponent<MeshFilter>();
-                Mesh mds = md.sharedMesh;
-                VRPlayer.meshHelper.MakeReadableMeshCopy(mds);
-                VRPlayer.meshHelper.GetReadableMesh(out Mesh rMesh);
+                _VRHeldItemColliderGO = Instantiate(heldItemLOD0GO);
+                MeshFilter meshFilter = heldItemLOD0GO.GetComponent<MeshFilter>();
+                VRPlayer.meshHelper.MakeReadableMeshCopy(meshFilter.sharedMesh);
+                VRPlayer.meshHelper.GetReadableMesh(out Mesh readableMesh);
             }
 
             if (_VRHeldItemColliderGO == null)
@@ -479,8 +478,8 @@ namespace _fenneTo.VRCore
 
                     if (_heldItemBoxCollider == null)
                     {
-                        CapsuleCollider capsuleColider = _heldItemGO.GetComponent<CapsuleCollider>();
-                        if(capsuleColider != null)
+                        CapsuleCollider capsuleCollider = _heldItemGO.GetComponent<CapsuleCollider>();
+                        if(capsuleCollider != null)
                         {
                             _heldItemBoxCollider = _heldItemGO.AddComponent<BoxCollider>();
                             // A new BoxCollider that comes out at exactly one unit in size is
@@ -492,16 +491,16 @@ namespace _fenneTo.VRCore
                         }
                         if (_heldItemBoxCollider == null)
                         {
-                            if (_heldItemLOD0GO != null)
+                            if (heldItemLOD0GO != null)
                             {
-                                _heldItemBoxCollider = _heldItemLOD0GO.GetComponent<BoxCollider>();
+                                _heldItemBoxCollider = heldItemLOD0GO.GetComponent<BoxCollider>();
                             }
 
                             if (_heldItemBoxCollider == null)
                             {
-                                if (_heldItemLOD0GO != null)
+                                if (heldItemLOD0GO != null)
                                 {
-                                    _heldItemBoxCollider = _heldItemLOD0GO.AddComponent<BoxCollider>();
+                                    _heldItemBoxCollider = heldItemLOD0GO.AddComponent<BoxCollider>();
                                 }
                                 else
                                 {
@@ -1358,12 +1357,12 @@ namespace _fenneTo.VRCore
         /// </summary>
         private float GetModifiedAttacksPerMinute(ItemClass item, bool isPrimary)
         {
-            FastTags<TagGroup.Global> _tags = FastTags<TagGroup.Global>.Parse(isPrimary ? "primary" : "secondary");
-            _tags |= item.ItemTags;
+            FastTags<TagGroup.Global> tags = FastTags<TagGroup.Global>.Parse(isPrimary ? "primary" : "secondary");
+            tags |= item.ItemTags;
 
             if (item.Actions[isPrimary ? 0 : 1] is ItemActionDynamicMelee)
             {
-                return EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(item.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+                return EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(item.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
             }
             else if (item.Actions[isPrimary ? 0 : 1] is ItemActionRepair)
             {
@@ -1383,12 +1382,12 @@ namespace _fenneTo.VRCore
         /// </summary>
         private float GetModifiedStaminaLoss(ItemClass item, bool isPrimary)
         {
-            FastTags<TagGroup.Global> _tags = FastTags<TagGroup.Global>.Parse(isPrimary ? "primary" : "secondary");
-            _tags |= item.ItemTags;
+            FastTags<TagGroup.Global> tags = FastTags<TagGroup.Global>.Parse(isPrimary ? "primary" : "secondary");
+            tags |= item.ItemTags;
 
             if ((item.Actions[isPrimary ? 0 : 1] is ItemActionDynamicMelee) || (item.Actions[isPrimary ? 0 : 1] is ItemActionRepair))
             {
-                return EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(item.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+                return EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(item.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
             }
             return 20.0f; // no StaminaLossValue is found if isPrimary isn't true for some reason.  think this is primarily for ItemActionDynamicMelee when passed an empty item
         }
@@ -1576,25 +1575,25 @@ namespace _fenneTo.VRCore
             float testAttacksPerMinute = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, new FastTags<TagGroup.Global>());
             LogUtils.LogDebug("testAttacksPerMinute: " + testAttacksPerMinute);
 
-            FastTags<TagGroup.Global> _tags = FastTags<TagGroup.Global>.Parse("primary");
-            _tags |= _heldItem.ItemTags;
-            float testStaminaLossPrimary = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
-            float testStaminaLossPrimaryScaled = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 2.0f, VRPlayer._playerCharacter, null, _tags);
-            float testAttacksPerMinutePrimary = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
-            float testEntityDamagePrimary = EffectManager.GetValue(PassiveEffects.EntityDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
-            float testBlockDamagePrimary = EffectManager.GetValue(PassiveEffects.BlockDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+            FastTags<TagGroup.Global> tags = FastTags<TagGroup.Global>.Parse("primary");
+            tags |= _heldItem.ItemTags;
+            float testStaminaLossPrimary = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
+            float testStaminaLossPrimaryScaled = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 2.0f, VRPlayer._playerCharacter, null, tags);
+            float testAttacksPerMinutePrimary = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
+            float testEntityDamagePrimary = EffectManager.GetValue(PassiveEffects.EntityDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
+            float testBlockDamagePrimary = EffectManager.GetValue(PassiveEffects.BlockDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
             LogUtils.LogDebug("testStaminaLossPrimary: " + testStaminaLossPrimary);
             LogUtils.LogDebug("testStaminaLossPrimaryScaled: " + testStaminaLossPrimaryScaled);
             LogUtils.LogDebug("testAttacksPerMinutePrimary: " + testAttacksPerMinutePrimary);
             LogUtils.LogDebug("testEntityDamagePrimary: " + testEntityDamagePrimary);
             LogUtils.LogDebug("testBlockDamagePrimary: " + testBlockDamagePrimary);
 
-            _tags = FastTags<TagGroup.Global>.Parse("secondary");
-            _tags |= _heldItem.ItemTags;
-            float testStaminaLossSecondary = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
-            float testAttacksPerMinuteSecondary = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
-            float testEntityDamageSecondary = EffectManager.GetValue(PassiveEffects.EntityDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
-            float testBlockDamageSecondary = EffectManager.GetValue(PassiveEffects.BlockDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, _tags);
+            tags = FastTags<TagGroup.Global>.Parse("secondary");
+            tags |= _heldItem.ItemTags;
+            float testStaminaLossSecondary = EffectManager.GetValue(PassiveEffects.StaminaLoss, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
+            float testAttacksPerMinuteSecondary = EffectManager.GetValue(PassiveEffects.AttacksPerMinute, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
+            float testEntityDamageSecondary = EffectManager.GetValue(PassiveEffects.EntityDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
+            float testBlockDamageSecondary = EffectManager.GetValue(PassiveEffects.BlockDamage, new ItemValue(_heldItem.Id), 0.0f, VRPlayer._playerCharacter, null, tags);
             LogUtils.LogDebug("testStaminaLossSecondary: " + testStaminaLossSecondary);
             LogUtils.LogDebug("testAttacksPerMinuteSeconary: " + testAttacksPerMinuteSecondary);
             LogUtils.LogDebug("testEntityDamageSecondary: " + testEntityDamageSecondary);
