@@ -1063,17 +1063,17 @@ namespace _fenneTo.VRCore
         public static void SetLayersForPhysicalMeleeHit()
         {
             normalPlayerLayer = VRPlayer._playerCharacter.GetModelLayer();
-            VRPlayer._playerCharacter.SetModelLayer(2);
+            VRPlayer._playerCharacter.SetModelLayer(VRHELDITEM_LAYER);
             normalHeldItemLayer = VRPlayer.characterHeldItemGO.layer;
 
-            VRPlayer.characterHeldItemGO.RecursiveChangeLayer(2);
-            VRPlayer.duplicateHeldItemGO.RecursiveChangeLayer(2);
+            VRPlayer.characterHeldItemGO.RecursiveChangeLayer(VRHELDITEM_LAYER);
+            VRPlayer.duplicateHeldItemGO.RecursiveChangeLayer(VRHELDITEM_LAYER);
 
             if (VRPlayer.characterPropItemGO != null && VRPlayer.duplicatePropItemGO != null)
             {
                 normalPropItemLayer = VRPlayer.characterPropItemGO.layer;
-                VRPlayer.characterPropItemGO.RecursiveChangeLayer(2);
-                VRPlayer.duplicatePropItemGO.RecursiveChangeLayer(2);
+                VRPlayer.characterPropItemGO.RecursiveChangeLayer(VRHELDITEM_LAYER);
+                VRPlayer.duplicatePropItemGO.RecursiveChangeLayer(VRHELDITEM_LAYER);
             }
         }
 
