@@ -54,40 +54,40 @@ namespace _fenneTo.VRCore
 
                 MiscUtils.ListAllComponentsOfType<Camera>(true);
 
-                Camera cam_weap = null;
+                Camera weaponCamera = null;
 
-                foreach (Camera cam2 in Resources.FindObjectsOfTypeAll<Camera>())
+                foreach (Camera camera in Resources.FindObjectsOfTypeAll<Camera>())
                 {
                     // If several cameras are named WeaponCamera, the loop keeps the last one
                     // found.
-                    if (cam2.gameObject.name == "WeaponCamera") cam_weap = cam2;
+                    if (camera.gameObject.name == "WeaponCamera") weaponCamera = camera;
                 }
 
                 // The camera is stored only if none is stored yet, so later presses do not replace
                 // it.
                 if (VRPlayer._defaultWeaponCamera == null)
-                    VRPlayer._defaultWeaponCamera = cam_weap;
+                    VRPlayer._defaultWeaponCamera = weaponCamera;
 
 
-                if (cam_weap != null)
-                    cam_weap.enabled = false;
+                if (weaponCamera != null)
+                    weaponCamera.enabled = false;
 
-                PostProcessVolume cam_global_profile = cam.gameObject.GetComponent<PostProcessVolume>();
+                PostProcessVolume cameraVolume = cam.gameObject.GetComponent<PostProcessVolume>();
 
-                if (cam_global_profile != null)
+                if (cameraVolume != null)
                 {
                     // The volume is disabled while motion blur and ambient occlusion are removed
                     // and the vignette is added, then it is re-enabled.
-                    cam_global_profile.enabled = false;
+                    cameraVolume.enabled = false;
 
                     // A later press finds them already removed and the vignette already there.
-                    if (cam_global_profile.profile.HasSettings<MotionBlur>())
-                        cam_global_profile.profile.RemoveSettings<MotionBlur>();
-                    if (cam_global_profile.profile.HasSettings<AmbientOcclusion>())
-                        cam_global_profile.profile.RemoveSettings<AmbientOcclusion>();
+                    if (cameraVolume.profile.HasSettings<MotionBlur>())
+                        cameraVolume.profile.RemoveSettings<MotionBlur>();
+                    if (cameraVolume.profile.HasSettings<AmbientOcclusion>())
+                        cameraVolume.profile.RemoveSettings<AmbientOcclusion>();
 
                     #region VIGNETTE CHANGE
-                    Vignette vig = cam_global_profile.profile.HasSettings<Vignette>() ? cam_global_profile.profile.GetSetting<Vignette>() : cam_global_profile.profile.AddSettings<Vignette>();
+                    Vignette vig = cameraVolume.profile.HasSettings<Vignette>() ? cameraVolume.profile.GetSetting<Vignette>() : cameraVolume.profile.AddSettings<Vignette>();
                     // This gives a classic, black, fully round vignette centred on the view.
                     vig.mode.Override(VignetteMode.Classic);
                     vig.color.Override(Color.black);
@@ -98,7 +98,7 @@ namespace _fenneTo.VRCore
                     vig.rounded.Override(true);
                     vig.enabled.Override(true);
                     #endregion
-                    cam_global_profile.enabled = true;
+                    cameraVolume.enabled = true;
                 }
 
 
