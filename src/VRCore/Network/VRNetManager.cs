@@ -475,8 +475,7 @@ namespace _fenneTo.VRCore.Network
         public static void SendVRDATAMessage()
         {
             //Encode and transmit / send as packet or broadcast - REMEMBER TO USE THE VR_DATA_HEADER FOR ALL MESSAGES!
-            string toSend = VR_DATA_HEADER + System.Convert.ToBase64String(safeStream.ReadByteArray());
-            SendMessage(toSend, broadcast: false);
+            SendMessage(VR_DATA_HEADER + System.Convert.ToBase64String(safeStream.ReadByteArray()), broadcast: false);
 
             //Clear the stream when data is sent
             safeStream.Clear();
@@ -539,9 +538,8 @@ namespace _fenneTo.VRCore.Network
             safeStream.WriteByteArrayAndSeekToBeginning(decoded);
                                     
             safeStream.ReadInt(out int receivedMsgInt);
-            VRDATAMessageTypeEnum receivedMsgVRDATA = (VRDATAMessageTypeEnum)receivedMsgInt;
 
-            switch (receivedMsgVRDATA)
+            switch ((VRDATAMessageTypeEnum)receivedMsgInt)
             {
                 case VRDATAMessageTypeEnum.VRReturnHello:
                     ReceiveVRReturnHello();
