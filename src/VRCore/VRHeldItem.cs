@@ -18,8 +18,8 @@ namespace _fenneTo.VRCore
         public GameObject _VRHeldItemColliderGO = null;
         private Collider _VRHeldItemCollider = null;
 
-        private GameObject _sphere1 = null; //Temporary items for testing
-        private GameObject _sphere2 = null;
+        private GameObject _nearSphere = null; //Temporary items for testing
+        private GameObject _farSphere = null;
         private GameObject _cylinder = null;
         private Rigidbody _myRigidBody = null;
 
@@ -82,28 +82,28 @@ namespace _fenneTo.VRCore
 
         public void Awake()
         {
-            _sphere1 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            _sphere2 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            _nearSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            _farSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             _cylinder = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
             _radius = 0.0f;
             _range = 0.0f;
             _blockRange = 0.0f;
 
-            _sphere1.SetActive(false);
-            _sphere2.SetActive(false);
+            _nearSphere.SetActive(false);
+            _farSphere.SetActive(false);
             _cylinder.SetActive(false);
-            _sphere1.transform.parent = gameObject.transform;
-            _sphere2.transform.parent = gameObject.transform;
+            _nearSphere.transform.parent = gameObject.transform;
+            _farSphere.transform.parent = gameObject.transform;
             _cylinder.transform.parent = gameObject.transform;
-            _sphere1.transform.position = new Vector3(0, 0, 0);
-            _sphere2.transform.position = new Vector3(0, 0, 0);
+            _nearSphere.transform.position = new Vector3(0, 0, 0);
+            _farSphere.transform.position = new Vector3(0, 0, 0);
             _cylinder.transform.position = new Vector3(0, 0, 0);
             _cylinder.transform.localEulerAngles = new Vector3(90.0f, 0f, 0f);
 
-            Renderer renderer = _sphere1.GetComponent<Renderer>();
+            Renderer renderer = _nearSphere.GetComponent<Renderer>();
             renderer.material.SetColor("_Color", new Color(0.0f, 1.0f, 0.0f, 0.05f));
             renderer.material.ToFadeMode();
-            renderer = _sphere2.GetComponent<Renderer>();
+            renderer = _farSphere.GetComponent<Renderer>();
             renderer.material.SetColor("_Color", new Color(0.0f, 1.0f, 0.0f, 0.05f));
             renderer.material.ToFadeMode();
             renderer = _cylinder.GetComponent<Renderer>();
@@ -306,15 +306,15 @@ namespace _fenneTo.VRCore
                 _range = EffectManager.GetValue(PassiveEffects.MaxRange, itemValue, 2.0f, VRPlayer._playerCharacter);
                 _blockRange = EffectManager.GetValue(PassiveEffects.BlockRange, itemValue, 2.0f, VRPlayer._playerCharacter);
 
-                if (_sphere1 == null || _sphere2 == null)
+                if (_nearSphere == null || _farSphere == null)
                 {
                     LogUtils.LogError("VRHeld Item sphere does not EXIST!!!!");
                     return false;
                 }
 
-                _sphere1.transform.localScale = new Vector3(_radius * 2, _radius * 2, _radius * 2);
-                _sphere2.transform.localScale = new Vector3(_radius * 2, _radius * 2, _radius * 2);
-                _sphere2.transform.localPosition = new Vector3(0f, 0f, _range);
+                _nearSphere.transform.localScale = new Vector3(_radius * 2, _radius * 2, _radius * 2);
+                _farSphere.transform.localScale = new Vector3(_radius * 2, _radius * 2, _radius * 2);
+                _farSphere.transform.localPosition = new Vector3(0f, 0f, _range);
                 // A Unity cylinder primitive is 2 units tall, so a Y scale of range/2 makes it as
                 // long as the range. Rotated 90° on X, it runs along local Z, from the hand to the
                 // far sphere.
@@ -634,7 +634,7 @@ namespace _fenneTo.VRCore
         /// </summary>
         private static BoxCollider MaybeAddCustomBoxColliderToBadMeshItem(GameObject itemGO)
         {
-            BoxCollider modifiedColliderForbadMeshItem = null;
+            BoxCollider customBoxCollider = null;
 
             // Fusion Club
             if(itemGO.name.Contains("FusionClub"))
@@ -646,7 +646,7 @@ namespace _fenneTo.VRCore
                 tempCollider.transform.localPosition = new Vector3(0.008f, 0.304f, 0f);
                 tempCollider.transform.localEulerAngles = Vector3.zero;
                 tempCollider.transform.localScale = new Vector3(0.1755f, 0.7688673f, 0.16125f);
-                modifiedColliderForbadMeshItem = tempCollider.GetComponent<BoxCollider>();
+                customBoxCollider = tempCollider.GetComponent<BoxCollider>();
             }
             // Spear
             if (itemGO.name.Contains("ScrapSpear"))
@@ -659,10 +659,10 @@ namespace _fenneTo.VRCore
                 tempCollider.transform.localEulerAngles = Vector3.zero;
                 tempCollider.transform.localScale = new Vector3(0.07152721f, 1.686096f, 0.1398576f);
 
-                modifiedColliderForbadMeshItem = tempCollider.GetComponent<BoxCollider>();
+                customBoxCollider = tempCollider.GetComponent<BoxCollider>();
             }
 
-            return modifiedColliderForbadMeshItem;
+            return customBoxCollider;
         }
 
         public void OnCollisionEnter(Collision collision)
@@ -689,8 +689,8 @@ namespace _fenneTo.VRCore
 
             ItemAction itemAction = null;
             ItemAction itemActionAlt = null;
-            ItemActionData iActionData = null;
-            ItemActionData iActionDataAlt = null;
+            ItemActionData itemActionData = null;
+            ItemActionData itemActionDataAlt = null;
             ItemActionDynamicMelee.ItemActionDynamicMeleeData itemActionDataDynamicMelee = null;
             ItemActionDynamicMelee.ItemActionDynamicMeleeData itemActionDataAltDynamicMelee = null;
 
@@ -704,31 +704,31 @@ namespace _fenneTo.VRCore
             if (VRPlayer._playerCharacter.inventory.holdingItemData.actionData.Count >= 1)
             {
                 itemAction = _heldItem.Actions[0];
-                iActionData = VRPlayer._playerCharacter.inventory.holdingItemData.actionData[0];
+                itemActionData = VRPlayer._playerCharacter.inventory.holdingItemData.actionData[0];
                 if (_heldItem.Actions[0] is ItemActionDynamicMelee)
                 {
-                    itemActionDataDynamicMelee = iActionData as ItemActionDynamicMelee.ItemActionDynamicMeleeData;
+                    itemActionDataDynamicMelee = itemActionData as ItemActionDynamicMelee.ItemActionDynamicMeleeData;
                 }
             }
             if (VRPlayer._playerCharacter.inventory.holdingItemData.actionData.Count >= 2)
             {
                 itemActionAlt = _heldItem.Actions[1];
-                iActionDataAlt = VRPlayer._playerCharacter.inventory.holdingItemData.actionData[1];
+                itemActionDataAlt = VRPlayer._playerCharacter.inventory.holdingItemData.actionData[1];
                 if (_heldItem.Actions[1] is ItemActionDynamicMelee)
                 {
-                    itemActionDataAltDynamicMelee = iActionDataAlt as ItemActionDynamicMelee.ItemActionDynamicMeleeData;
+                    itemActionDataAltDynamicMelee = itemActionDataAlt as ItemActionDynamicMelee.ItemActionDynamicMeleeData;
                 }
             }
 
             // If Power mode is disabled and the primary action is not supported
             // Or if Power mode is enabled and the secondary action is not supported (hammmer has a supported primary for basic swings)
             // then cancel melee to avoid IndexOutOfRangeException in below code
-            if (!VRPlayer.meleePowerEnabled && iActionData == null)
+            if (!VRPlayer.meleePowerEnabled && itemActionData == null)
             {
                 return;
             }
             
-            if (VRPlayer.meleePowerEnabled && iActionDataAlt == null)
+            if (VRPlayer.meleePowerEnabled && itemActionDataAlt == null)
             {
                 return;
             }
@@ -780,14 +780,14 @@ namespace _fenneTo.VRCore
 
                 // Only melee action data whose type name matches one of these two strings counts
                 // as a melee hit. Other data types on a DynamicMelee action do nothing here.
-                if (((VRPlayer.meleePowerEnabled == false && _heldItem.Actions[0] is ItemActionDynamicMelee && (iActionData.GetType().Name == "ItemActionDynamicMeleeData" || iActionData.GetType().Name == "DynamicMeleeExplicitData"))
-                    || (VRPlayer.meleePowerEnabled && _heldItem.Actions[1] is ItemActionDynamicMelee && (iActionDataAlt.GetType().Name == "ItemActionDynamicMeleeData" || iActionDataAlt.GetType().Name == "DynamicMeleeExplicitData")))
+                if (((VRPlayer.meleePowerEnabled == false && _heldItem.Actions[0] is ItemActionDynamicMelee && (itemActionData.GetType().Name == "ItemActionDynamicMeleeData" || itemActionData.GetType().Name == "DynamicMeleeExplicitData"))
+                    || (VRPlayer.meleePowerEnabled && _heldItem.Actions[1] is ItemActionDynamicMelee && (itemActionDataAlt.GetType().Name == "ItemActionDynamicMeleeData" || itemActionDataAlt.GetType().Name == "DynamicMeleeExplicitData")))
                     )
                 {
                     isValidMeleeHitResult = true;
                 }
-                else if ((VRPlayer.meleePowerEnabled == false && _heldItem.Actions[0] is ItemActionRepair && iActionData.GetType().Name == "InventoryDataRepair")
-                    || (VRPlayer.meleePowerEnabled && _heldItem.Actions[1] is ItemActionRepair && iActionDataAlt.GetType().Name == "InventoryDataRepair"))
+                else if ((VRPlayer.meleePowerEnabled == false && _heldItem.Actions[0] is ItemActionRepair && itemActionData.GetType().Name == "InventoryDataRepair")
+                    || (VRPlayer.meleePowerEnabled && _heldItem.Actions[1] is ItemActionRepair && itemActionDataAlt.GetType().Name == "InventoryDataRepair"))
                 {
                     isValidRepairHitResult = true;
                 }
@@ -797,14 +797,14 @@ namespace _fenneTo.VRCore
                     bool isItemActionRunning = false;
                     if (itemAction != null)
                     {
-                        if (itemAction.IsActionRunning(iActionData))
+                        if (itemAction.IsActionRunning(itemActionData))
                         {
                             isItemActionRunning = true;
                         }
                     }
                     if (itemActionAlt != null)
                     {
-                        if (itemActionAlt.IsActionRunning(iActionDataAlt))
+                        if (itemActionAlt.IsActionRunning(itemActionDataAlt))
                         {
                             isItemActionRunning = true;
                         }
@@ -961,8 +961,8 @@ namespace _fenneTo.VRCore
                         {
                             // To avoid errors, must wait for game to recognize we are executing a non-scaled attack and to go into its autopilot pendulum swing, 
                             // meaning don't follow through with damage modifications until we actually execute through action.Execute() at some point
-                            if ((executedPhysicalPrimary && !itemAction.IsActionRunning(iActionData)) 
-                                || (executedPhysicalSecondary && !itemActionAlt.IsActionRunning(iActionDataAlt)))
+                            if ((executedPhysicalPrimary && !itemAction.IsActionRunning(itemActionData)) 
+                                || (executedPhysicalSecondary && !itemActionAlt.IsActionRunning(itemActionDataAlt)))
                             {
                                 if(executedPhysicalPrimary)
                                     setNormalAttackSpeed(_heldItem, true);
@@ -1321,7 +1321,7 @@ namespace _fenneTo.VRCore
             if (item.Effects == null || item.Effects.EffectGroups.Count < effectGroupNum + 1)
                 return;
 
-            float returnVal = 0f;
+            float currentValue = 0f;
             PassiveEffect itemValueBaseEffect = item.Effects.EffectGroups[effectGroupNum].PassiveEffects.Find(effect => effect.Type.ToString().Equals(propertyName) && effect.Modifier.ToString().Equals("base_set"));
             if (itemValueBaseEffect == null)
             {
@@ -1336,10 +1336,10 @@ namespace _fenneTo.VRCore
             }
             if (itemValueBaseEffect != null)
             {
-                returnVal = itemValueBaseEffect.Values[0];
+                currentValue = itemValueBaseEffect.Values[0];
             }
 
-            if (returnVal == 0f)
+            if (currentValue == 0f)
             {
                 if(_7DVRConfig.VRDebugOn()) LogUtils.LogDebug("Couldn't find " + propertyName + " for item " + item.Name + " for EffectGroup number " + effectGroupNum);
                 return;
