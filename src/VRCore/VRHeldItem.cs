@@ -640,8 +640,7 @@ namespace _fenneTo.VRCore
             if(itemGO.name.Contains("FusionClub"))
             {
                 GameObject tempCollider = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                var renderer = tempCollider.GetComponent<Renderer>();
-                renderer.enabled = false;
+                tempCollider.GetComponent<Renderer>().enabled = false;
                 tempCollider.transform.parent = itemGO.transform;
                 tempCollider.transform.localPosition = new Vector3(0.008f, 0.304f, 0f);
                 tempCollider.transform.localEulerAngles = Vector3.zero;
@@ -652,8 +651,7 @@ namespace _fenneTo.VRCore
             if (itemGO.name.Contains("ScrapSpear"))
             {
                 GameObject tempCollider = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                var renderer = tempCollider.GetComponent<Renderer>();
-                renderer.enabled = false;
+                tempCollider.GetComponent<Renderer>().enabled = false;
                 tempCollider.transform.parent = itemGO.transform;
                 tempCollider.transform.localPosition = new Vector3(0f, 0.603f, 0.012f);
                 tempCollider.transform.localEulerAngles = Vector3.zero;
