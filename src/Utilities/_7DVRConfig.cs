@@ -80,7 +80,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> vehicleTurnSpeedBindEntry = new BindEntry<float>(
             entry => vehicleTurnSpeed = entry,"Controls", "VehicleTurnSpeed", 1.0f,
             new ConfigDescription("Speed modifier for steering vehicles (0.1 is slowest, 1.0 is fastest)",
-            new AcceptableValueRange<float>(0.0f, 1.0f)), () => (object)VehicleTurnSpeed(),SetVehicleTurnSpeed);
+            new AcceptableValueRange<float>(0.0f, 1.0f)), () => VehicleTurnSpeed(),SetVehicleTurnSpeed);
         public static void SetVehicleTurnSpeed(float newVal)
         {
             vehicleTurnSpeed.Value = newVal;
@@ -95,7 +95,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> dynamicObjectQualityMinBindEntry = new BindEntry<float>(
             entry => dynamicObjectQualityMin = entry, "Debug", "DynamicObjectQualityMin", 1.0f,
             new ConfigDescription("ADVANCED: Changes minimum value for Dynamic Object Quality (affects quality and draw distance).",
-            new AcceptableValueRange<float>(0.5f, 15.0f)), () => (object)DynamicObjectQualityMin(), SetDynamicObjectQualityMin);
+            new AcceptableValueRange<float>(0.5f, 15.0f)), () => DynamicObjectQualityMin(), SetDynamicObjectQualityMin);
         public static void SetDynamicObjectQualityMin(float newVal)
         {
             dynamicObjectQualityMin.Value = newVal;
@@ -112,7 +112,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> dynamicObjectQualityPanicMinBindEntry = new BindEntry<float>(
             entry => dynamicObjectQualityPanicMin = entry,  "Debug", "DynamicObjectQualityPanicMin", 0.5f,
             new ConfigDescription("ADVANCED: Changes panic value for Dynamic Object Quality (value used if FPS is extremely low.  0.5 strongly recommended).",
-            new AcceptableValueRange<float>(0.5f, 1.5f)), () => (object)DynamicObjectQualityPanicMin(), SetDynamicObjectQualityPanicMin);
+            new AcceptableValueRange<float>(0.5f, 1.5f)), () => DynamicObjectQualityPanicMin(), SetDynamicObjectQualityPanicMin);
         public static void SetDynamicObjectQualityPanicMin(float newVal)
         {
             dynamicObjectQualityPanicMin.Value = newVal;
@@ -126,7 +126,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> dynamicObjectQualityMaxBindEntry = new BindEntry<float>(
             entry => dynamicObjectQualityMax = entry, "Debug", "DynamicObjectQualityMax", 10.0f,
             new ConfigDescription("ADVANCED: Changes maximum value for Dynamic Object Quality (affects quality and draw distance).",
-            new AcceptableValueRange<float>(0.5f, 15.0f)), () => (object)DynamicObjectQualityMax(), SetDynamicObjectQualityMax);
+            new AcceptableValueRange<float>(0.5f, 15.0f)), () => DynamicObjectQualityMax(), SetDynamicObjectQualityMax);
         public static void SetDynamicObjectQualityMax(float newVal)
         {
             dynamicObjectQualityMax.Value = newVal;
@@ -140,7 +140,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> objectQualityOverrideBindEntry = new BindEntry<float>(
             entry => objectQualityOverride = entry, "Debug", "ObjectQualityOverride", 1.0f,
             new ConfigDescription("ADVANCED: If DynamicObjectQuality is off, use this value instead",
-            new AcceptableValueRange<float>(0.5f, 15.0f)), () => (object)ObjectQualityOverride(), SetObjectQualityOverride);
+            new AcceptableValueRange<float>(0.5f, 15.0f)), () => ObjectQualityOverride(), SetObjectQualityOverride);
         public static void SetObjectQualityOverride(float newVal)
         {
             objectQualityOverride.Value = newVal;
@@ -154,7 +154,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> biomeParticlesShapeScaleZBindEntry = new BindEntry<float>(
             entry => biomeParticlesShapeScaleZ = entry, "Debug", "BiomeParticlesShapeScaleZ", 0.17f,
             new ConfigDescription("ADVANCED: Sets the size of the box in which biome hazard particles can appear in VR",
-            new AcceptableValueRange<float>(0.0f, 5.0f)), () => (object)BiomeParticlesShapeScaleZ(), SetBiomeParticlesShapeScaleZ);
+            new AcceptableValueRange<float>(0.0f, 5.0f)), () => BiomeParticlesShapeScaleZ(), SetBiomeParticlesShapeScaleZ);
         public static void SetBiomeParticlesShapeScaleZ(float newVal)
         {
             biomeParticlesShapeScaleZ.Value = newVal;
@@ -168,7 +168,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> biomeParticlesShapePositionZBindEntry = new BindEntry<float>(
             entry => biomeParticlesShapePositionZ = entry, "Debug", "BiomeParticlesShapePositionZ", -0.35f,
             new ConfigDescription("ADVANCED: Sets how far away from your eyes the biome hazard particles can appear in VR",
-            new AcceptableValueRange<float>(-5.0f, 5.0f)), () => (object)BiomeParticlesShapePositionZ(), SetBiomeParticlesShapePositionZ);
+            new AcceptableValueRange<float>(-5.0f, 5.0f)), () => BiomeParticlesShapePositionZ(), SetBiomeParticlesShapePositionZ);
         public static void SetBiomeParticlesShapePositionZ(float newVal)
         {
             biomeParticlesShapePositionZ.Value = newVal;
@@ -182,7 +182,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> biomeParticlesLifetimeBindEntry = new BindEntry<float>(
             entry => biomeParticlesLifetime = entry, "Debug", "BiomeParticlesLifetime", 11.5f,
             new ConfigDescription("ADVANCED: Sets how long biome hazard particles last in seconds",
-            new AcceptableValueRange<float>(1.0f, 480.0f)), () => (object)BiomeParticlesLifetime(), SetBiomeParticlesLifetime);
+            new AcceptableValueRange<float>(1.0f, 480.0f)), () => BiomeParticlesLifetime(), SetBiomeParticlesLifetime);
         public static void SetBiomeParticlesLifetime(float newVal)
         {
             biomeParticlesLifetime.Value = newVal;
@@ -196,7 +196,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> biomeParticlesEmissionRateBindEntry = new BindEntry<float>(
             entry => biomeParticlesEmissionRate = entry, "Debug", "BiomeParticlesEmissionRate", 1.02f,
             new ConfigDescription("ADVANCED: Sets how many biome hazard particles are generated per second",
-            new AcceptableValueRange<float>(0.0f, 20.0f)), () => (object)BiomeParticlesEmissionRate(), SetBiomeParticlesEmissionRate);
+            new AcceptableValueRange<float>(0.0f, 20.0f)), () => BiomeParticlesEmissionRate(), SetBiomeParticlesEmissionRate);
         public static void SetBiomeParticlesEmissionRate(float newVal)
         {
             biomeParticlesEmissionRate.Value = newVal;
@@ -210,7 +210,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> biomeParticlesVerticalPositionBindEntry = new BindEntry<float>(
             entry => biomeParticlesVerticalPosition = entry, "Debug", "BiomeParticlesVerticalPosition", 2.3f,
             new ConfigDescription("ADVANCED: Sets how far away from the center of your view biome particles should appear",
-            new AcceptableValueRange<float>(-5.0f, 5.0f)), () => (object)BiomeParticlesVerticalPosition(), SetBiomeParticlesVerticalPosition);
+            new AcceptableValueRange<float>(-5.0f, 5.0f)), () => BiomeParticlesVerticalPosition(), SetBiomeParticlesVerticalPosition);
         public static void SetBiomeParticlesVerticalPosition(float newVal)
         {
             biomeParticlesVerticalPosition.Value = newVal;
@@ -224,7 +224,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> biomeParticlesHorizontalPositionBindEntry = new BindEntry<float>(
             entry => biomeParticlesHorizontalPosition = entry, "Debug", "BiomeParticlesHorizontalPosition", 1.9f,
             new ConfigDescription("ADVANCED: Sets how far away from the center of your view biome particles should appear",
-            new AcceptableValueRange<float>(-5.0f, 5.0f)), () => (object)BiomeParticlesHorizontalPosition(), SetBiomeParticlesHorizontalPosition);
+            new AcceptableValueRange<float>(-5.0f, 5.0f)), () => BiomeParticlesHorizontalPosition(), SetBiomeParticlesHorizontalPosition);
         public static void SetBiomeParticlesHorizontalPosition(float newVal)
         {
             biomeParticlesHorizontalPosition.Value = newVal;
@@ -242,7 +242,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> debugFloat1BindEntry = new BindEntry<float>(
             entry => debugFloat1 = entry, "Debug", "DebugFloat1", 0.07f,
             new ConfigDescription("DEBUG: DebugFloat1",
-            new AcceptableValueRange<float>(-1.0f, 1.0f)), () => (object)DebugFloat1(), SetDebugFloat1);
+            new AcceptableValueRange<float>(-1.0f, 1.0f)), () => DebugFloat1(), SetDebugFloat1);
         public static void SetDebugFloat1(float newVal)
         {
             debugFloat1.Value = newVal;
@@ -256,7 +256,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> debugFloat2BindEntry = new BindEntry<float>(
             entry => debugFloat2 = entry, "Debug", "DebugFloat2", 1.0f,
             new ConfigDescription("DEBUG: DebugFloat2",
-            new AcceptableValueRange<float>(0.5f, 10.0f)), () => (object)DebugFloat2(), SetDebugFloat2);
+            new AcceptableValueRange<float>(0.5f, 10.0f)), () => DebugFloat2(), SetDebugFloat2);
         public static void SetDebugFloat2(float newVal)
         {
             debugFloat2.Value = newVal;
@@ -270,7 +270,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> debugFloat3BindEntry = new BindEntry<float>(
             entry => debugFloat3 = entry, "Debug", "DebugFloat3", 1.0f,
             new ConfigDescription("DEBUG: DebugFloat3",
-            new AcceptableValueRange<float>(0.5f, 10.0f)), () => (object)DebugFloat3(), SetDebugFloat3);
+            new AcceptableValueRange<float>(0.5f, 10.0f)), () => DebugFloat3(), SetDebugFloat3);
         public static void SetDebugFloat3(float newVal)
         {
             debugFloat3.Value = newVal;
@@ -287,7 +287,7 @@ namespace _fenneTo.Utilities
         public static BindEntry<float> debugFloat4BindEntry = new BindEntry<float>(
             entry => debugFloat4 = entry, "Debug", "DebugFloat4", 10.0f,
             new ConfigDescription("DEBUG: DebugFloat4",
-            new AcceptableValueRange<float>(0, 20.0f)), () => (object)DebugFloat4(), SetDebugFloat4);
+            new AcceptableValueRange<float>(0, 20.0f)), () => DebugFloat4(), SetDebugFloat4);
         public static void SetDebugFloat4(float newVal)
         {
             debugFloat4.Value = newVal;
