@@ -103,8 +103,7 @@ namespace _fenneTo.Utilities
             else
             {
                 // Scans every active camera on each call. Inactive cameras are never found.
-                Camera[] allcameras = Object.FindObjectsOfType<Camera>();
-                foreach (Camera cam in allcameras)
+                foreach (Camera cam in Object.FindObjectsOfType<Camera>())
                 {
                     if (cam.name == name)
                     {

@@ -38,15 +38,13 @@ namespace _fenneTo.Utilities
         public static int ReadInt(this MemoryStream stream)
         {
             stream.Read(buffer, 0, 4);
-            int i = BitConverter.ToInt32(buffer, 0);
-            return i;
+            return BitConverter.ToInt32(buffer, 0);
         }
 
         public static float ReadFloat(this MemoryStream stream)
         {
             stream.Read(buffer, 0, 4);
-            float f = BitConverter.ToSingle(buffer, 0);
-            return f;
+            return BitConverter.ToSingle(buffer, 0);
         }
 
         public static Vector3 ReadVector3(this MemoryStream stream)

@@ -50,8 +50,7 @@ namespace _fenneTo.Utilities
         {
             // EncodeToPNG needs a texture readable from script; WriteAllBytes replaces any
             // existing file.
-            byte[] bytes = texture.EncodeToPNG();
-            File.WriteAllBytes(filePath, bytes);
+            File.WriteAllBytes(filePath, texture.EncodeToPNG());
             Debug.Log("Texture exported to " + filePath);
         }
 
@@ -234,7 +233,7 @@ namespace _fenneTo.Utilities
             string path = transform.name;
             while (transform.parent != null)
             {
-                transform = transform.parent as Transform;
+                transform = transform.parent;
                 path = transform.name + "/" + path;
             }
             return path;
@@ -335,8 +334,7 @@ namespace _fenneTo.Utilities
         {
             // The offset between the player's position and its transform position, added to the
             // input.
-            Vector3 pos = VRPlayer._playerCharacter.position - VRPlayer._playerCharacter.transform.position;
-            return inPosition + pos;
+            return inPosition + (VRPlayer._playerCharacter.position - VRPlayer._playerCharacter.transform.position);
         }
 
         public static bool isGameFullyLoaded()
@@ -410,12 +408,10 @@ namespace _fenneTo.Utilities
                 return Vector3.zero;
             }
             // store as a Vector3
-            Vector3 result = new Vector3(
+            return new Vector3(
                 float.Parse(sArray[0]),
                 float.Parse(sArray[1]),
                 float.Parse(sArray[2]));
-
-            return result;
         }
 
         public static float getSignedAngleBetweenVectorsOnPlane(Vector3 fromVector, Vector3 toVector, Vector3 planeNormal)
@@ -446,8 +442,7 @@ namespace _fenneTo.Utilities
         {
             // Quaternion.Euler applies z, then x, then y.
             Quaternion rotation = Quaternion.Euler(rotationEulers);
-            Vector3 rotatedV3 = rotation * inVector3;
-            return rotatedV3;
+            return rotation * inVector3;
         }
 
         public static void RecursiveChangeLayer(this GameObject go, int newLayer)
