@@ -64,19 +64,19 @@ namespace _fenneTo.Utilities
             testCube.GetComponent<Renderer>().material = mat;
             spawnedCubeCount++;
         }
-        private static int spawnedGOClone = 0;
+        private static int spawnedGOCloneCount = 0;
         public static void SpawnGOClone(GameObject go, bool setDefaultLayer = false)
         {
             GameObject clone = UnityEngine.Object.Instantiate(go);
             // The offset is added to the source's own position, so successive clones sit 2 units
             // apart from it.
-            clone.transform.position = clone.transform.position + new Vector3(spawnedGOClone * 2, 0, 0);
+            clone.transform.position = clone.transform.position + new Vector3(spawnedGOCloneCount * 2, 0, 0);
             if (setDefaultLayer)
             {
                 // Layer 0 is Unity's Default layer.
                 clone.layer = 0;
             }
-            spawnedGOClone++;
+            spawnedGOCloneCount++;
         }
     }
 }

@@ -33,15 +33,15 @@ namespace _fenneTo.Utilities
                 // Differences under 0.001 on every axis are left alone.
                 if (!ApproximatelyEquals(transform.lossyScale, originalLossyScale, 0.001f))
                 {
-                    Vector3 thisParentsScale = new Vector3(
+                    Vector3 scaleRatio = new Vector3(
                         originalLossyScale.x / transform.lossyScale.x,
                         originalLossyScale.y / transform.lossyScale.y,
                         originalLossyScale.z / transform.lossyScale.z);
 
                     transform.localScale = new Vector3(
-                        transform.localScale.x * thisParentsScale.x,
-                        transform.localScale.y * thisParentsScale.y,
-                        transform.localScale.z * thisParentsScale.z);
+                        transform.localScale.x * scaleRatio.x,
+                        transform.localScale.y * scaleRatio.y,
+                        transform.localScale.z * scaleRatio.z);
                 }
             }
         }
@@ -545,8 +545,8 @@ namespace _fenneTo.Utilities
         {
             // Uses the plane normal as a pure quaternion (w = 0) on both sides; a normal that is
             // not unit length scales the result by its squared length.
-            Quaternion inversePlaneQuat = new Quaternion(planeNormal.x, planeNormal.y, planeNormal.z, 0f);
-            return (inversePlaneQuat * originalQuat * inversePlaneQuat);
+            Quaternion planeQuat = new Quaternion(planeNormal.x, planeNormal.y, planeNormal.z, 0f);
+            return (planeQuat * originalQuat * planeQuat);
         }
 
         public static bool OpenSystemBrowser(string url)
