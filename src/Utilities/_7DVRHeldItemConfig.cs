@@ -97,8 +97,8 @@ namespace _fenneTo.Utilities
 
             string DEFAULT_ITEM_CONFIG_FILE_NAME = Path.Combine(Paths.ConfigPath, "7DVR_3.0_HeldItemDefaults.cfg");
             string CUSTOM_ITEM_CONFIG_FILE_NAME = Path.Combine(Paths.ConfigPath, "7DVR_3.0_HeldItemCustom.cfg");
-            string CUSTOM_BLOCK_CONFIG_FILE_NAME = Path.Combine(Paths.ConfigPath, "7DVR_3.0_HoldTypeCustom.cfg");
-            string DEFAULT_BLOCK_CONFIG_FILE_NAME = Path.Combine(Paths.ConfigPath, "7DVR_3.0_HoldTypeDefaults.cfg");
+            string CUSTOM_HOLD_TYPE_CONFIG_FILE_NAME = Path.Combine(Paths.ConfigPath, "7DVR_3.0_HoldTypeCustom.cfg");
+            string DEFAULT_HOLD_TYPE_CONFIG_FILE_NAME = Path.Combine(Paths.ConfigPath, "7DVR_3.0_HoldTypeDefaults.cfg");
 
             // The second argument saves each file as soon as it is opened, so all four files exist
             // after this runs. All other methods dereference these fields and need this to have
@@ -106,8 +106,8 @@ namespace _fenneTo.Utilities
             _defaultConfigFile = new ConfigFile(DEFAULT_ITEM_CONFIG_FILE_NAME, true);
             _customConfigFile = new ConfigFile(CUSTOM_ITEM_CONFIG_FILE_NAME, true);
 
-            _defaultHoldTypeConfigFile = new ConfigFile(DEFAULT_BLOCK_CONFIG_FILE_NAME, true);
-            _customHoldTypeConfigFile = new ConfigFile(CUSTOM_BLOCK_CONFIG_FILE_NAME, true);
+            _defaultHoldTypeConfigFile = new ConfigFile(DEFAULT_HOLD_TYPE_CONFIG_FILE_NAME, true);
+            _customHoldTypeConfigFile = new ConfigFile(CUSTOM_HOLD_TYPE_CONFIG_FILE_NAME, true);
 
            
         }
@@ -130,12 +130,12 @@ namespace _fenneTo.Utilities
         }
         private static bool inDefault(string name)
         {
-            ConfigEntry<Vector3> _CustomHandPosition;
+            ConfigEntry<Vector3> _DefaultHandPosition;
 
 
-            _defaultConfigFile.TryGetEntry<Vector3>(HELD_ITEM_CUSTOMIZATION_STRING, name + HAND_POSITION_STRING, out _CustomHandPosition);
+            _defaultConfigFile.TryGetEntry<Vector3>(HELD_ITEM_CUSTOMIZATION_STRING, name + HAND_POSITION_STRING, out _DefaultHandPosition);
 
-            if (_CustomHandPosition != null)
+            if (_DefaultHandPosition != null)
             {
                 LogUtils.LogDebug("HELDITEM - found in default:" + name);
                 return true;
@@ -151,10 +151,10 @@ namespace _fenneTo.Utilities
         /// </summary>
         private static bool inCustom(int holdTypeID)
         {
-            ConfigEntry<Vector3> _CustomHandPosition;
-            _customHoldTypeConfigFile.TryGetEntry<Vector3>(HOLD_TYPE_CUSTOMIZATION_STRING, holdTypeID.ToString() + LEFT_HAND_POSITION_STRING, out _CustomHandPosition);
+            ConfigEntry<Vector3> _CustomLeftHandPosition;
+            _customHoldTypeConfigFile.TryGetEntry<Vector3>(HOLD_TYPE_CUSTOMIZATION_STRING, holdTypeID.ToString() + LEFT_HAND_POSITION_STRING, out _CustomLeftHandPosition);
 
-            if (_CustomHandPosition != null)
+            if (_CustomLeftHandPosition != null)
             {
                 LogUtils.LogDebug("HOLDTYPE - found in custom: " + holdTypeID.ToString());
                 return true;
@@ -164,10 +164,10 @@ namespace _fenneTo.Utilities
         }
         private static bool inDefault(int holdTypeID)
         {
-            ConfigEntry<Vector3> _CustomHandPosition;
-            _defaultHoldTypeConfigFile.TryGetEntry<Vector3>(HOLD_TYPE_CUSTOMIZATION_STRING, holdTypeID.ToString() + LEFT_HAND_POSITION_STRING, out _CustomHandPosition);
+            ConfigEntry<Vector3> _DefaultLeftHandPosition;
+            _defaultHoldTypeConfigFile.TryGetEntry<Vector3>(HOLD_TYPE_CUSTOMIZATION_STRING, holdTypeID.ToString() + LEFT_HAND_POSITION_STRING, out _DefaultLeftHandPosition);
 
-            if (_CustomHandPosition != null)
+            if (_DefaultLeftHandPosition != null)
             {
                 LogUtils.LogDebug("HOLDTYPE - found in default: " + holdTypeID.ToString());
                 return true;
@@ -292,8 +292,8 @@ namespace _fenneTo.Utilities
                 ConfigEntry<Vector3> RightHandRotation;
                 _customHoldTypeConfigFile.TryGetEntry<Vector3>(HOLD_TYPE_CUSTOMIZATION_STRING, holdTypeID.ToString() + RIGHT_HAND_ROTATION_STRING, out RightHandRotation);
 
-                ConfigEntry<Vector3> LeftHandrotation;
-                _customHoldTypeConfigFile.TryGetEntry<Vector3>(HOLD_TYPE_CUSTOMIZATION_STRING, holdTypeID.ToString() + LEFT_HAND_ROTATION_STRING, out LeftHandrotation);
+                ConfigEntry<Vector3> LeftHandRotation;
+                _customHoldTypeConfigFile.TryGetEntry<Vector3>(HOLD_TYPE_CUSTOMIZATION_STRING, holdTypeID.ToString() + LEFT_HAND_ROTATION_STRING, out LeftHandRotation);
 
                 ConfigEntry<Vector3> RightHandPosition;
                 _customHoldTypeConfigFile.TryGetEntry<Vector3>(HOLD_TYPE_CUSTOMIZATION_STRING, holdTypeID.ToString() + RIGHT_HAND_POSITION_STRING, out RightHandPosition);
@@ -305,7 +305,7 @@ namespace _fenneTo.Utilities
                 // place.
                 bool result = _customHoldTypeConfigFile.Remove(LeftHandPosition.Definition) &&
                     _customHoldTypeConfigFile.Remove(RightHandRotation.Definition) &&
-                    _customHoldTypeConfigFile.Remove(LeftHandrotation.Definition) &&
+                    _customHoldTypeConfigFile.Remove(LeftHandRotation.Definition) &&
                     _customHoldTypeConfigFile.Remove(RightHandPosition.Definition) &&
                     _customHoldTypeConfigFile.Remove(OriginalItemName.Definition);
 
