@@ -33,15 +33,15 @@ namespace _fenneTo.Utilities
                 // Differences under 0.001 on every axis are left alone.
                 if (!ApproximatelyEquals(transform.lossyScale, originalLossyScale, 0.001f))
                 {
-                    Vector3 thisParentsScale = new Vector3(
+                    Vector3 scaleRatio = new Vector3(
                         originalLossyScale.x / transform.lossyScale.x,
                         originalLossyScale.y / transform.lossyScale.y,
                         originalLossyScale.z / transform.lossyScale.z);
 
                     transform.localScale = new Vector3(
-                        transform.localScale.x * thisParentsScale.x,
-                        transform.localScale.y * thisParentsScale.y,
-                        transform.localScale.z * thisParentsScale.z);
+                        transform.localScale.x * scaleRatio.x,
+                        transform.localScale.y * scaleRatio.y,
+                        transform.localScale.z * scaleRatio.z);
                 }
             }
         }
@@ -50,8 +50,7 @@ namespace _fenneTo.Utilities
         {
             // EncodeToPNG needs a texture readable from script; WriteAllBytes replaces any
             // existing file.
-            byte[] bytes = texture.EncodeToPNG();
-            File.WriteAllBytes(filePath, bytes);
+            File.WriteAllBytes(filePath, texture.EncodeToPNG());
             Debug.Log("Texture exported to " + filePath);
         }
 
@@ -234,7 +233,7 @@ namespace _fenneTo.Utilities
             string path = transform.name;
             while (transform.parent != null)
             {
-                transform = transform.parent as Transform;
+                transform = transform.parent;
                 path = transform.name + "/" + path;
             }
             return path;
@@ -335,8 +334,7 @@ namespace _fenneTo.Utilities
         {
             // The offset between the player's position and its transform position, added to the
             // input.
-            Vector3 pos = VRPlayer._playerCharacter.position - VRPlayer._playerCharacter.transform.position;
-            return inPosition + pos;
+            return inPosition + (VRPlayer._playerCharacter.position - VRPlayer._playerCharacter.transform.position);
         }
 
         public static bool isGameFullyLoaded()
@@ -410,12 +408,10 @@ namespace _fenneTo.Utilities
                 return Vector3.zero;
             }
             // store as a Vector3
-            Vector3 result = new Vector3(
+            return new Vector3(
                 float.Parse(sArray[0]),
                 float.Parse(sArray[1]),
                 float.Parse(sArray[2]));
-
-            return result;
         }
 
         public static float getSignedAngleBetweenVectorsOnPlane(Vector3 fromVector, Vector3 toVector, Vector3 planeNormal)
@@ -446,8 +442,7 @@ namespace _fenneTo.Utilities
         {
             // Quaternion.Euler applies z, then x, then y.
             Quaternion rotation = Quaternion.Euler(rotationEulers);
-            Vector3 rotatedV3 = rotation * inVector3;
-            return rotatedV3;
+            return rotation * inVector3;
         }
 
         public static void RecursiveChangeLayer(this GameObject go, int newLayer)
@@ -550,8 +545,8 @@ namespace _fenneTo.Utilities
         {
             // Uses the plane normal as a pure quaternion (w = 0) on both sides; a normal that is
             // not unit length scales the result by its squared length.
-            Quaternion inversePlaneQuat = new Quaternion(planeNormal.x, planeNormal.y, planeNormal.z, 0f);
-            return (inversePlaneQuat * originalQuat * inversePlaneQuat);
+            Quaternion planeQuat = new Quaternion(planeNormal.x, planeNormal.y, planeNormal.z, 0f);
+            return (planeQuat * originalQuat * planeQuat);
         }
 
         public static bool OpenSystemBrowser(string url)
