@@ -70,7 +70,7 @@ namespace _fenneTo.VRCore.UI
 
         public bool Init(string inWindowName, string inParentName, bool inClickable, LeaveCopyOnMainUIChoice inLeaveCopyOnMainSuperShard, bool inMirrorForLeftHanded)
         {
-            bool isIitSuccessful = true;
+            bool isInitSuccessful = true;
 
             // Set the name
             gameObject.name = inWindowName + "_SuperShard" + (inClickable ? "_CLICKABLE" : "");
@@ -88,7 +88,7 @@ namespace _fenneTo.VRCore.UI
                 if (mainPanel == null)
                 {
                     LogUtils.LogInfo("SuperShard skipped: Unable to find main panel for window: " + windowName);
-                    isIitSuccessful = false;
+                    isInitSuccessful = false;
                 }
 
                 if (mainPanel != null)
@@ -109,7 +109,7 @@ namespace _fenneTo.VRCore.UI
                 if (panels.Count == 0)
                 {
                     LogUtils.LogInfo("SuperShard skipped: Unable to find any panels for window: " + windowName);
-                    isIitSuccessful = false;
+                    isInitSuccessful = false;
                 }
 
                 gameObject.transform.localScale = SUPERSHARD_DEFAULT_SCALE;
@@ -136,7 +136,7 @@ namespace _fenneTo.VRCore.UI
                 gameObject.transform.localPosition = SUPERSHARD_HEADSET_DEFAULT_POSITION;
                 gameObject.transform.localEulerAngles = SUPERSHARD_HEADSET_DEFAULT_ROTATION;
             }
-            else if (parentString == "Front")
+            else if (parentString == FRONT_STRING)
             {
                 gameObject.transform.SetParent(VRPlayer.instance.transform);
                 gameObject.transform.localPosition = SUPERSHARD_HEADSET_DEFAULT_POSITION;
@@ -145,7 +145,7 @@ namespace _fenneTo.VRCore.UI
             else
             {
                 LogUtils.LogError("SuperShard: Unknown parent name: " + parentString);
-                isIitSuccessful = false;
+                isInitSuccessful = false;
             }
 
             // Set our LeaveDrawCallOnMainUI setting
@@ -174,14 +174,14 @@ namespace _fenneTo.VRCore.UI
 
             // A shard that fails any step stays disabled but is still kept with its parent and
             // collider.
-            isEnabled = isIitSuccessful;
+            isEnabled = isInitSuccessful;
 
-            if (isIitSuccessful)
+            if (isInitSuccessful)
             {
                 SetWindowScreenBounds();
             }
 
-            return isIitSuccessful;
+            return isInitSuccessful;
         }
 
         public bool SetWindowScreenBounds()
