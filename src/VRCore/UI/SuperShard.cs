@@ -626,7 +626,7 @@ namespace _fenneTo.VRCore.UI
                 uiRootPanelWorldSizeX = uiRootPanel.worldCorners[2].x - uiRootPanel.worldCorners[0].x;
                 uiRootPanelWorldSizeY = uiRootPanel.worldCorners[2].y - uiRootPanel.worldCorners[0].y;
 
-                getPanelZLocalPosition();
+                updateDrawCallZLocalPosition();
 
                 if (this == mainSuperShard)
                 {
@@ -661,7 +661,7 @@ namespace _fenneTo.VRCore.UI
             }
         }
 
-        public void getPanelZLocalPosition()
+        public void updateDrawCallZLocalPosition()
         {
             UIDrawCall drawCall = null;
 
