@@ -2,9 +2,7 @@ using _fenneTo.Utilities;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Linq;
 using UnityEngine;
-using static RootMotion.FinalIK.Grounding;
 
 namespace _fenneTo.VRCore.UI
 {
