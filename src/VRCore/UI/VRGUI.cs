@@ -305,7 +305,7 @@ namespace _fenneTo.VRCore.UI
         {
             LogUtils.LogDebug("VRGUI: OnEnable()");
 
-            creatGuiCamera();
+            createGuiCamera();
 
             SteamVR_Events.System(EVREventType.VREvent_DashboardThumbSelected).Listen(DebugSteamDashboardActivated);
             SteamVR_Events.System(EVREventType.VREvent_DashboardRequested).Listen(DebugSteamDashboardDeactivated);
@@ -1404,7 +1404,7 @@ namespace _fenneTo.VRCore.UI
                     if (_uiPanel != null)
                     {
                         leftArmUIPanel = Instantiate(_uiPanel);
-                        leftArmUIPanel.name = "leftArmUIPanel";
+                        leftArmUIPanel.name = LEFTARMUIPANEL_NAME;
                         leftArmUIPanel.transform.parent = VRPlayer._leftHand.transform;
                         leftArmUIPanel.transform.localPosition = _leftArmUIDefaultPosition;
                         leftArmUIPanel.transform.localEulerAngles = _leftArmUIDefaultRotation;
@@ -1783,7 +1783,7 @@ namespace _fenneTo.VRCore.UI
             _guiCanvas.renderMode = RenderMode.WorldSpace;
         }
 
-        private void creatGuiCamera()
+        private void createGuiCamera()
         {
             LogUtils.LogDebug("Creating GUI Camera");
 
