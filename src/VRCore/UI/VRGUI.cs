@@ -1631,11 +1631,11 @@ namespace _fenneTo.VRCore.UI
             {
                 // The hit point is taken into the panel's local space. A Unity quad spans -0.5 to
                 // 0.5 on each axis, so adding 0.5 later gives a 0..1 UV.
-                SoftwareCursor.simulatedMousePosition = (Vector2)convertLocalUiPanelCoordinatesToCursorCoordinates(e.target.InverseTransformPoint(e.position), e.target.gameObject);
+                SoftwareCursor.simulatedMousePosition = convertLocalUiPanelCoordinatesToCursorCoordinates(e.target.InverseTransformPoint(e.position), e.target.gameObject);
             }
             if (isClickableSuperShard(e.target))
             {
-                SoftwareCursor.simulatedMousePosition = (Vector2)convertLocalSuperShardCoordinatesToCursorCoordinates(e.target.InverseTransformPoint(e.position), e.target.gameObject);
+                SoftwareCursor.simulatedMousePosition = convertLocalSuperShardCoordinatesToCursorCoordinates(e.target.InverseTransformPoint(e.position), e.target.gameObject);
             }
         }
 
