@@ -437,11 +437,10 @@ namespace _fenneTo.VRCore.UI
                             _uiRootCamera.aspect = (float)Screen.width / Screen.height;
                         }
 
-                        Transform stackPanelsTransform = _uiRoot.transform.Find("GUI(Player1)/NGUI Camera/XUi");
-                        if (stackPanelsTransform != null)
+                        Transform xuiTransform = _uiRoot.transform.Find("GUI(Player1)/NGUI Camera/XUi");
+                        if (xuiTransform != null)
                         {
-                            GameObject stackPanels = stackPanelsTransform.gameObject;
-                            XUi xui = stackPanels.GetComponent<XUi>();
+                            XUi xui = xuiTransform.gameObject.GetComponent<XUi>();
                             xui.RecenterWindowGroup(null, true);
                         }
                     }
