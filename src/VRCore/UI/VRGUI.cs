@@ -509,11 +509,11 @@ namespace _fenneTo.VRCore.UI
             }
             // Removal is done in a second pass because a Dictionary cannot be changed while it is
             // being enumerated.
-            foreach (var str in toRemove)
+            foreach (var key in toRemove)
             {
-                DestroyImmediate(OverlayScreenEffectsDict[str].go);
-                DestroyImmediate(OverlayScreenEffectsDict[str].material);
-                OverlayScreenEffectsDict.Remove(str);
+                DestroyImmediate(OverlayScreenEffectsDict[key].go);
+                DestroyImmediate(OverlayScreenEffectsDict[key].material);
+                OverlayScreenEffectsDict.Remove(key);
             }
         }
 
