@@ -333,8 +333,7 @@ namespace _fenneTo.VRCore.UI
 
             if (!stopUiCubeMaterialUpdate)
             {
-                Renderer cubeRenderer = cubeToDisplay.GetComponent<Renderer>();
-                cubeRenderer.material = _uiPanel.GetComponent<Renderer>().material;
+                cubeToDisplay.GetComponent<Renderer>().material = _uiPanel.GetComponent<Renderer>().material;
             }
             cubeToDisplay.transform.Rotate(30 * Time.deltaTime, 50 * Time.deltaTime, 15 * Time.deltaTime);
             if (!_7DVRConfig.CompanionCube())
@@ -355,8 +354,7 @@ namespace _fenneTo.VRCore.UI
         {
             if (uiCube != null)
             {
-                Renderer cubeRenderer = uiCube.GetComponent<Renderer>();
-                cubeRenderer.material = mat;
+                uiCube.GetComponent<Renderer>().material = mat;
                 stopUiCubeMaterialUpdate = true;
             }
         }
@@ -1664,8 +1662,7 @@ namespace _fenneTo.VRCore.UI
                 }
             }
 
-            Vector2 cursorCoordinates = new Vector2(Screen.width * uvX, Screen.height * uvY);
-            return cursorCoordinates;
+            return new Vector2(Screen.width * uvX, Screen.height * uvY);
         }
 
         Vector2 convertLocalSuperShardCoordinatesToCursorCoordinates(Vector3 localCoordinates, GameObject target)
