@@ -16,8 +16,6 @@ namespace _fenneTo.VRCore.UI
     [DisallowMultipleComponent]
     internal class VRGUI : MonoBehaviour
     {
-        public VRGUI() { }
-
         private static GameObject uiCube;
         private static GameObject uiCubeforMainMenu;
         private static GameObject uiLight;
@@ -1911,8 +1909,6 @@ namespace _fenneTo.VRCore.UI
 
         private class VRGUI_InputModule : StandaloneInputModule
         {
-            public VRGUI_InputModule() { }
-
             public void SimulateClick()
             {
                 // Clicks are sent as OS mouse events only before the game is fully loaded. In
