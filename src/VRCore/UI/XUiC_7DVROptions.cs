@@ -407,8 +407,8 @@ namespace _fenneTo.VRCore.UI
         private void updateOptions()
         {
             comboTurnMode.Value = _7DVRConfig.TurnMode();
-            comboSnapTurnAngle.Value = (double)_7DVRConfig.SnapTurnAngle();
-            comboSmoothTurnSpeed.Value = (double)_7DVRConfig.SmoothTurnDegreesPerSecond();
+            comboSnapTurnAngle.Value = _7DVRConfig.SnapTurnAngle();
+            comboSmoothTurnSpeed.Value = _7DVRConfig.SmoothTurnDegreesPerSecond();
             comboSeatedModeEnabled.Value = _7DVRConfig.SeatedModeEnabled();
             comboWorkoutModeEnabled.Value = _7DVRConfig.WorkoutModeEnabled();
             comboMoveDirection.Value = _7DVRConfig.MoveByMode();
@@ -422,11 +422,11 @@ namespace _fenneTo.VRCore.UI
             comboBodyVisible.Value = _7DVRConfig.BodyVisibleEnabled();
             comboUseSuperShards.Value = _7DVRConfig.UseSuperShards();
             comboWeaponPointer.Value = _7DVRConfig.WeaponPointerEnabled();
-            comboCursorSize.Value = (double)_7DVRConfig.CursorScale();
+            comboCursorSize.Value = _7DVRConfig.CursorScale();
             comboLowStmAlert.Value = _7DVRConfig.TiredStatusEffect();
-            comboLowStmThreshold.Value = (double)_7DVRConfig.TiredStatusThreshold();
+            comboLowStmThreshold.Value = _7DVRConfig.TiredStatusThreshold();
             comboPhysicalSneak.Value = _7DVRConfig.PhysicalSneak();
-            comboPhysicalSneakThreshold.Value = (double)_7DVRConfig.PhysicalSneakThreshold();
+            comboPhysicalSneakThreshold.Value = _7DVRConfig.PhysicalSneakThreshold();
             comboLeftHandedMode.Value = _7DVRConfig.LeftHandedMode();
             comboLeftHandedControlMode.Value = _7DVRConfig.LeftHandedControlMode();
             comboUIMode.Value = _7DVRConfig.UIMode();
@@ -436,17 +436,17 @@ namespace _fenneTo.VRCore.UI
             comboVehicleTilt.Value = _7DVRConfig.RemoveVehicleSeatTilt();
             comboVehicleComfortCameraLock.Value = _7DVRConfig.VehicleComfortCameraLock();
             comboComfortEnableVignette.Value = _7DVRConfig.ComfortEnableVignette();
-            comboComfortVignetteApertureSize.Value = (double)_7DVRConfig.ComfortVignetteApertureSize();
-            comboComfortVignetteFeatheringEffect.Value = (double)_7DVRConfig.ComfortVignetteFeatheringEffect();
+            comboComfortVignetteApertureSize.Value = _7DVRConfig.ComfortVignetteApertureSize();
+            comboComfortVignetteFeatheringEffect.Value = _7DVRConfig.ComfortVignetteFeatheringEffect();
             comboBrokenItemAlert.Value = _7DVRConfig.BrokenItemTransparency();
-            comboDefaultR.Value = (double)_7DVRConfig.DefaultPointerR();
-            comboDefaultG.Value = (double)_7DVRConfig.DefaultPointerG();
-            comboDefaultB.Value = (double)_7DVRConfig.DefaultPointerB();
-            comboDefaultA.Value = (double)_7DVRConfig.DefaultPointerA();
-            comboMenuR.Value = (double)_7DVRConfig.MenuPointerR();
-            comboMenuG.Value = (double)_7DVRConfig.MenuPointerG();
-            comboMenuB.Value = (double)_7DVRConfig.MenuPointerB();
-            comboMenuA.Value = (double)_7DVRConfig.MenuPointerA();
+            comboDefaultR.Value = _7DVRConfig.DefaultPointerR();
+            comboDefaultG.Value = _7DVRConfig.DefaultPointerG();
+            comboDefaultB.Value = _7DVRConfig.DefaultPointerB();
+            comboDefaultA.Value = _7DVRConfig.DefaultPointerA();
+            comboMenuR.Value = _7DVRConfig.MenuPointerR();
+            comboMenuG.Value = _7DVRConfig.MenuPointerG();
+            comboMenuB.Value = _7DVRConfig.MenuPointerB();
+            comboMenuA.Value = _7DVRConfig.MenuPointerA();
             comboPreventMenuMove.Value = _7DVRConfig.PreventMenuMovement();
             comboDisableDDD.Value = _7DVRConfig.DisableDynamicObjectQuality();
             comboLockVRUO.Value = _7DVRConfig.LockVRUnfriendlyOptions();
