@@ -38,7 +38,7 @@ namespace _fenneTo.VRCore.UI
         private XUiC_ComboBoxInt comboDynamicObjectQualityTargetFPS;
         private XUiC_ComboBoxBool comboImprovedHorns;
         private XUiC_ComboBoxBool comboVRMode;
-        private XUiC_ComboBoxBool comboVehicleTilt;
+        private XUiC_ComboBoxBool comboRemoveVehicleSeatTilt;
         private XUiC_ComboBoxBool comboVehicleComfortCameraLock;
         private XUiC_ComboBoxList<string> comboComfortEnableVignette;
         private XUiC_ComboBoxFloat comboComfortVignetteApertureSize;
@@ -73,8 +73,8 @@ namespace _fenneTo.VRCore.UI
         private XUiC_ComboBoxFloat comboMenuB;
         private XUiC_ComboBoxFloat comboMenuA;
 
-        private XUiC_ComboBoxBool comboDisableDDD;
-        private XUiC_ComboBoxBool comboLockVRUO;
+        private XUiC_ComboBoxBool comboDisableDynamicObjectQuality;
+        private XUiC_ComboBoxBool comboLockVRUnfriendlyOptions;
 
         private XUiC_SimpleButton btnApply;
 
@@ -115,7 +115,7 @@ namespace _fenneTo.VRCore.UI
             comboDynamicObjectQualityTargetFPS = base.GetChildById("DynamicObjectQualityTargetFPS").GetChildByType<XUiC_ComboBoxInt>();
             comboImprovedHorns = base.GetChildById("ImprovedHorns").GetChildByType<XUiC_ComboBoxBool>();
             comboVRMode = base.GetChildById("VRMode").GetChildByType<XUiC_ComboBoxBool>();
-            comboVehicleTilt = base.GetChildById("RemoveVehicleSeatTilt").GetChildByType<XUiC_ComboBoxBool>();
+            comboRemoveVehicleSeatTilt = base.GetChildById("RemoveVehicleSeatTilt").GetChildByType<XUiC_ComboBoxBool>();
             comboVehicleComfortCameraLock = base.GetChildById("VehicleComfortCameraLock").GetChildByType<XUiC_ComboBoxBool>();
             comboComfortEnableVignette = base.GetChildById("ComfortEnableVignette").GetChildByType<XUiC_ComboBoxList<string>>();
             comboComfortVignetteApertureSize = base.GetChildById("ComfortVignetteApertureSize").GetChildByType<XUiC_ComboBoxFloat>();
@@ -130,8 +130,8 @@ namespace _fenneTo.VRCore.UI
             comboMenuB = base.GetChildById("MenuPointer_B").GetChildByType<XUiC_ComboBoxFloat>();
             comboMenuA = base.GetChildById("MenuPointer_A").GetChildByType<XUiC_ComboBoxFloat>();
             comboPreventMenuMove = base.GetChildById("PreventMenuMove").GetChildByType<XUiC_ComboBoxBool>();
-            comboDisableDDD = base.GetChildById("DisableDynamicObjectQuality").GetChildByType<XUiC_ComboBoxBool>();
-            comboLockVRUO = base.GetChildById("LockVRUnfriendlyOptions").GetChildByType<XUiC_ComboBoxBool>();
+            comboDisableDynamicObjectQuality = base.GetChildById("DisableDynamicObjectQuality").GetChildByType<XUiC_ComboBoxBool>();
+            comboLockVRUnfriendlyOptions = base.GetChildById("LockVRUnfriendlyOptions").GetChildByType<XUiC_ComboBoxBool>();
 
             btnApply = base.GetChildById("btnApply").GetChildByType<XUiC_SimpleButton>();
 
@@ -184,7 +184,7 @@ namespace _fenneTo.VRCore.UI
             comboDynamicObjectQualityTargetFPS.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
             comboImprovedHorns.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
             comboVRMode.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
-            comboVehicleTilt.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
+            comboRemoveVehicleSeatTilt.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
             comboVehicleComfortCameraLock.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
             comboComfortEnableVignette.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
             comboComfortVignetteApertureSize.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
@@ -199,8 +199,8 @@ namespace _fenneTo.VRCore.UI
             comboMenuB.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
             comboMenuA.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
             comboPreventMenuMove.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
-            comboDisableDDD.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
-            comboLockVRUO.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
+            comboDisableDynamicObjectQuality.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
+            comboLockVRUnfriendlyOptions.OnValueChangedGeneric += Combo_OnValueChangedGeneric;
             btnApply.OnPressed += BtnApply_OnPressed;
             btnAdjustRightItem.OnPressed += StartRightItemAdjustment;
             btnAdjustRightLaser.OnPressed += StartRightLaserAdjustment;
@@ -433,7 +433,7 @@ namespace _fenneTo.VRCore.UI
             comboDynamicObjectQualityTargetFPS.Value = _7DVRConfig.DynamicObjectQualityTargetFPS();
             comboImprovedHorns.Value = _7DVRConfig.ImprovedHorns();
             comboVRMode.Value = _7DVRConfig.VRPlayerFromConfig();
-            comboVehicleTilt.Value = _7DVRConfig.RemoveVehicleSeatTilt();
+            comboRemoveVehicleSeatTilt.Value = _7DVRConfig.RemoveVehicleSeatTilt();
             comboVehicleComfortCameraLock.Value = _7DVRConfig.VehicleComfortCameraLock();
             comboComfortEnableVignette.Value = _7DVRConfig.ComfortEnableVignette();
             comboComfortVignetteApertureSize.Value = _7DVRConfig.ComfortVignetteApertureSize();
@@ -448,8 +448,8 @@ namespace _fenneTo.VRCore.UI
             comboMenuB.Value = _7DVRConfig.MenuPointerB();
             comboMenuA.Value = _7DVRConfig.MenuPointerA();
             comboPreventMenuMove.Value = _7DVRConfig.PreventMenuMovement();
-            comboDisableDDD.Value = _7DVRConfig.DisableDynamicObjectQuality();
-            comboLockVRUO.Value = _7DVRConfig.LockVRUnfriendlyOptions();
+            comboDisableDynamicObjectQuality.Value = _7DVRConfig.DisableDynamicObjectQuality();
+            comboLockVRUnfriendlyOptions.Value = _7DVRConfig.LockVRUnfriendlyOptions();
 
             foreach (object e in _7DVRConfig.bindEntries)
             { // clunky, but still better than what I was doing before...
@@ -627,7 +627,7 @@ namespace _fenneTo.VRCore.UI
             _7DVRConfig.SetDynamicObjectQualityTargetFPS((int)comboDynamicObjectQualityTargetFPS.Value);
             _7DVRConfig.SetImprovedHorns(comboImprovedHorns.Value);
             _7DVRConfig.SetVRPlayer(comboVRMode.Value);
-            _7DVRConfig.SetRemoveVehicleSeatTilt(comboVehicleTilt.Value);
+            _7DVRConfig.SetRemoveVehicleSeatTilt(comboRemoveVehicleSeatTilt.Value);
             _7DVRConfig.SetVehicleComfortCameraLock(comboVehicleComfortCameraLock.Value);
             _7DVRConfig.SetComfortEnableVignette(comboComfortEnableVignette.Value);
             _7DVRConfig.SetComfortVignetteApertureSize((float)comboComfortVignetteApertureSize.Value);
@@ -642,8 +642,8 @@ namespace _fenneTo.VRCore.UI
             _7DVRConfig.SetMenuPointerB((float)comboMenuB.Value);
             _7DVRConfig.SetMenuPointerA((float)comboMenuA.Value);
             _7DVRConfig.SetPreventMenuMovement(comboPreventMenuMove.Value);
-            _7DVRConfig.SetDisableDynamicObjectQuality(comboDisableDDD.Value);
-            _7DVRConfig.SetLockVRUnfriendlyOptions(comboLockVRUO.Value);
+            _7DVRConfig.SetDisableDynamicObjectQuality(comboDisableDynamicObjectQuality.Value);
+            _7DVRConfig.SetLockVRUnfriendlyOptions(comboLockVRUnfriendlyOptions.Value);
 
             foreach (object e in _7DVRConfig.bindEntries)
             { // clunky, but still better than what I was doing before...
