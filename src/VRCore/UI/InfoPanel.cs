@@ -143,10 +143,10 @@ namespace _fenneTo.VRCore.UI
                     {
                         // The URL dialog needs the game's XUi instance, found by this scene path;
                         // if the path or component is missing, the click quietly does nothing.
-                        GameObject listWindowGO = GameObject.Find("/UIRoot/GUI(Menu)/NGUI Camera/XUi");
-                        if(listWindowGO != null)
+                        GameObject xuiGO = GameObject.Find("/UIRoot/GUI(Menu)/NGUI Camera/XUi");
+                        if(xuiGO != null)
                         {
-                            XUi xui = listWindowGO.GetComponent<XUi>();
+                            XUi xui = xuiGO.GetComponent<XUi>();
                             if(xui != null)
                             {
                                 // The game's confirmation dialog is shown first, and the system
