@@ -736,7 +736,7 @@ namespace _fenneTo.VRCore.UI
               || (!rightHand && _leftPointer != null && _leftPointer.holder != null)))
             {
                 var pointer = rightHand ? _rightPointer : _leftPointer;
-                var preferredHand = (rightHand && VRPlayer.preferredHand == VRPlayer.RIGHT_HAND)
+                var isPreferredHand = (rightHand && VRPlayer.preferredHand == VRPlayer.RIGHT_HAND)
                                  || (!rightHand && VRPlayer.preferredHand == VRPlayer.LEFT_HAND);
 
                 // Cursor activation requires the ray to hit the panel's own layer, or NGUI once
@@ -752,7 +752,7 @@ namespace _fenneTo.VRCore.UI
                 if (Cursor.visible && Physics.Raycast(ray, out var hit, float.PositiveInfinity, uiLayerMask))
                 {
                     pointer.raycastLayerMask = uiLayerMask;
-                    if (preferredHand) _softCursorMouse.SetActive(true);
+                    if (isPreferredHand) _softCursorMouse.SetActive(true);
                     if (VRPlayer.preferredHand == VRPlayer.LEFT_HAND)
                     {
                         _softCursorMouse.transform.localScale = new Vector3(-1f, 1f, 1f);
@@ -766,7 +766,7 @@ namespace _fenneTo.VRCore.UI
                 {
                     pointer.raycastLayerMask = DEFAULT_STEAMVRLASER_LAYER_MASK;
                     pointer.raycastLayerMask &= ~uiLayerMask;
-                    if (preferredHand)_softCursorMouse.SetActive(false);
+                    if (isPreferredHand)_softCursorMouse.SetActive(false);
                 }
 
                 // The player's own body, held items and local physics are always excluded, so the
