@@ -357,8 +357,8 @@ namespace _fenneTo.VRCore.UI
             VRPlayer vrPlayerInstance = VRPlayer.GetVRPlayerInstance();
             // The cast assumes the sender is an XUiC_SimpleButton; any other sender makes this
             // line throw.
-            string thisButton = (_sender as XUiC_SimpleButton).Label.ToString();
-            switch (thisButton)
+            string buttonLabel = (_sender as XUiC_SimpleButton).Label.ToString();
+            switch (buttonLabel)
             {
                 case "btnAdjuststatsShardGO":
                     vrPlayerInstance.StartAdjustMenu(VRGUI.statsShardGO, false);
@@ -385,7 +385,7 @@ namespace _fenneTo.VRCore.UI
                     break;
 
                 default:
-                    LogUtils.LogDebug("Invalid Shart:: " + thisButton);
+                    LogUtils.LogDebug("Invalid Shart:: " + buttonLabel);
                     break;
             }
         }
