@@ -222,9 +222,9 @@ namespace _fenneTo.VRCore.UI
             // Only float entries are bound here; entries of any other type in bindEntries get no
             // control. The same type filter is repeated in updateOptions and applyChanges, so all
             // three loops must be changed together.
-            foreach (object e in _7DVRConfig.bindEntries)
+            foreach (object bindEntry in _7DVRConfig.bindEntries)
             { // clunky, but still better than what I was doing before...
-                _7DVRConfig.BindEntry<float> floatEntry = e as _7DVRConfig.BindEntry<float>;
+                _7DVRConfig.BindEntry<float> floatEntry = bindEntry as _7DVRConfig.BindEntry<float>;
                 if (floatEntry != null)
                 {
                     // The entry key doubles as the XUi id of its combo. A key with no matching
@@ -451,9 +451,9 @@ namespace _fenneTo.VRCore.UI
             comboDisableDynamicObjectQuality.Value = _7DVRConfig.DisableDynamicObjectQuality();
             comboLockVRUnfriendlyOptions.Value = _7DVRConfig.LockVRUnfriendlyOptions();
 
-            foreach (object e in _7DVRConfig.bindEntries)
+            foreach (object bindEntry in _7DVRConfig.bindEntries)
             { // clunky, but still better than what I was doing before...
-                _7DVRConfig.BindEntry<float> floatEntry = e as _7DVRConfig.BindEntry<float>;
+                _7DVRConfig.BindEntry<float> floatEntry = bindEntry as _7DVRConfig.BindEntry<float>;
                 if (floatEntry != null)
                 {
                     // Entries whose control was not found during Init are left untouched.
@@ -645,9 +645,9 @@ namespace _fenneTo.VRCore.UI
             _7DVRConfig.SetDisableDynamicObjectQuality(comboDisableDynamicObjectQuality.Value);
             _7DVRConfig.SetLockVRUnfriendlyOptions(comboLockVRUnfriendlyOptions.Value);
 
-            foreach (object e in _7DVRConfig.bindEntries)
+            foreach (object bindEntry in _7DVRConfig.bindEntries)
             { // clunky, but still better than what I was doing before...
-                _7DVRConfig.BindEntry<float> floatEntry = e as _7DVRConfig.BindEntry<float>;
+                _7DVRConfig.BindEntry<float> floatEntry = bindEntry as _7DVRConfig.BindEntry<float>;
                 if (floatEntry != null)
                 {
                     // Unbound entries are skipped, so their stored values stay as they were.
