@@ -132,7 +132,7 @@ namespace _fenneTo.VRCore.UI
         /// Every clickable panel hears every pointer click, so it reacts only when the hit
         /// transform is its own.
         /// </summary>
-        public void OnPointerClick(object p, PointerEventArgs e)
+        public void OnPointerClick(object sender, PointerEventArgs e)
         {
             if (e.target == transform)
             {

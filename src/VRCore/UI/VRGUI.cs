@@ -1612,7 +1612,7 @@ namespace _fenneTo.VRCore.UI
             }
         }
 
-        public void OnPointerClick(object p, PointerEventArgs e)
+        public void OnPointerClick(object sender, PointerEventArgs e)
         {
             if (isUiPanel(e.target))
             {
@@ -1620,7 +1620,7 @@ namespace _fenneTo.VRCore.UI
             }
         }
 
-        public void OnPointerTracking(object p, PointerEventArgs e)
+        public void OnPointerTracking(object sender, PointerEventArgs e)
         {
             if (isUiPanel(e.target))
             {
