@@ -16,8 +16,6 @@ namespace _fenneTo.VRCore.UI
     [DisallowMultipleComponent]
     internal class VRGUI : MonoBehaviour
     {
-        public VRGUI() { }
-
         private static GameObject uiCube;
         private static GameObject uiCubeforMainMenu;
         private static GameObject uiLight;
@@ -305,7 +303,7 @@ namespace _fenneTo.VRCore.UI
         {
             LogUtils.LogDebug("VRGUI: OnEnable()");
 
-            creatGuiCamera();
+            createGuiCamera();
 
             SteamVR_Events.System(EVREventType.VREvent_DashboardThumbSelected).Listen(DebugSteamDashboardActivated);
             SteamVR_Events.System(EVREventType.VREvent_DashboardRequested).Listen(DebugSteamDashboardDeactivated);
@@ -333,8 +331,7 @@ namespace _fenneTo.VRCore.UI
 
             if (!stopUiCubeMaterialUpdate)
             {
-                Renderer cubeRenderer = cubeToDisplay.GetComponent<Renderer>();
-                cubeRenderer.material = _uiPanel.GetComponent<Renderer>().material;
+                cubeToDisplay.GetComponent<Renderer>().material = _uiPanel.GetComponent<Renderer>().material;
             }
             cubeToDisplay.transform.Rotate(30 * Time.deltaTime, 50 * Time.deltaTime, 15 * Time.deltaTime);
             if (!_7DVRConfig.CompanionCube())
@@ -355,8 +352,7 @@ namespace _fenneTo.VRCore.UI
         {
             if (uiCube != null)
             {
-                Renderer cubeRenderer = uiCube.GetComponent<Renderer>();
-                cubeRenderer.material = mat;
+                uiCube.GetComponent<Renderer>().material = mat;
                 stopUiCubeMaterialUpdate = true;
             }
         }
@@ -437,11 +433,10 @@ namespace _fenneTo.VRCore.UI
                             _uiRootCamera.aspect = (float)Screen.width / Screen.height;
                         }
 
-                        Transform stackPanelsTransform = _uiRoot.transform.Find("GUI(Player1)/NGUI Camera/XUi");
-                        if (stackPanelsTransform != null)
+                        Transform xuiTransform = _uiRoot.transform.Find("GUI(Player1)/NGUI Camera/XUi");
+                        if (xuiTransform != null)
                         {
-                            GameObject stackPanels = stackPanelsTransform.gameObject;
-                            XUi xui = stackPanels.GetComponent<XUi>();
+                            XUi xui = xuiTransform.gameObject.GetComponent<XUi>();
                             xui.RecenterWindowGroup(null, true);
                         }
                     }
@@ -510,11 +505,11 @@ namespace _fenneTo.VRCore.UI
             }
             // Removal is done in a second pass because a Dictionary cannot be changed while it is
             // being enumerated.
-            foreach (var str in toRemove)
+            foreach (var key in toRemove)
             {
-                DestroyImmediate(OverlayScreenEffectsDict[str].go);
-                DestroyImmediate(OverlayScreenEffectsDict[str].material);
-                OverlayScreenEffectsDict.Remove(str);
+                DestroyImmediate(OverlayScreenEffectsDict[key].go);
+                DestroyImmediate(OverlayScreenEffectsDict[key].material);
+                OverlayScreenEffectsDict.Remove(key);
             }
         }
 
@@ -741,7 +736,7 @@ namespace _fenneTo.VRCore.UI
               || (!rightHand && _leftPointer != null && _leftPointer.holder != null)))
             {
                 var pointer = rightHand ? _rightPointer : _leftPointer;
-                var preferredHand = (rightHand && VRPlayer.preferredHand == VRPlayer.RIGHT_HAND)
+                var isPreferredHand = (rightHand && VRPlayer.preferredHand == VRPlayer.RIGHT_HAND)
                                  || (!rightHand && VRPlayer.preferredHand == VRPlayer.LEFT_HAND);
 
                 // Cursor activation requires the ray to hit the panel's own layer, or NGUI once
@@ -757,7 +752,7 @@ namespace _fenneTo.VRCore.UI
                 if (Cursor.visible && Physics.Raycast(ray, out var hit, float.PositiveInfinity, uiLayerMask))
                 {
                     pointer.raycastLayerMask = uiLayerMask;
-                    if (preferredHand) _softCursorMouse.SetActive(true);
+                    if (isPreferredHand) _softCursorMouse.SetActive(true);
                     if (VRPlayer.preferredHand == VRPlayer.LEFT_HAND)
                     {
                         _softCursorMouse.transform.localScale = new Vector3(-1f, 1f, 1f);
@@ -771,7 +766,7 @@ namespace _fenneTo.VRCore.UI
                 {
                     pointer.raycastLayerMask = DEFAULT_STEAMVRLASER_LAYER_MASK;
                     pointer.raycastLayerMask &= ~uiLayerMask;
-                    if (preferredHand)_softCursorMouse.SetActive(false);
+                    if (isPreferredHand)_softCursorMouse.SetActive(false);
                 }
 
                 // The player's own body, held items and local physics are always excluded, so the
@@ -1404,7 +1399,7 @@ namespace _fenneTo.VRCore.UI
                     if (_uiPanel != null)
                     {
                         leftArmUIPanel = Instantiate(_uiPanel);
-                        leftArmUIPanel.name = "leftArmUIPanel";
+                        leftArmUIPanel.name = LEFTARMUIPANEL_NAME;
                         leftArmUIPanel.transform.parent = VRPlayer._leftHand.transform;
                         leftArmUIPanel.transform.localPosition = _leftArmUIDefaultPosition;
                         leftArmUIPanel.transform.localEulerAngles = _leftArmUIDefaultRotation;
@@ -1617,7 +1612,7 @@ namespace _fenneTo.VRCore.UI
             }
         }
 
-        public void OnPointerClick(object p, PointerEventArgs e)
+        public void OnPointerClick(object sender, PointerEventArgs e)
         {
             if (isUiPanel(e.target))
             {
@@ -1625,17 +1620,17 @@ namespace _fenneTo.VRCore.UI
             }
         }
 
-        public void OnPointerTracking(object p, PointerEventArgs e)
+        public void OnPointerTracking(object sender, PointerEventArgs e)
         {
             if (isUiPanel(e.target))
             {
                 // The hit point is taken into the panel's local space. A Unity quad spans -0.5 to
                 // 0.5 on each axis, so adding 0.5 later gives a 0..1 UV.
-                SoftwareCursor.simulatedMousePosition = (Vector2)convertLocalUiPanelCoordinatesToCursorCoordinates(e.target.InverseTransformPoint(e.position), e.target.gameObject);
+                SoftwareCursor.simulatedMousePosition = convertLocalUiPanelCoordinatesToCursorCoordinates(e.target.InverseTransformPoint(e.position), e.target.gameObject);
             }
             if (isClickableSuperShard(e.target))
             {
-                SoftwareCursor.simulatedMousePosition = (Vector2)convertLocalSuperShardCoordinatesToCursorCoordinates(e.target.InverseTransformPoint(e.position), e.target.gameObject);
+                SoftwareCursor.simulatedMousePosition = convertLocalSuperShardCoordinatesToCursorCoordinates(e.target.InverseTransformPoint(e.position), e.target.gameObject);
             }
         }
 
@@ -1665,8 +1660,7 @@ namespace _fenneTo.VRCore.UI
                 }
             }
 
-            Vector2 cursorCoordinates = new Vector2(Screen.width * uvX, Screen.height * uvY);
-            return cursorCoordinates;
+            return new Vector2(Screen.width * uvX, Screen.height * uvY);
         }
 
         Vector2 convertLocalSuperShardCoordinatesToCursorCoordinates(Vector3 localCoordinates, GameObject target)
@@ -1783,7 +1777,7 @@ namespace _fenneTo.VRCore.UI
             _guiCanvas.renderMode = RenderMode.WorldSpace;
         }
 
-        private void creatGuiCamera()
+        private void createGuiCamera()
         {
             LogUtils.LogDebug("Creating GUI Camera");
 
@@ -1915,8 +1909,6 @@ namespace _fenneTo.VRCore.UI
 
         private class VRGUI_InputModule : StandaloneInputModule
         {
-            public VRGUI_InputModule() { }
-
             public void SimulateClick()
             {
                 // Clicks are sent as OS mouse events only before the game is fully loaded. In
