@@ -454,7 +454,7 @@ namespace _fenneTo.VRCore
         public static float movementFullVelocity = 1f;
 
         public static readonly string HANDS_CAM_NAME = "Hands Camera";
-        public static GameObject players = null;
+        public static GameObject playersRoot = null;
 
 
 

@@ -82,11 +82,11 @@ namespace _fenneTo.VRCore
         {
             // The "/Players" root is looked up once and cached. Later calls only search beneath
             // it.
-            if (players == null)
-                players = GameObject.Find("/Players");
+            if (playersRoot == null)
+                playersRoot = GameObject.Find("/Players");
 
-            if (players != null)
-                return players.GetComponentInChildren<EntityPlayerLocal>();
+            if (playersRoot != null)
+                return playersRoot.GetComponentInChildren<EntityPlayerLocal>();
 
             return null;
         }
@@ -511,9 +511,9 @@ namespace _fenneTo.VRCore
                 var _eModelHead = playerRagdollGO.transform.Find("head")?.GetComponent<CharacterGazeController>();
                 CharacterGazeController.DestroyImmediate(_eModelHead);
 
-                foreach (var allRenderers in playerRagdollGO.GetComponentsInChildren<Renderer>())
+                foreach (var renderer in playerRagdollGO.GetComponentsInChildren<Renderer>())
                 {
-                    allRenderers.gameObject.layer = LOCALPLAYER_LAYER;
+                    renderer.gameObject.layer = LOCALPLAYER_LAYER;
                 }
 
                 firstPersonRenderers.Clear();
@@ -532,9 +532,9 @@ namespace _fenneTo.VRCore
 
             else
             {
-                foreach (var allRenderers in firstPersonRenderers)
+                foreach (var renderer in firstPersonRenderers)
                 {
-                    if (allRenderers == null)
+                    if (renderer == null)
                         rebuildFirstPersonRendererList = true;
                 }
             }
@@ -545,8 +545,8 @@ namespace _fenneTo.VRCore
 
                 // Bit of a hack to prevent renderers attached to the hands
                 // from being added, by detaching the hands while collecting.
-                var leftHand = playerLeftHand.transform.parent;
-                var rightHand = playerRightHand.transform.parent;
+                var leftHandParent = playerLeftHand.transform.parent;
+                var rightHandParent = playerRightHand.transform.parent;
                 playerLeftHand.transform.parent = null;
                 playerRightHand.transform.parent = null;
 
@@ -555,8 +555,8 @@ namespace _fenneTo.VRCore
                     firstPersonRenderers.Add(r);
                 }
 
-                playerLeftHand.transform.parent = leftHand;
-                playerRightHand.transform.parent = rightHand;
+                playerLeftHand.transform.parent = leftHandParent;
+                playerRightHand.transform.parent = rightHandParent;
             }
         }
         private static void CheckAndMaybeFixFullBodyRenderers()
@@ -569,11 +569,11 @@ namespace _fenneTo.VRCore
 
             else
             {
-                foreach (var allRenderers in fullBodyRenderers)
+                foreach (var renderer in fullBodyRenderers)
                 {
                     // A renderer that has left the local-player layer also forces a rebuild, for
                     // example after the avatar meshes have been regenerated.
-                    if (allRenderers == null || allRenderers.gameObject.layer != LOCALPLAYER_LAYER)
+                    if (renderer == null || renderer.gameObject.layer != LOCALPLAYER_LAYER)
                         rebuildFullBodyRendererList = true;
                 }
             }
@@ -686,11 +686,11 @@ namespace _fenneTo.VRCore
                         // counter-rotated by that delta so the view does not rotate twice.
                         // Example: the last yaw was 10 and the current yaw is 25, so the character
                         // turns +15 and the rig turns -15.
-                        var deltaVecOfRotY = _hmdTransform.localEulerAngles.y - _lastHmdLocalEulerAngles.y;
+                        var deltaRotY = _hmdTransform.localEulerAngles.y - _lastHmdLocalEulerAngles.y;
                         _playerCharacter.SetRotation(new Vector3(0,
-                            _playerCharacter.transform.eulerAngles.y + deltaVecOfRotY, 0));
+                            _playerCharacter.transform.eulerAngles.y + deltaRotY, 0));
                         _instance.transform.localEulerAngles = new Vector3(0,
-                            _instance.transform.localEulerAngles.y - deltaVecOfRotY, 0);
+                            _instance.transform.localEulerAngles.y - deltaRotY, 0);
                     }
 
                     _lastHmdLocalEulerAngles = _hmdTransform.localEulerAngles;
