@@ -345,14 +345,14 @@ namespace _fenneTo.VRCore
                             // For remote players, the vehicle is taken as the grandparent of the
                             // player entity. This is one level higher than for the local player.
                             GameObject otherPlayerVehicle = otherPlayer.transform.parent.parent.gameObject;
-                            int num = otherPlayer.AttachedToEntity.FindAttachSlot(otherPlayer);
+                            int attachSlot = otherPlayer.AttachedToEntity.FindAttachSlot(otherPlayer);
                             // Use the seats 'dynamicProperties' XAML thing to define positon and rotation. Feels a lil better than the classname stuff. My current defaults are generally fine. if a seat is wrong feel free to open an issue on github!
                             {
                                 // The seat properties are keyed by the attach slot. For example,
                                 // slot 1 reads the "seat1" class of the vehicle.
-                                string text = "seat" + num;
+                                string seatName = "seat" + attachSlot;
                                 var vehicle = (otherPlayer.AttachedToEntity as EntityVehicle).GetVehicle();
-                                DynamicProperties propertiesForClass = vehicle.GetPropertiesForClass(text);
+                                DynamicProperties propertiesForClass = vehicle.GetPropertiesForClass(seatName);
                                 propertiesForClass.ParseVec("position", ref otherPlayerVRData.vehicleSeatPosition);
                                 propertiesForClass.ParseVec("rotation", ref otherPlayerVRData.vehicleSeatEulerAngles);
                             }
@@ -441,7 +441,7 @@ namespace _fenneTo.VRCore
                                 debugVisibleVehicleBlock = GameObject.CreatePrimitive(PrimitiveType.Cube);
                                 debugVisibleVehicleBlock.layer = LayerMask.NameToLayer("HoldingItem");
                                 debugVisibleVehicleBlock.transform.localScale = new Vector3(0.5f, 0.1f, 0.5f);
-                                debugVisibleVehicleBlock.transform.parent = ((Entity)otherPlayer.AttachedToEntity).transform;
+                                debugVisibleVehicleBlock.transform.parent = otherPlayer.AttachedToEntity.transform;
                                 debugVisibleVehicleBlock.transform.localPosition = Vector3.zero;
                                 debugVisibleVehicleBlock.transform.localEulerAngles = Vector3.zero;
                             }
@@ -459,10 +459,10 @@ namespace _fenneTo.VRCore
         /// </summary>
         public static void GetVehicleSeatTransform()
         {
-            int attachedPlayer = _playerCharacter.AttachedToEntity.FindAttachSlot(_playerCharacter);
+            int attachSlot = _playerCharacter.AttachedToEntity.FindAttachSlot(_playerCharacter);
             // Use the seats 'dynamicProperties' XAML thing to define positon and rotation. Feels a lil better than the classname stuff. My current defaults are generally fine. if a seat is wrong feel free to open an issue on github!
             {
-                string seatName = "seat" + attachedPlayer;
+                string seatName = "seat" + attachSlot;
                 Vehicle vehicle = (_playerCharacter.AttachedToEntity as EntityVehicle).GetVehicle();
                 DynamicProperties propertiesForClass = vehicle.GetPropertiesForClass(seatName);
                 propertiesForClass.ParseVec("position", ref vehicleSeatPosition);
