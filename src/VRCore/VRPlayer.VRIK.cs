@@ -20,7 +20,7 @@ namespace _fenneTo.VRCore
         /// </summary>
         public static void maybeAddOtherPlayerVRIK(int playerID)
         {
-            var myEntityPlayer = GetOtherPlayer(playerID);
+            var otherPlayer = GetOtherPlayer(playerID);
 
             // Players absent from otherVRPlayers are not headset players, so nothing is built for
             // them.
@@ -32,7 +32,7 @@ namespace _fenneTo.VRCore
                     return;
                 if (!otherVRPlayer.allObjectsLocated)
                     return;
-                if (myEntityPlayer.IsDead() || myEntityPlayer.emodel.IsRagdollActive) // no VRIK if dead or ragdoll
+                if (otherPlayer.IsDead() || otherPlayer.emodel.IsRagdollActive) // no VRIK if dead or ragdoll
                     return;
 
                 if (otherVRPlayer.vrik == null)
@@ -82,7 +82,7 @@ namespace _fenneTo.VRCore
                             // exact type name and the avatarDefault field.
                             if (modVRoidLoaded)
                             {
-                                Component[] allComponents = myEntityPlayer.gameObject.GetComponents<Component>();
+                                Component[] allComponents = otherPlayer.gameObject.GetComponents<Component>();
                                 foreach (var comp in allComponents)
                                 {
                                     if (comp.GetType().ToString() == "VRoid_AvatarManager")
@@ -502,21 +502,21 @@ namespace _fenneTo.VRCore
                 {
                     // With the body hidden, hand renderers stay on. The match is on the name,
                     // covering both "hand" and "Hand".
-                    foreach (var fblr in fullBodyRenderers)
+                    foreach (var bodyRenderer in fullBodyRenderers)
                     {
-                        if (fblr.name.Contains("hand") || fblr.name.Contains("Hand"))
-                            fblr.enabled = true;
+                        if (bodyRenderer.name.Contains("hand") || bodyRenderer.name.Contains("Hand"))
+                            bodyRenderer.enabled = true;
                         else
-                            fblr.enabled = false;
+                            bodyRenderer.enabled = false;
                     }
 
                     bodyVisibleEnabledLastFrame = false;
                 }
 
-                foreach (var fpr in firstPersonRenderers)
+                foreach (var firstPersonRenderer in firstPersonRenderers)
                 {
-                    if (fpr != null)
-                        fpr.enabled = false;
+                    if (firstPersonRenderer != null)
+                        firstPersonRenderer.enabled = false;
                 }
 
                 HandleNaughtyBodyParts();
