@@ -87,17 +87,17 @@ namespace _fenneTo.VRCore
                             Renderer foundRenderer;
                             // Collects renderers on the children of the avatar root down to three
                             // levels deep. Deeper renderers do not get the layer change.
-                            foreach (var grandchild0 in vroidAvatarGO.transform)
+                            foreach (Transform child in vroidAvatarGO.transform)
                             {
-                                foundRenderer = ((Transform)grandchild0).gameObject.GetComponent<Renderer>();
+                                foundRenderer = child.gameObject.GetComponent<Renderer>();
                                 if (foundRenderer != null) vroidMeshRenderers.Add(foundRenderer);
-                                foreach (var grandchild1 in ((Transform)grandchild0))
+                                foreach (Transform grandchild in child)
                                 {
-                                    foundRenderer = ((Transform)grandchild1).gameObject.GetComponent<Renderer>();
+                                    foundRenderer = grandchild.gameObject.GetComponent<Renderer>();
                                     if (foundRenderer != null) vroidMeshRenderers.Add(foundRenderer);
-                                    foreach (var grandchild2 in ((Transform)grandchild1))
+                                    foreach (Transform greatGrandchild in grandchild)
                                     {
-                                        foundRenderer = ((Transform)grandchild2).gameObject.GetComponent<Renderer>();
+                                        foundRenderer = greatGrandchild.gameObject.GetComponent<Renderer>();
                                         if (foundRenderer != null) vroidMeshRenderers.Add(foundRenderer);
                                     }
                                 }
