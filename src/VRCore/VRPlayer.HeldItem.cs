@@ -699,15 +699,15 @@ namespace _fenneTo.VRCore
                     if (modTarkovGunsLoaded)
                     {
                         // Iterate players first person arms bones, find and elect 1st person model of active weapon
-                        foreach (Transform t1 in playerBaseRigFP1.transform)
+                        foreach (Transform rigChild in playerBaseRigFP1.transform)
                         {
                             // Only the first active ItemFpv is considered. The loop breaks even
                             // when no weapon is found under it.
-                            if (t1.name == "ItemFpv" && t1.gameObject.activeSelf)
+                            if (rigChild.name == "ItemFpv" && rigChild.gameObject.activeSelf)
                             {
-                                Transform TGW;
-                                TGW = t1.FindInChildren("weapon");
-                                if (TGW == null)
+                                Transform tarkovWeapon;
+                                tarkovWeapon = rigChild.FindInChildren("weapon");
+                                if (tarkovWeapon == null)
                                 {
                                     // If no child is named "weapon", the name of the first child
                                     // under the 3rdpv node (either case) is searched for in the
@@ -717,12 +717,12 @@ namespace _fenneTo.VRCore
                                         originalPrefab = heldItemGOTransform.FindInChildren("3RDPV");
                                     if (originalPrefab != null && originalPrefab.childCount > 0)
                                     {
-                                        TGW = t1.FindInChildren(originalPrefab.GetChild(0).name);
+                                        tarkovWeapon = rigChild.FindInChildren(originalPrefab.GetChild(0).name);
                                     }
                                 }
-                                if (TGW != null)
+                                if (tarkovWeapon != null)
                                 {
-                                    heldItemGOTransform = TGW;
+                                    heldItemGOTransform = tarkovWeapon;
                                     southpawMirrorItemRotater = true;
                                     overhaulModDetected = true;
                                 }
@@ -800,10 +800,10 @@ namespace _fenneTo.VRCore
                 }
 
                 // This is 100% necessary to stop a head moving laser attachment:
-                CloneToTransform cloneTransform2 = characterHeldItemGunLaserPointTransform.gameObject.GetComponent<CloneToTransform>();
-                if (cloneTransform2 != null)
+                CloneToTransform originalCloneTransform = characterHeldItemGunLaserPointTransform.gameObject.GetComponent<CloneToTransform>();
+                if (originalCloneTransform != null)
                 {
-                    cloneTransform2.enabled = false;
+                    originalCloneTransform.enabled = false;
                 }
 
                 // The laser's parent object is the one toggled. The point itself stays hidden, and
