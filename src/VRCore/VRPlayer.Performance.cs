@@ -571,12 +571,12 @@ namespace _fenneTo.VRCore
         /// </summary>
         public static void CleanupMultiplayer()
         {
-            foreach (var NetPlayer in VRNetManager.otherVRPlayersList)
+            foreach (var playerID in VRNetManager.otherVRPlayersList)
             {
-                if (GameManager.Instance.World == null || !GameManager.Instance.World.Players.dict.ContainsKey(NetPlayer))
+                if (GameManager.Instance.World == null || !GameManager.Instance.World.Players.dict.ContainsKey(playerID))
                 {
-                    VRPlayer.DestroyPlayerVRIKStuff(NetPlayer);
-                    playersToRemove.Add(NetPlayer);
+                    VRPlayer.DestroyPlayerVRIKStuff(playerID);
+                    playersToRemove.Add(playerID);
                 }
             }
 
@@ -629,61 +629,60 @@ namespace _fenneTo.VRCore
         private Transform getEmptyHandCharacterHeldItemGO(Transform gunOrPropJoint, bool rightHand)
         {
             Vector3 handPosition = rightHand ? playerRightHand.transform.position : playerLeftHand.transform.position;
-            GameObject returnValue = null;
+            GameObject emptyHandGO = null;
 
             if ((rightHand == true && VRPlayer.emptyHandCharacterHeldItemGO == null)  ||
                 (rightHand == false && VRPlayer.emptyHandCharacterPropItemGO == null) )
             {
-                returnValue = new GameObject();
-                returnValue.name = rightHand ? "emptyHandCharacterHeldItemGO" : "emptyHandCharacterPropItemGO";
-                returnValue.layer = LayerMask.NameToLayer("HoldingItem");
-                returnValue.transform.parent = gunOrPropJoint;
-                returnValue.transform.position = handPosition;
-                returnValue.transform.localEulerAngles = Vector3.zero;
+                emptyHandGO = new GameObject();
+                emptyHandGO.name = rightHand ? "emptyHandCharacterHeldItemGO" : "emptyHandCharacterPropItemGO";
+                emptyHandGO.layer = LayerMask.NameToLayer("HoldingItem");
+                emptyHandGO.transform.parent = gunOrPropJoint;
+                emptyHandGO.transform.position = handPosition;
+                emptyHandGO.transform.localEulerAngles = Vector3.zero;
 
                 GameObject lod0GO = GameObject.CreatePrimitive(PrimitiveType.Sphere);
 
                 lod0GO.name = "LOD0";
 
                 lod0GO.layer = LayerMask.NameToLayer("HoldingItem");
-                lod0GO.transform.parent = returnValue.transform;
+                lod0GO.transform.parent = emptyHandGO.transform;
                 lod0GO.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
                 lod0GO.transform.localPosition = Vector3.zero;
                 lod0GO.transform.localEulerAngles = Vector3.zero;
 
-                var renderer = lod0GO.GetComponent<Renderer>();
-                renderer.enabled = false;
+                lod0GO.GetComponent<Renderer>().enabled = false;
 
                 if (rightHand)
                 {
-                    VRPlayer.emptyHandCharacterHeldItemGO = returnValue;
+                    VRPlayer.emptyHandCharacterHeldItemGO = emptyHandGO;
                 }
                 else
                 {
-                    VRPlayer.emptyHandCharacterPropItemGO = returnValue;
+                    VRPlayer.emptyHandCharacterPropItemGO = emptyHandGO;
                 }
                 
             }
             else
             {
-                returnValue = rightHand ? VRPlayer.emptyHandCharacterHeldItemGO : VRPlayer.emptyHandCharacterPropItemGO; 
+                emptyHandGO = rightHand ? VRPlayer.emptyHandCharacterHeldItemGO : VRPlayer.emptyHandCharacterPropItemGO; 
                 
                 // An existing placeholder is moved back onto the joint only when the joint has no
                 // children, so a real item there is left alone.
                 if (gunOrPropJoint.transform.childCount == 0)
                 {
-                    if (returnValue != null)
+                    if (emptyHandGO != null)
                     {
-                        returnValue.transform.parent = gunOrPropJoint;
-                        returnValue.transform.position = handPosition;
-                        returnValue.transform.localEulerAngles = Vector3.zero;
+                        emptyHandGO.transform.parent = gunOrPropJoint;
+                        emptyHandGO.transform.position = handPosition;
+                        emptyHandGO.transform.localEulerAngles = Vector3.zero;
                     }
                 }
             }
 
-            if (returnValue != null)
+            if (emptyHandGO != null)
             {
-                return returnValue.transform;
+                return emptyHandGO.transform;
             }
             else
             {
@@ -768,10 +767,10 @@ namespace _fenneTo.VRCore
         /// </summary>
         public static void HandleOtherPlayerRagdollOrDead()
         {
-            foreach (var NetPlayer in VRNetManager.otherVRPlayersList)
+            foreach (var playerID in VRNetManager.otherVRPlayersList)
             {
-                OtherPlayerVRData playerData = VRPlayer.otherVRPlayers[NetPlayer];
-                EntityPlayer otherPlayer = GetOtherPlayer(NetPlayer);
+                OtherPlayerVRData playerData = VRPlayer.otherVRPlayers[playerID];
+                EntityPlayer otherPlayer = GetOtherPlayer(playerID);
 
                 if (otherPlayer != null && playerData != null)
                 {
@@ -779,7 +778,7 @@ namespace _fenneTo.VRCore
                     {
                         if (playerData.vrik != null)
                         {
-                            VRPlayer.DestroyPlayerVRIKStuff(NetPlayer);
+                            VRPlayer.DestroyPlayerVRIKStuff(playerID);
                         }
                     }
                 }
