@@ -29,7 +29,7 @@ namespace _fenneTo.VRCore
                 Input.GetKey(KeyCode.RightAlt) &&
                 Input.GetKeyDown(KeyCode.L))
             {
-                global::_fenneTo.Utilities._7DVRConfig.SetLeftHandedMode(!global::_fenneTo.Utilities._7DVRConfig.LeftHandedMode());
+                _7DVRConfig.SetLeftHandedMode(!_7DVRConfig.LeftHandedMode());
             }
 
             // Markers are created only once the game is loaded, because the hand, rotater, IK
@@ -158,7 +158,7 @@ namespace _fenneTo.VRCore
                         rightHandPositionDelta = new Vector3((rightHandPositionDelta.x * -1), rightHandPositionDelta.y, rightHandPositionDelta.z);
 
                         // The left rotater gets its own default plus the mirrored right-hand
-                        // delta. Line 155 replaces this, so only the logs below show this value.
+                        // delta. A later line replaces this, so only the logs below show this value.
                         playerLeftHandRotater.transform.localPosition = defaultLeftHandPositionOffset + rightHandPositionDelta;
                         LogUtils.LogDebug("rightHandPositionDelta: " + rightHandPositionDelta.ToString("F2"));
                         LogUtils.LogDebug("rightHandRotationDelta: " + rightHandRotationDelta.eulerAngles.ToString("F2"));
@@ -181,10 +181,10 @@ namespace _fenneTo.VRCore
 
                         // The order matters: first mirror, then spin 180 degrees about local Z, so
                         // the left IK target faces the same way as the mirrored right one.
-                        Quaternion quaternion = Quaternion.Euler(Vector3.zero);
-                        quaternion *= MiscUtils.mirrorQuaternion(vrikRightHandTarget.transform.localRotation, Vector3.right);
-                        quaternion *= Quaternion.Euler(new Vector3(0, 0, 180));
-                        vrikLeftHandTarget.transform.localRotation = quaternion;
+                        Quaternion mirroredRotation = Quaternion.Euler(Vector3.zero);
+                        mirroredRotation *= MiscUtils.mirrorQuaternion(vrikRightHandTarget.transform.localRotation, Vector3.right);
+                        mirroredRotation *= Quaternion.Euler(new Vector3(0, 0, 180));
+                        vrikLeftHandTarget.transform.localRotation = mirroredRotation;
 
                         vrikLeftHandTarget.transform.localPosition = new Vector3((vrikRightHandTarget.transform.localPosition.x * -1), vrikRightHandTarget.transform.localPosition.y, vrikRightHandTarget.transform.localPosition.z);
 
@@ -193,7 +193,7 @@ namespace _fenneTo.VRCore
                     }
 
 
-                    // Right Shift plus J is a different action (line 424), so this branch needs
+                    // Right Shift plus J is a different action (further down), so this branch needs
                     // Right Shift up.
                     if (Input.GetKeyDown(KeyCode.J) && !Input.GetKey(KeyCode.RightShift))
                     {
@@ -221,8 +221,7 @@ namespace _fenneTo.VRCore
                         // raycasts.
                         GameObject.DestroyImmediate(testVisibleGunjoint.GetComponent<Collider>());
                         testVisibleGunjoint.transform.localScale = 0.02f * Vector3.one;
-                        Renderer renderer = testVisibleGunjoint.GetComponent<Renderer>();
-                        renderer.material.SetColor("_Color", new Color(1f, 0f, 0f));
+                        testVisibleGunjoint.GetComponent<Renderer>().material.SetColor("_Color", new Color(1f, 0f, 0f));
                         testVisibleGunjoint.transform.SetParent(fakeGunJoint.transform, false);
                     }
 
@@ -231,8 +230,7 @@ namespace _fenneTo.VRCore
                         testVisibleFixedPropjoint = GameObject.CreatePrimitive(PrimitiveType.Cube);
                         GameObject.DestroyImmediate(testVisibleFixedPropjoint.GetComponent<Collider>());
                         testVisibleFixedPropjoint.transform.localScale = 0.02f * Vector3.one;
-                        Renderer renderer = testVisibleFixedPropjoint.GetComponent<Renderer>();
-                        renderer.material.SetColor("_Color", new Color(1f, 0f, 0f));
+                        testVisibleFixedPropjoint.GetComponent<Renderer>().material.SetColor("_Color", new Color(1f, 0f, 0f));
                         testVisibleFixedPropjoint.transform.SetParent(fakePropJoint.transform, false);
                     }
 
