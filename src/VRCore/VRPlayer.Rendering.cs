@@ -79,33 +79,33 @@ namespace _fenneTo.VRCore
                         continue;
                     }
                     // Each finger is taken as a chain of three further descendants found by the
-                    // left-side marker. thumbStart and thumbMid are dereferenced without a null
+                    // left-side marker. fingerStart and fingerMid are dereferenced without a null
                     // check, so a finger shorter than that chain throws here.
-                    Transform thumbStart = MiscUtils.getChildGameObject(pseudoFinger.gameObject, leftFingerName)?.transform;
-                    Transform thumbMid = MiscUtils.getChildGameObject(thumbStart.gameObject, leftFingerName)?.transform;
-                    Transform thumbEnd = MiscUtils.getChildGameObject(thumbMid.gameObject, leftFingerName)?.transform;
+                    Transform fingerStart = MiscUtils.getChildGameObject(pseudoFinger.gameObject, leftFingerName)?.transform;
+                    Transform fingerMid = MiscUtils.getChildGameObject(fingerStart.gameObject, leftFingerName)?.transform;
+                    Transform fingerEnd = MiscUtils.getChildGameObject(fingerMid.gameObject, leftFingerName)?.transform;
                     Transform rightPseudoFinger = null;
-                    Transform rightThumbStart = null;
-                    Transform rightThumbMid = null;
-                    Transform rightThumbEnd = null;
+                    Transform rightFingerStart = null;
+                    Transform rightFingerMid = null;
+                    Transform rightFingerEnd = null;
                     // Right-hand names are found by replacing the side marker. "LeftHand" to
                     // "RightHand" is tried first, then "_L_" to "_R_", then "_l_" to "_r_". Only
                     // this first scheme also looks up the end bone.
                     rightPseudoFinger = rightHand.transform.FindInChildren(pseudoFinger.name.Replace("LeftHand", "RightHand"));
-                    rightThumbStart = rightHand.transform.FindInChildren(thumbStart.name.Replace("LeftHand", "RightHand"));
-                    rightThumbMid = rightHand.transform.FindInChildren(thumbMid.name.Replace("LeftHand", "RightHand"));
-                    if (thumbEnd != null) rightThumbEnd = rightHand.transform.FindInChildren(thumbEnd.name.Replace("LeftHand", "RightHand"));
+                    rightFingerStart = rightHand.transform.FindInChildren(fingerStart.name.Replace("LeftHand", "RightHand"));
+                    rightFingerMid = rightHand.transform.FindInChildren(fingerMid.name.Replace("LeftHand", "RightHand"));
+                    if (fingerEnd != null) rightFingerEnd = rightHand.transform.FindInChildren(fingerEnd.name.Replace("LeftHand", "RightHand"));
                     if (rightPseudoFinger == null)
                     {
                         rightPseudoFinger = rightHand.transform.FindInChildren(pseudoFinger.name.Replace("_L_", "_R_"));
-                        rightThumbStart = rightHand.transform.FindInChildren(thumbStart.name.Replace("_L_", "_R_"));
-                        rightThumbMid = rightHand.transform.FindInChildren(thumbMid.name.Replace("_L_", "_R_"));
+                        rightFingerStart = rightHand.transform.FindInChildren(fingerStart.name.Replace("_L_", "_R_"));
+                        rightFingerMid = rightHand.transform.FindInChildren(fingerMid.name.Replace("_L_", "_R_"));
                     }
                     if (rightPseudoFinger == null)
                     {
                         rightPseudoFinger = rightHand.transform.FindInChildren(pseudoFinger.name.Replace("_l_", "_r_"));
-                        rightThumbStart = rightHand.transform.FindInChildren(thumbStart.name.Replace("_l_", "_r_"));
-                        rightThumbMid = rightHand.transform.FindInChildren(thumbMid.name.Replace("_l_", "_r_"));
+                        rightFingerStart = rightHand.transform.FindInChildren(fingerStart.name.Replace("_l_", "_r_"));
+                        rightFingerMid = rightHand.transform.FindInChildren(fingerMid.name.Replace("_l_", "_r_"));
                     }
                     // The last fallback drops a name suffix before swapping the side marker: 3
                     // characters, then 2. For example, with a 3-character suffix, a 10-character
@@ -114,8 +114,8 @@ namespace _fenneTo.VRCore
                     if (rightPseudoFinger == null)
                     {
                         rightPseudoFinger = MiscUtils.getChildGameObject(rightHand, pseudoFinger.name.Substring(0, pseudoFinger.name.Length - 3).Replace("_l_", "_r_"))?.transform;
-                        rightThumbStart = MiscUtils.getChildGameObject(rightHand, thumbStart.name.Substring(0, thumbStart.name.Length - 3).Replace("_l_", "_r_"))?.transform;
-                        rightThumbMid = MiscUtils.getChildGameObject(rightHand, thumbMid.name.Substring(0, thumbMid.name.Length - 3).Replace("_l_", "_r_"))?.transform;
+                        rightFingerStart = MiscUtils.getChildGameObject(rightHand, fingerStart.name.Substring(0, fingerStart.name.Length - 3).Replace("_l_", "_r_"))?.transform;
+                        rightFingerMid = MiscUtils.getChildGameObject(rightHand, fingerMid.name.Substring(0, fingerMid.name.Length - 3).Replace("_l_", "_r_"))?.transform;
                         if (rightPseudoFinger == null)
                         {
                             rightPseudoFinger = MiscUtils.getChildGameObject(rightHand, pseudoFinger.name.Substring(0, pseudoFinger.name.Length - 2).Replace("_l_", "_r_"))?.transform;
@@ -126,9 +126,9 @@ namespace _fenneTo.VRCore
                     // duplicate key, so no left transform may be reached twice through different
                     // fingers.
                     if (pseudoFinger != null && rightPseudoFinger != null) dictionaryToFill.Add(pseudoFinger, rightPseudoFinger);
-                    if (thumbStart != null && rightThumbStart != null) dictionaryToFill.Add(thumbStart, rightThumbStart);
-                    if (thumbMid != null && rightThumbMid != null) dictionaryToFill.Add(thumbMid, rightThumbMid);
-                    if (thumbEnd != null && rightThumbEnd != null) dictionaryToFill.Add(thumbEnd, rightThumbEnd);
+                    if (fingerStart != null && rightFingerStart != null) dictionaryToFill.Add(fingerStart, rightFingerStart);
+                    if (fingerMid != null && rightFingerMid != null) dictionaryToFill.Add(fingerMid, rightFingerMid);
+                    if (fingerEnd != null && rightFingerEnd != null) dictionaryToFill.Add(fingerEnd, rightFingerEnd);
                 }
 
                 // A short count is only logged, and only once. Callers rebuild the map on any later
