@@ -498,18 +498,18 @@ namespace _fenneTo.VRCore
 
         public static void ForceThirdPersonAvatar()
         {
-            var _eModel = _playerCharacter.gameObject.GetComponent<EModelSDCS>();
-            if (_eModel != null)
+            var eModel = _playerCharacter.gameObject.GetComponent<EModelSDCS>();
+            if (eModel != null)
             {
                 // Turning off first-person view and regenerating the meshes produces the full-body
                 // meshes under the ragdoll. The gaze controller on the head is then removed, and
                 // every renderer is moved to the local-player layer. The first-person list is
                 // cleared so that it is gathered again.
-                _eModel.IsFPV = false;
-                _eModel.GenerateMeshes();
+                eModel.IsFPV = false;
+                eModel.GenerateMeshes();
 
-                var _eModelHead = playerRagdollGO.transform.Find("head")?.GetComponent<CharacterGazeController>();
-                CharacterGazeController.DestroyImmediate(_eModelHead);
+                var headGazeController = playerRagdollGO.transform.Find("head")?.GetComponent<CharacterGazeController>();
+                CharacterGazeController.DestroyImmediate(headGazeController);
 
                 foreach (var renderer in playerRagdollGO.GetComponentsInChildren<Renderer>())
                 {
@@ -665,7 +665,7 @@ namespace _fenneTo.VRCore
                 return;
             }
 
-            var _hmdTransform = Player.instance.hmdTransform;
+            var hmdTransform = Player.instance.hmdTransform;
             var localDelta = new Vector3(0, 0, 0);
             var playerGlobalDeltas = new Vector3(0, 0, 0);
             var currentPlayer_GlobalRotationY = 0.0f;
@@ -686,20 +686,20 @@ namespace _fenneTo.VRCore
                         // counter-rotated by that delta so the view does not rotate twice.
                         // Example: the last yaw was 10 and the current yaw is 25, so the character
                         // turns +15 and the rig turns -15.
-                        var deltaRotY = _hmdTransform.localEulerAngles.y - _lastHmdLocalEulerAngles.y;
+                        var deltaRotY = hmdTransform.localEulerAngles.y - _lastHmdLocalEulerAngles.y;
                         _playerCharacter.SetRotation(new Vector3(0,
                             _playerCharacter.transform.eulerAngles.y + deltaRotY, 0));
                         _instance.transform.localEulerAngles = new Vector3(0,
                             _instance.transform.localEulerAngles.y - deltaRotY, 0);
                     }
 
-                    _lastHmdLocalEulerAngles = _hmdTransform.localEulerAngles;
+                    _lastHmdLocalEulerAngles = hmdTransform.localEulerAngles;
 
                     // applying headset movement deltas to character position in the game world
                     if (_lastHmdLocalPosition != Vector3.zero)
                     {
                         // get our current HMD pos delta, flatten it
-                        localDelta = _hmdTransform.localPosition - _lastHmdLocalPosition;
+                        localDelta = hmdTransform.localPosition - _lastHmdLocalPosition;
                         // Height is dropped so that crouching or standing up in the room never
                         // moves the character up or down.
                         localDelta.y = 0.0f;
@@ -707,7 +707,7 @@ namespace _fenneTo.VRCore
                         // by the character's yaw minus the headset's local yaw, so a step forward
                         // in the room becomes a step along the character's facing.
                         currentPlayer_GlobalRotationY =
-                            _playerCharacter.rotation.y - _hmdTransform.localRotation.eulerAngles
+                            _playerCharacter.rotation.y - hmdTransform.localRotation.eulerAngles
                                 .y;
                         var localToGlobalRot = Quaternion.Euler(0f, currentPlayer_GlobalRotationY, 0f);
                         playerGlobalDeltas = localToGlobalRot * localDelta;
@@ -731,7 +731,7 @@ namespace _fenneTo.VRCore
                         _vrPlayerSteamVRObjects.transform.position -= playerGlobalDeltas;
                     }
 
-                    _lastHmdLocalPosition = _hmdTransform.localPosition;
+                    _lastHmdLocalPosition = hmdTransform.localPosition;
                 }
             }
         }
