@@ -166,7 +166,7 @@ namespace _fenneTo.VRCore
 
                         // reset the root bone of the humanoid mesh to zero position/rotation
                         // if we don't do this, then the player's knees bend in weird ways when in the vehicle
-                        playerVRIK.references.root.transform.transform.localPosition = Vector3.zero;
+                        playerVRIK.references.root.transform.localPosition = Vector3.zero;
                         playerVRIK.references.root.transform.localEulerAngles = Vector3.zero;
 
                         // run VRIK setup to remove Y offset
@@ -391,7 +391,7 @@ namespace _fenneTo.VRCore
                             if (otherPlayerVRData.vroidAvatarGO != null)
                                 otherPlayerVRData.vroidAvatarGO.transform.localPosition = VROID_AVATAR_DEFAULT_LOCALPOSITION;
                             otherPlayerVRData.playerGraphicsGO.transform.localEulerAngles = Vector3.zero;
-                            otherPlayerVRData.vrik.references.root.transform.transform.localPosition = Vector3.zero;
+                            otherPlayerVRData.vrik.references.root.transform.localPosition = Vector3.zero;
                             otherPlayerVRData.vrik.references.root.transform.localEulerAngles = Vector3.zero;
 
                             // cool function we can use to reset IK whenever we like! NICE!!!
