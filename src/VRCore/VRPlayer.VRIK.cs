@@ -412,9 +412,9 @@ namespace _fenneTo.VRCore
                             else
                                 seatedCharacterCenterToHeadHeight = playerVRIK.solver.spine.headTarget.position.y - _playerCharacter.transform.position.y;
 
-                            var newLocalPosY = _playerHeightAdjuster.transform.localPosition;
-                            newLocalPosY.y = defaultCharacterCenterToHeadHeight - seatedCharacterCenterToHeadHeight;
-                            _playerHeightAdjuster.transform.localPosition = newLocalPosY;
+                            var newLocalPos = _playerHeightAdjuster.transform.localPosition;
+                            newLocalPos.y = defaultCharacterCenterToHeadHeight - seatedCharacterCenterToHeadHeight;
+                            _playerHeightAdjuster.transform.localPosition = newLocalPos;
                             playerHeightScale = 1f;
                         }
 
