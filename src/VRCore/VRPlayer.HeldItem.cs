@@ -699,7 +699,7 @@ namespace _fenneTo.VRCore
                     if (modTarkovGunsLoaded)
                     {
                         // Iterate players first person arms bones, find and elect 1st person model of active weapon
-                        foreach (Transform rigChild in playerBaseRigFP1.transform)
+                        foreach (Transform rigChild in playerBaseRigFPOuter.transform)
                         {
                             // Only the first active ItemFpv is considered. The loop breaks even
                             // when no weapon is found under it.

@@ -214,30 +214,30 @@ namespace _fenneTo.VRCore
             if (playerCameraGO == null)
                 return;
 
-            if (playerBaseRigFP1 == null)
-                playerBaseRigFP1 = playerCameraGO.transform.Find("baseRigFP")?.gameObject;
+            if (playerBaseRigFPOuter == null)
+                playerBaseRigFPOuter = playerCameraGO.transform.Find("baseRigFP")?.gameObject;
 
             // If the match was a nested rig named "baseRigFP", step up to its parent.
-            // playerBaseRigFP2 is then always the inner rig.
-            if (playerBaseRigFP1 != null && playerBaseRigFP1.transform.parent.name == "baseRigFP")
-                playerBaseRigFP1 = playerBaseRigFP1.transform.parent.gameObject;
-            if (playerBaseRigFP1 == null)
+            // playerBaseRigFPInner is then always the inner rig.
+            if (playerBaseRigFPOuter != null && playerBaseRigFPOuter.transform.parent.name == "baseRigFP")
+                playerBaseRigFPOuter = playerBaseRigFPOuter.transform.parent.gameObject;
+            if (playerBaseRigFPOuter == null)
                 return;
 
-            if (playerBaseRigFP2 == null)
-                playerBaseRigFP2 = playerBaseRigFP1.transform.Find("baseRigFP")?.gameObject;
-            if (playerBaseRigFP2 == null)
+            if (playerBaseRigFPInner == null)
+                playerBaseRigFPInner = playerBaseRigFPOuter.transform.Find("baseRigFP")?.gameObject;
+            if (playerBaseRigFPInner == null)
                 return;
 
             if (playerRightHand == null)
                 playerRightHand =
-                    MiscUtils.getChildGameObject(playerBaseRigFP2,
+                    MiscUtils.getChildGameObject(playerBaseRigFPInner,
                         "RightHand");
             if (playerRightHand == null)
                 return;
             if (playerLeftHand == null)
                 playerLeftHand =
-                    MiscUtils.getChildGameObject(playerBaseRigFP2,
+                    MiscUtils.getChildGameObject(playerBaseRigFPInner,
                         "LeftHand");
             if (playerLeftHand == null)
                 return;
@@ -367,13 +367,13 @@ namespace _fenneTo.VRCore
 
 
             if (firstPersonBodyAnimator == null)
-                firstPersonBodyAnimator = playerBaseRigFP2.GetComponent<Animator>();
+                firstPersonBodyAnimator = playerBaseRigFPInner.GetComponent<Animator>();
             if (firstPersonBodyAnimator == null)
                 return;
 
             if (firstPersonRenderer_bodyClothes == null && fullBodyRenderer_bodyClothes != null)
             {
-                var xfrm = MiscUtils.getChildGameObject(playerBaseRigFP2, "bodyClothes");
+                var xfrm = MiscUtils.getChildGameObject(playerBaseRigFPInner, "bodyClothes");
                 if (xfrm != null)
                     firstPersonRenderer_bodyClothes = xfrm.GetComponent<SkinnedMeshRenderer>();
             }
@@ -550,7 +550,7 @@ namespace _fenneTo.VRCore
                 playerLeftHand.transform.parent = null;
                 playerRightHand.transform.parent = null;
 
-                foreach (var r in playerBaseRigFP2.GetComponentsInChildren<Renderer>())
+                foreach (var r in playerBaseRigFPInner.GetComponentsInChildren<Renderer>())
                 {
                     firstPersonRenderers.Add(r);
                 }

@@ -52,8 +52,8 @@ namespace _fenneTo.VRCore
 
         public static GameObject playerRightHandDuplicateGunJoint;
         public static GameObject playerCameraGO;
-        public static GameObject playerBaseRigFP1;
-        public static GameObject playerBaseRigFP2;
+        public static GameObject playerBaseRigFPOuter;
+        public static GameObject playerBaseRigFPInner;
         public static GameObject playerLeftHand;
         public static GameObject playerRightHand;
         public static GameObject playerGunJoint;
