@@ -301,8 +301,7 @@ namespace _fenneTo.VRCore
             LogUtils.LogDebug("AllPatchedMethods:");
             // This lists methods patched by any Harmony instance loaded in the process, not only
             // by this add-on.
-            IEnumerable<MethodBase> methods = HarmonyLib.Harmony.GetAllPatchedMethods();
-            foreach (var method in methods)
+            foreach (var method in HarmonyLib.Harmony.GetAllPatchedMethods())
             {
                 LogUtils.LogDebug("  " + method.DeclaringType.Name + "." + method.Name);
             }

@@ -228,8 +228,7 @@ namespace _fenneTo.VRCore
 							// scanned. The LightLOD is switched off around each removal and then
 							// back on, so it never runs while a TorchLight it may reference is
 							// half-destroyed.
-							Component[] lightComponents = lightLOD.gameObject.GetComponentsInChildren<Component>();
-							foreach (Component component in lightComponents)
+							foreach (Component component in lightLOD.gameObject.GetComponentsInChildren<Component>())
 							{
 								lightLOD.enabled = false;
 
@@ -341,15 +340,13 @@ namespace _fenneTo.VRCore
 						}
 						// The duplicates start hidden. They are only parked objects at this point,
 						// and something else turns their renderers on when they are shown.
-						Renderer[] duplicateItemRenderers = duplicateHeldItemGO.GetComponentsInChildren<Renderer>();
-						foreach (Renderer renderer in duplicateItemRenderers)
+						foreach (Renderer renderer in duplicateHeldItemGO.GetComponentsInChildren<Renderer>())
 						{
 							renderer.enabled = false;
 						}
 						if (duplicatePropItemGO != null)
 						{
-							Renderer[] duplicatePropItemRenderers = duplicatePropItemGO.GetComponentsInChildren<Renderer>();
-							foreach (Renderer renderer in duplicatePropItemRenderers)
+							foreach (Renderer renderer in duplicatePropItemGO.GetComponentsInChildren<Renderer>())
 							{
 								renderer.enabled = false;
 							}
@@ -842,8 +839,7 @@ namespace _fenneTo.VRCore
             // clears it whenever the item changes.
             if (izyArmRenderers.Count == 0)
             {
-                SkinnedMeshRenderer[] skinnedMeshRenderers = origHeldItemGOTransformLastFrame.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
-                foreach (SkinnedMeshRenderer skinnedMeshRenderer in skinnedMeshRenderers)
+                foreach (SkinnedMeshRenderer skinnedMeshRenderer in origHeldItemGOTransformLastFrame.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>(true))
                 {
                     if (skinnedMeshRenderer.name == "HAND_RAW_LEFT" ||
                         skinnedMeshRenderer.name == "HAND_RAW_RIGHT" ||

@@ -157,9 +157,7 @@ namespace _fenneTo.VRCore
         /// <param name="root"></param>
         private static void DisableRigidBodies(GameObject root)
         {
-            var rigids = root.GetComponentsInChildren<Rigidbody>();
-
-            foreach (var r in rigids)
+            foreach (var r in root.GetComponentsInChildren<Rigidbody>())
             {
                 r.gameObject.SetActive(false);
             }

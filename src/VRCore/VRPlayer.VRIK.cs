@@ -82,8 +82,7 @@ namespace _fenneTo.VRCore
                             // exact type name and the avatarDefault field.
                             if (modVRoidLoaded)
                             {
-                                Component[] allComponents = otherPlayer.gameObject.GetComponents<Component>();
-                                foreach (var comp in allComponents)
+                                foreach (var comp in otherPlayer.gameObject.GetComponents<Component>())
                                 {
                                     if (comp.GetType().ToString() == "VRoid_AvatarManager")
                                     {

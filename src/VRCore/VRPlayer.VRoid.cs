@@ -119,8 +119,7 @@ namespace _fenneTo.VRCore
                             vrikRightHandTarget.transform.localEulerAngles = vroidVrikRightHandTarget_defaultRotationOffset;
 
                             //Find the head object of the VRoid avatar.
-                            Transform[] allChildTransforms = vroidAvatarGO.GetComponentsInChildren<Transform>();
-                            foreach (Transform childTransform in allChildTransforms)
+                            foreach (Transform childTransform in vroidAvatarGO.GetComponentsInChildren<Transform>())
                             {
                                 // The first transform whose name contains "Head" or "head" wins.
                                 // GetComponentsInChildren includes the avatar root itself.
@@ -318,8 +317,7 @@ namespace _fenneTo.VRCore
                                         LogUtils.LogWarning("Warning: Could not find other player Reference Left/Right hand!");
                                     }
 
-                                    Component[] allFullBodyAnimatorComponents = otherPlayerVRData.fullBodyAnimator.GetComponents<Component>();
-                                    foreach (Component component in allFullBodyAnimatorComponents)
+                                    foreach (Component component in otherPlayerVRData.fullBodyAnimator.GetComponents<Component>())
                                     {
                                         if (component.GetType().ToString() == "VRoid_IKAdjust")
                                         {

@@ -510,9 +510,7 @@ namespace _fenneTo.VRCore
         /// </summary>
         public static void HandleBadModVehicles(Vehicle vehicle)
         {
-            string vehicleName;
-            vehicleName = vehicle.GetName();
-            switch (vehicleName)
+            switch (vehicle.GetName())
             {
                 case "vehiclehovercar02":
                     vehicleSeatEulerAngles = Vector3.zero;
