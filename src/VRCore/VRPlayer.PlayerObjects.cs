@@ -312,16 +312,16 @@ namespace _fenneTo.VRCore
             // "body" rendering (transparency type needed for "MakeLocalPlayerBodyInvisibleVR"
             if (fullBodyRenderer_body == null || forceRebuildBody)
             {
-                var p = playerRagdollGO.transform.Find("body");
-                if (p == null || forceRebuildBody)
+                var bodyTransform = playerRagdollGO.transform.Find("body");
+                if (bodyTransform == null || forceRebuildBody)
                 {
                     ForceThirdPersonAvatar();
-                    p = playerRagdollGO.transform.Find("body");
+                    bodyTransform = playerRagdollGO.transform.Find("body");
                 }
 
-                if (p != null)
+                if (bodyTransform != null)
                 {
-                    fullBodyRenderer_body = p.GetComponent<SkinnedMeshRenderer>();
+                    fullBodyRenderer_body = bodyTransform.GetComponent<SkinnedMeshRenderer>();
 
                     forceRebuildBody = false;
                     // A timeScale of 0 is lifted to 1 for this frame, and pauseNextFrame asks for
@@ -342,9 +342,9 @@ namespace _fenneTo.VRCore
             // "hands" rendering (transparency type needed for "MakeLocalPlayerBodyInvisibleVR"
             if (fullBodyRenderer_hands == null)
             {
-                var p = playerRagdollGO.transform.Find("hands");
-                if (p != null)
-                    fullBodyRenderer_hands = p.GetComponent<SkinnedMeshRenderer>();
+                var handsTransform = playerRagdollGO.transform.Find("hands");
+                if (handsTransform != null)
+                    fullBodyRenderer_hands = handsTransform.GetComponent<SkinnedMeshRenderer>();
             }
             if (fullBodyRenderer_hands == null)
                 return;
@@ -371,9 +371,9 @@ namespace _fenneTo.VRCore
 
             if (firstPersonRenderer_bodyClothes == null && fullBodyRenderer_bodyClothes != null)
             {
-                var xfrm = MiscUtils.getChildGameObject(playerBaseRigFPInner, "bodyClothes");
-                if (xfrm != null)
-                    firstPersonRenderer_bodyClothes = xfrm.GetComponent<SkinnedMeshRenderer>();
+                var bodyClothesGO = MiscUtils.getChildGameObject(playerBaseRigFPInner, "bodyClothes");
+                if (bodyClothesGO != null)
+                    firstPersonRenderer_bodyClothes = bodyClothesGO.GetComponent<SkinnedMeshRenderer>();
             }
             // The clothes renderer is only required when the full body has one.
             if (firstPersonRenderer_bodyClothes == null && fullBodyRenderer_bodyClothes != null)
