@@ -322,10 +322,10 @@ namespace _fenneTo.VRCore
         /// </summary>
         private void UpdateOtherPlayerVehicle()
         {
-            foreach (int i in VRNetManager.otherVRPlayersList)
+            foreach (int playerID in VRNetManager.otherVRPlayersList)
             {
-                OtherPlayerVRData otherPlayerVRData = otherVRPlayers[i];
-                EntityPlayer otherPlayer = GetOtherPlayer(i);
+                OtherPlayerVRData otherPlayerVRData = otherVRPlayers[playerID];
+                EntityPlayer otherPlayer = GetOtherPlayer(playerID);
 
                 if (otherPlayer != null && otherPlayerVRData.vrik != null && otherPlayerVRData.vrik.enabled)
                 {
