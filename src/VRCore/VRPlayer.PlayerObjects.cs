@@ -82,11 +82,11 @@ namespace _fenneTo.VRCore
         {
             // The "/Players" root is looked up once and cached. Later calls only search beneath
             // it.
-            if (players == null)
-                players = GameObject.Find("/Players");
+            if (playersRoot == null)
+                playersRoot = GameObject.Find("/Players");
 
-            if (players != null)
-                return players.GetComponentInChildren<EntityPlayerLocal>();
+            if (playersRoot != null)
+                return playersRoot.GetComponentInChildren<EntityPlayerLocal>();
 
             return null;
         }
@@ -157,9 +157,7 @@ namespace _fenneTo.VRCore
         /// <param name="root"></param>
         private static void DisableRigidBodies(GameObject root)
         {
-            var rigids = root.GetComponentsInChildren<Rigidbody>();
-
-            foreach (var r in rigids)
+            foreach (var r in root.GetComponentsInChildren<Rigidbody>())
             {
                 r.gameObject.SetActive(false);
             }
@@ -214,30 +212,30 @@ namespace _fenneTo.VRCore
             if (playerCameraGO == null)
                 return;
 
-            if (playerBaseRigFP1 == null)
-                playerBaseRigFP1 = playerCameraGO.transform.Find("baseRigFP")?.gameObject;
+            if (playerBaseRigFPOuter == null)
+                playerBaseRigFPOuter = playerCameraGO.transform.Find("baseRigFP")?.gameObject;
 
             // If the match was a nested rig named "baseRigFP", step up to its parent.
-            // playerBaseRigFP2 is then always the inner rig.
-            if (playerBaseRigFP1 != null && playerBaseRigFP1.transform.parent.name == "baseRigFP")
-                playerBaseRigFP1 = playerBaseRigFP1.transform.parent.gameObject;
-            if (playerBaseRigFP1 == null)
+            // playerBaseRigFPInner is then always the inner rig.
+            if (playerBaseRigFPOuter != null && playerBaseRigFPOuter.transform.parent.name == "baseRigFP")
+                playerBaseRigFPOuter = playerBaseRigFPOuter.transform.parent.gameObject;
+            if (playerBaseRigFPOuter == null)
                 return;
 
-            if (playerBaseRigFP2 == null)
-                playerBaseRigFP2 = playerBaseRigFP1.transform.Find("baseRigFP")?.gameObject;
-            if (playerBaseRigFP2 == null)
+            if (playerBaseRigFPInner == null)
+                playerBaseRigFPInner = playerBaseRigFPOuter.transform.Find("baseRigFP")?.gameObject;
+            if (playerBaseRigFPInner == null)
                 return;
 
             if (playerRightHand == null)
                 playerRightHand =
-                    MiscUtils.getChildGameObject(playerBaseRigFP2,
+                    MiscUtils.getChildGameObject(playerBaseRigFPInner,
                         "RightHand");
             if (playerRightHand == null)
                 return;
             if (playerLeftHand == null)
                 playerLeftHand =
-                    MiscUtils.getChildGameObject(playerBaseRigFP2,
+                    MiscUtils.getChildGameObject(playerBaseRigFPInner,
                         "LeftHand");
             if (playerLeftHand == null)
                 return;
@@ -314,16 +312,16 @@ namespace _fenneTo.VRCore
             // "body" rendering (transparency type needed for "MakeLocalPlayerBodyInvisibleVR"
             if (fullBodyRenderer_body == null || forceRebuildBody)
             {
-                var p = playerRagdollGO.transform.Find("body");
-                if (p == null || forceRebuildBody)
+                var bodyTransform = playerRagdollGO.transform.Find("body");
+                if (bodyTransform == null || forceRebuildBody)
                 {
                     ForceThirdPersonAvatar();
-                    p = playerRagdollGO.transform.Find("body");
+                    bodyTransform = playerRagdollGO.transform.Find("body");
                 }
 
-                if (p != null)
+                if (bodyTransform != null)
                 {
-                    fullBodyRenderer_body = p.GetComponent<SkinnedMeshRenderer>();
+                    fullBodyRenderer_body = bodyTransform.GetComponent<SkinnedMeshRenderer>();
 
                     forceRebuildBody = false;
                     // A timeScale of 0 is lifted to 1 for this frame, and pauseNextFrame asks for
@@ -344,9 +342,9 @@ namespace _fenneTo.VRCore
             // "hands" rendering (transparency type needed for "MakeLocalPlayerBodyInvisibleVR"
             if (fullBodyRenderer_hands == null)
             {
-                var p = playerRagdollGO.transform.Find("hands");
-                if (p != null)
-                    fullBodyRenderer_hands = p.GetComponent<SkinnedMeshRenderer>();
+                var handsTransform = playerRagdollGO.transform.Find("hands");
+                if (handsTransform != null)
+                    fullBodyRenderer_hands = handsTransform.GetComponent<SkinnedMeshRenderer>();
             }
             if (fullBodyRenderer_hands == null)
                 return;
@@ -367,15 +365,15 @@ namespace _fenneTo.VRCore
 
 
             if (firstPersonBodyAnimator == null)
-                firstPersonBodyAnimator = playerBaseRigFP2.GetComponent<Animator>();
+                firstPersonBodyAnimator = playerBaseRigFPInner.GetComponent<Animator>();
             if (firstPersonBodyAnimator == null)
                 return;
 
             if (firstPersonRenderer_bodyClothes == null && fullBodyRenderer_bodyClothes != null)
             {
-                var xfrm = MiscUtils.getChildGameObject(playerBaseRigFP2, "bodyClothes");
-                if (xfrm != null)
-                    firstPersonRenderer_bodyClothes = xfrm.GetComponent<SkinnedMeshRenderer>();
+                var bodyClothesGO = MiscUtils.getChildGameObject(playerBaseRigFPInner, "bodyClothes");
+                if (bodyClothesGO != null)
+                    firstPersonRenderer_bodyClothes = bodyClothesGO.GetComponent<SkinnedMeshRenderer>();
             }
             // The clothes renderer is only required when the full body has one.
             if (firstPersonRenderer_bodyClothes == null && fullBodyRenderer_bodyClothes != null)
@@ -498,22 +496,22 @@ namespace _fenneTo.VRCore
 
         public static void ForceThirdPersonAvatar()
         {
-            var _eModel = _playerCharacter.gameObject.GetComponent<EModelSDCS>();
-            if (_eModel != null)
+            var eModel = _playerCharacter.gameObject.GetComponent<EModelSDCS>();
+            if (eModel != null)
             {
                 // Turning off first-person view and regenerating the meshes produces the full-body
                 // meshes under the ragdoll. The gaze controller on the head is then removed, and
                 // every renderer is moved to the local-player layer. The first-person list is
                 // cleared so that it is gathered again.
-                _eModel.IsFPV = false;
-                _eModel.GenerateMeshes();
+                eModel.IsFPV = false;
+                eModel.GenerateMeshes();
 
-                var _eModelHead = playerRagdollGO.transform.Find("head")?.GetComponent<CharacterGazeController>();
-                CharacterGazeController.DestroyImmediate(_eModelHead);
+                var headGazeController = playerRagdollGO.transform.Find("head")?.GetComponent<CharacterGazeController>();
+                CharacterGazeController.DestroyImmediate(headGazeController);
 
-                foreach (var allRenderers in playerRagdollGO.GetComponentsInChildren<Renderer>())
+                foreach (var renderer in playerRagdollGO.GetComponentsInChildren<Renderer>())
                 {
-                    allRenderers.gameObject.layer = LOCALPLAYER_LAYER;
+                    renderer.gameObject.layer = LOCALPLAYER_LAYER;
                 }
 
                 firstPersonRenderers.Clear();
@@ -532,9 +530,9 @@ namespace _fenneTo.VRCore
 
             else
             {
-                foreach (var allRenderers in firstPersonRenderers)
+                foreach (var renderer in firstPersonRenderers)
                 {
-                    if (allRenderers == null)
+                    if (renderer == null)
                         rebuildFirstPersonRendererList = true;
                 }
             }
@@ -545,18 +543,18 @@ namespace _fenneTo.VRCore
 
                 // Bit of a hack to prevent renderers attached to the hands
                 // from being added, by detaching the hands while collecting.
-                var leftHand = playerLeftHand.transform.parent;
-                var rightHand = playerRightHand.transform.parent;
+                var leftHandParent = playerLeftHand.transform.parent;
+                var rightHandParent = playerRightHand.transform.parent;
                 playerLeftHand.transform.parent = null;
                 playerRightHand.transform.parent = null;
 
-                foreach (var r in playerBaseRigFP2.GetComponentsInChildren<Renderer>())
+                foreach (var r in playerBaseRigFPInner.GetComponentsInChildren<Renderer>())
                 {
                     firstPersonRenderers.Add(r);
                 }
 
-                playerLeftHand.transform.parent = leftHand;
-                playerRightHand.transform.parent = rightHand;
+                playerLeftHand.transform.parent = leftHandParent;
+                playerRightHand.transform.parent = rightHandParent;
             }
         }
         private static void CheckAndMaybeFixFullBodyRenderers()
@@ -569,11 +567,11 @@ namespace _fenneTo.VRCore
 
             else
             {
-                foreach (var allRenderers in fullBodyRenderers)
+                foreach (var renderer in fullBodyRenderers)
                 {
                     // A renderer that has left the local-player layer also forces a rebuild, for
                     // example after the avatar meshes have been regenerated.
-                    if (allRenderers == null || allRenderers.gameObject.layer != LOCALPLAYER_LAYER)
+                    if (renderer == null || renderer.gameObject.layer != LOCALPLAYER_LAYER)
                         rebuildFullBodyRendererList = true;
                 }
             }
@@ -665,7 +663,7 @@ namespace _fenneTo.VRCore
                 return;
             }
 
-            var _hmdTransform = Player.instance.hmdTransform;
+            var hmdTransform = Player.instance.hmdTransform;
             var localDelta = new Vector3(0, 0, 0);
             var playerGlobalDeltas = new Vector3(0, 0, 0);
             var currentPlayer_GlobalRotationY = 0.0f;
@@ -686,20 +684,20 @@ namespace _fenneTo.VRCore
                         // counter-rotated by that delta so the view does not rotate twice.
                         // Example: the last yaw was 10 and the current yaw is 25, so the character
                         // turns +15 and the rig turns -15.
-                        var deltaVecOfRotY = _hmdTransform.localEulerAngles.y - _lastHmdLocalEulerAngles.y;
+                        var deltaRotY = hmdTransform.localEulerAngles.y - _lastHmdLocalEulerAngles.y;
                         _playerCharacter.SetRotation(new Vector3(0,
-                            _playerCharacter.transform.eulerAngles.y + deltaVecOfRotY, 0));
+                            _playerCharacter.transform.eulerAngles.y + deltaRotY, 0));
                         _instance.transform.localEulerAngles = new Vector3(0,
-                            _instance.transform.localEulerAngles.y - deltaVecOfRotY, 0);
+                            _instance.transform.localEulerAngles.y - deltaRotY, 0);
                     }
 
-                    _lastHmdLocalEulerAngles = _hmdTransform.localEulerAngles;
+                    _lastHmdLocalEulerAngles = hmdTransform.localEulerAngles;
 
                     // applying headset movement deltas to character position in the game world
                     if (_lastHmdLocalPosition != Vector3.zero)
                     {
                         // get our current HMD pos delta, flatten it
-                        localDelta = _hmdTransform.localPosition - _lastHmdLocalPosition;
+                        localDelta = hmdTransform.localPosition - _lastHmdLocalPosition;
                         // Height is dropped so that crouching or standing up in the room never
                         // moves the character up or down.
                         localDelta.y = 0.0f;
@@ -707,7 +705,7 @@ namespace _fenneTo.VRCore
                         // by the character's yaw minus the headset's local yaw, so a step forward
                         // in the room becomes a step along the character's facing.
                         currentPlayer_GlobalRotationY =
-                            _playerCharacter.rotation.y - _hmdTransform.localRotation.eulerAngles
+                            _playerCharacter.rotation.y - hmdTransform.localRotation.eulerAngles
                                 .y;
                         var localToGlobalRot = Quaternion.Euler(0f, currentPlayer_GlobalRotationY, 0f);
                         playerGlobalDeltas = localToGlobalRot * localDelta;
@@ -731,7 +729,7 @@ namespace _fenneTo.VRCore
                         _vrPlayerSteamVRObjects.transform.position -= playerGlobalDeltas;
                     }
 
-                    _lastHmdLocalPosition = _hmdTransform.localPosition;
+                    _lastHmdLocalPosition = hmdTransform.localPosition;
                 }
             }
         }

@@ -87,17 +87,17 @@ namespace _fenneTo.VRCore
                             Renderer foundRenderer;
                             // Collects renderers on the children of the avatar root down to three
                             // levels deep. Deeper renderers do not get the layer change.
-                            foreach (var grandchild0 in vroidAvatarGO.transform)
+                            foreach (Transform child in vroidAvatarGO.transform)
                             {
-                                foundRenderer = ((Transform)grandchild0).gameObject.GetComponent<Renderer>();
+                                foundRenderer = child.gameObject.GetComponent<Renderer>();
                                 if (foundRenderer != null) vroidMeshRenderers.Add(foundRenderer);
-                                foreach (var grandchild1 in ((Transform)grandchild0))
+                                foreach (Transform grandchild in child)
                                 {
-                                    foundRenderer = ((Transform)grandchild1).gameObject.GetComponent<Renderer>();
+                                    foundRenderer = grandchild.gameObject.GetComponent<Renderer>();
                                     if (foundRenderer != null) vroidMeshRenderers.Add(foundRenderer);
-                                    foreach (var grandchild2 in ((Transform)grandchild1))
+                                    foreach (Transform greatGrandchild in grandchild)
                                     {
-                                        foundRenderer = ((Transform)grandchild2).gameObject.GetComponent<Renderer>();
+                                        foundRenderer = greatGrandchild.gameObject.GetComponent<Renderer>();
                                         if (foundRenderer != null) vroidMeshRenderers.Add(foundRenderer);
                                     }
                                 }
@@ -119,8 +119,7 @@ namespace _fenneTo.VRCore
                             vrikRightHandTarget.transform.localEulerAngles = vroidVrikRightHandTarget_defaultRotationOffset;
 
                             //Find the head object of the VRoid avatar.
-                            Transform[] allChildTransforms = vroidAvatarGO.GetComponentsInChildren<Transform>();
-                            foreach (Transform childTransform in allChildTransforms)
+                            foreach (Transform childTransform in vroidAvatarGO.GetComponentsInChildren<Transform>())
                             {
                                 // The first transform whose name contains "Head" or "head" wins.
                                 // GetComponentsInChildren includes the avatar root itself.
@@ -318,8 +317,7 @@ namespace _fenneTo.VRCore
                                         LogUtils.LogWarning("Warning: Could not find other player Reference Left/Right hand!");
                                     }
 
-                                    Component[] allFullBodyAnimatorComponents = otherPlayerVRData.fullBodyAnimator.GetComponents<Component>();
-                                    foreach (Component component in allFullBodyAnimatorComponents)
+                                    foreach (Component component in otherPlayerVRData.fullBodyAnimator.GetComponents<Component>())
                                     {
                                         if (component.GetType().ToString() == "VRoid_IKAdjust")
                                         {

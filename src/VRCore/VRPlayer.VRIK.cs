@@ -20,7 +20,7 @@ namespace _fenneTo.VRCore
         /// </summary>
         public static void maybeAddOtherPlayerVRIK(int playerID)
         {
-            var myEntityPlayer = GetOtherPlayer(playerID);
+            var otherPlayer = GetOtherPlayer(playerID);
 
             // Players absent from otherVRPlayers are not headset players, so nothing is built for
             // them.
@@ -32,7 +32,7 @@ namespace _fenneTo.VRCore
                     return;
                 if (!otherVRPlayer.allObjectsLocated)
                     return;
-                if (myEntityPlayer.IsDead() || myEntityPlayer.emodel.IsRagdollActive) // no VRIK if dead or ragdoll
+                if (otherPlayer.IsDead() || otherPlayer.emodel.IsRagdollActive) // no VRIK if dead or ragdoll
                     return;
 
                 if (otherVRPlayer.vrik == null)
@@ -82,8 +82,7 @@ namespace _fenneTo.VRCore
                             // exact type name and the avatarDefault field.
                             if (modVRoidLoaded)
                             {
-                                Component[] allComponents = myEntityPlayer.gameObject.GetComponents<Component>();
-                                foreach (var comp in allComponents)
+                                foreach (var comp in otherPlayer.gameObject.GetComponents<Component>())
                                 {
                                     if (comp.GetType().ToString() == "VRoid_AvatarManager")
                                     {
@@ -412,9 +411,9 @@ namespace _fenneTo.VRCore
                             else
                                 seatedCharacterCenterToHeadHeight = playerVRIK.solver.spine.headTarget.position.y - _playerCharacter.transform.position.y;
 
-                            var newLocalPosY = _playerHeightAdjuster.transform.localPosition;
-                            newLocalPosY.y = defaultCharacterCenterToHeadHeight - seatedCharacterCenterToHeadHeight;
-                            _playerHeightAdjuster.transform.localPosition = newLocalPosY;
+                            var newLocalPos = _playerHeightAdjuster.transform.localPosition;
+                            newLocalPos.y = defaultCharacterCenterToHeadHeight - seatedCharacterCenterToHeadHeight;
+                            _playerHeightAdjuster.transform.localPosition = newLocalPos;
                             playerHeightScale = 1f;
                         }
 
@@ -502,21 +501,21 @@ namespace _fenneTo.VRCore
                 {
                     // With the body hidden, hand renderers stay on. The match is on the name,
                     // covering both "hand" and "Hand".
-                    foreach (var fblr in fullBodyRenderers)
+                    foreach (var bodyRenderer in fullBodyRenderers)
                     {
-                        if (fblr.name.Contains("hand") || fblr.name.Contains("Hand"))
-                            fblr.enabled = true;
+                        if (bodyRenderer.name.Contains("hand") || bodyRenderer.name.Contains("Hand"))
+                            bodyRenderer.enabled = true;
                         else
-                            fblr.enabled = false;
+                            bodyRenderer.enabled = false;
                     }
 
                     bodyVisibleEnabledLastFrame = false;
                 }
 
-                foreach (var fpr in firstPersonRenderers)
+                foreach (var firstPersonRenderer in firstPersonRenderers)
                 {
-                    if (fpr != null)
-                        fpr.enabled = false;
+                    if (firstPersonRenderer != null)
+                        firstPersonRenderer.enabled = false;
                 }
 
                 HandleNaughtyBodyParts();

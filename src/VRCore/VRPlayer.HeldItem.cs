@@ -228,8 +228,7 @@ namespace _fenneTo.VRCore
 							// scanned. The LightLOD is switched off around each removal and then
 							// back on, so it never runs while a TorchLight it may reference is
 							// half-destroyed.
-							Component[] lightComponents = lightLOD.gameObject.GetComponentsInChildren<Component>();
-							foreach (Component component in lightComponents)
+							foreach (Component component in lightLOD.gameObject.GetComponentsInChildren<Component>())
 							{
 								lightLOD.enabled = false;
 
@@ -341,15 +340,13 @@ namespace _fenneTo.VRCore
 						}
 						// The duplicates start hidden. They are only parked objects at this point,
 						// and something else turns their renderers on when they are shown.
-						Renderer[] duplicateItemRenderers = duplicateHeldItemGO.GetComponentsInChildren<Renderer>();
-						foreach (Renderer renderer in duplicateItemRenderers)
+						foreach (Renderer renderer in duplicateHeldItemGO.GetComponentsInChildren<Renderer>())
 						{
 							renderer.enabled = false;
 						}
 						if (duplicatePropItemGO != null)
 						{
-							Renderer[] duplicatePropItemRenderers = duplicatePropItemGO.GetComponentsInChildren<Renderer>();
-							foreach (Renderer renderer in duplicatePropItemRenderers)
+							foreach (Renderer renderer in duplicatePropItemGO.GetComponentsInChildren<Renderer>())
 							{
 								renderer.enabled = false;
 							}
@@ -699,15 +696,15 @@ namespace _fenneTo.VRCore
                     if (modTarkovGunsLoaded)
                     {
                         // Iterate players first person arms bones, find and elect 1st person model of active weapon
-                        foreach (Transform t1 in playerBaseRigFP1.transform)
+                        foreach (Transform rigChild in playerBaseRigFPOuter.transform)
                         {
                             // Only the first active ItemFpv is considered. The loop breaks even
                             // when no weapon is found under it.
-                            if (t1.name == "ItemFpv" && t1.gameObject.activeSelf)
+                            if (rigChild.name == "ItemFpv" && rigChild.gameObject.activeSelf)
                             {
-                                Transform TGW;
-                                TGW = t1.FindInChildren("weapon");
-                                if (TGW == null)
+                                Transform tarkovWeapon;
+                                tarkovWeapon = rigChild.FindInChildren("weapon");
+                                if (tarkovWeapon == null)
                                 {
                                     // If no child is named "weapon", the name of the first child
                                     // under the 3rdpv node (either case) is searched for in the
@@ -717,12 +714,12 @@ namespace _fenneTo.VRCore
                                         originalPrefab = heldItemGOTransform.FindInChildren("3RDPV");
                                     if (originalPrefab != null && originalPrefab.childCount > 0)
                                     {
-                                        TGW = t1.FindInChildren(originalPrefab.GetChild(0).name);
+                                        tarkovWeapon = rigChild.FindInChildren(originalPrefab.GetChild(0).name);
                                     }
                                 }
-                                if (TGW != null)
+                                if (tarkovWeapon != null)
                                 {
-                                    heldItemGOTransform = TGW;
+                                    heldItemGOTransform = tarkovWeapon;
                                     southpawMirrorItemRotater = true;
                                     overhaulModDetected = true;
                                 }
@@ -800,10 +797,10 @@ namespace _fenneTo.VRCore
                 }
 
                 // This is 100% necessary to stop a head moving laser attachment:
-                CloneToTransform cloneTransform2 = characterHeldItemGunLaserPointTransform.gameObject.GetComponent<CloneToTransform>();
-                if (cloneTransform2 != null)
+                CloneToTransform originalCloneTransform = characterHeldItemGunLaserPointTransform.gameObject.GetComponent<CloneToTransform>();
+                if (originalCloneTransform != null)
                 {
-                    cloneTransform2.enabled = false;
+                    originalCloneTransform.enabled = false;
                 }
 
                 // The laser's parent object is the one toggled. The point itself stays hidden, and
@@ -842,8 +839,7 @@ namespace _fenneTo.VRCore
             // clears it whenever the item changes.
             if (izyArmRenderers.Count == 0)
             {
-                SkinnedMeshRenderer[] skinnedMeshRenderers = origHeldItemGOTransformLastFrame.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
-                foreach (SkinnedMeshRenderer skinnedMeshRenderer in skinnedMeshRenderers)
+                foreach (SkinnedMeshRenderer skinnedMeshRenderer in origHeldItemGOTransformLastFrame.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>(true))
                 {
                     if (skinnedMeshRenderer.name == "HAND_RAW_LEFT" ||
                         skinnedMeshRenderer.name == "HAND_RAW_RIGHT" ||
