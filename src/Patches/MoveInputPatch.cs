@@ -96,7 +96,7 @@ namespace _fenneTo.Patches
                 VRPlayer._playerCharacter.movementInput.moveStrafe = moveInput.x;
 
                 // Any nonzero axis, even small drift, counts as moving.
-                VRPlayer.playerIsMovingByInput = moveInput == Vector2.zero ? false : true;
+                VRPlayer.playerIsMovingByInput = moveInput != Vector2.zero;
 
                 if (_7DVRConfig.ToggleRun() == "Always Run" || _7DVRConfig.ToggleRun() == "Run Until Stop")
                 {
